@@ -1,0 +1,126 @@
+using Avalonia;
+using Avalonia.Automation;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Media;
+using FluentAvalonia.UI.Controls;
+
+namespace Bramenex.Ui.Views.Chats;
+
+public sealed partial class ConversationView : UserControl
+{
+    // ----------------------------------------------------------------
+    // FILE MESSAGE CARD
+    // ----------------------------------------------------------------
+
+    private static Border CreateFileMessageCard()
+    {
+        var border = new Border();
+        border.Classes.Add("fileCard");
+        // Neither binding sets a source, so both paths resolve against the card's inherited
+        // DataContext, and each class is switched on or off by its bound boolean.
+        border.BindClass("shown", new Binding("ContentVisible"), null);
+        border.BindClass("gone", new Binding("ContentHidden"), null);
+        border.MaxWidth = 620;
+
+        // The body and the action row sit in a wrap panel, so when the 620 width cap leaves no
+        // room, the action row moves below the body instead of squeezing it.
+        var wrap = new WrapPanel
+        {
+            Orientation = Orientation.Horizontal
+        };
+        border.Child = wrap;
+
+        var button = new Button();
+        button.Classes.Add("fileCardBody");
+        button.Bind(Button.CommandProperty, new Binding("OpenFileCommand"));
+        button.Bind(ToolTip.TipProperty, new Binding("OpenActionTooltip"));
+        button.Bind(AutomationProperties.NameProperty, new Binding("AutomationName"));
+        // The tooltip text doubles as accessibility help text, so a screen reader gets the same
+        // hint.
+        button.Bind(AutomationProperties.HelpTextProperty, new Binding("OpenActionTooltip"));
+
+        var fileStack = new Grid();
+        // The icon keeps its natural width in column 0, and the text takes the rest.
+        fileStack.ColumnDefinitions = new ColumnDefinitions
+        {
+            new() { Width = GridLength.Auto },
+            new() { Width = new GridLength(1, GridUnitType.Star) }
+        };
+        fileStack.ColumnSpacing = 12;
+
+        var icon = new SymbolIcon();
+        icon.Bind(SymbolIcon.SymbolProperty, new Binding("Type")
+        {
+            Converter = FileConverters.Symbol
+        });
+        icon.FontSize = 24;
+        // Bound as a dynamic resource, so the icon colour follows a resource change without
+        // rebuilding the card.
+        icon.Bind(FAIconElement.ForegroundProperty, new DynamicResourceExtension("BramenexText2"));
+        icon.VerticalAlignment = VerticalAlignment.Center;
+
+        var textStack = new StackPanel
+        {
+            [Grid.ColumnProperty] = 1,
+            Spacing = 2
+        };
+
+        var nameText = new TextBlock();
+        nameText.Classes.Add("fileName");
+        nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
+
+        var sizeText = new TextBlock();
+        sizeText.Classes.Add("explaining");
+        sizeText.Bind(TextBlock.TextProperty, new Binding("SizeText"));
+        // The detail stays on one line and ends in an ellipsis when too long, while the
+        // explanation below wraps within 420.
+        sizeText.TextWrapping = TextWrapping.NoWrap;
+        sizeText.TextTrimming = TextTrimming.CharacterEllipsis;
+
+        var explainingText = new TextBlock();
+        explainingText.Classes.Add("explaining");
+        explainingText.Bind(TextBlock.TextProperty, new Binding("ExplainingText"));
+        explainingText.Bind(IsVisibleProperty, new Binding("ShowExplainingText"));
+        explainingText.TextWrapping = TextWrapping.Wrap;
+        explainingText.MaxWidth = 420;
+
+        textStack.Children.Add(nameText);
+        textStack.Children.Add(sizeText);
+        textStack.Children.Add(explainingText);
+
+        fileStack.Children.Add(icon);
+        fileStack.Children.Add(textStack);
+
+        button.Content = fileStack;
+
+        var actionRow = new StackPanel();
+        actionRow.Orientation = Orientation.Horizontal;
+        actionRow.Spacing = 2;
+        actionRow.VerticalAlignment = VerticalAlignment.Center;
+        // Hiding this row hides both buttons, whatever their own visibility bindings say.
+        actionRow.Bind(IsVisibleProperty, new Binding("ShowActions"));
+
+        var toggleButton = new Button();
+        toggleButton.Classes.Add("quiet");
+        toggleButton.Bind(ContentControl.ContentProperty, new Binding("ToggleActionText"));
+        toggleButton.Bind(Button.CommandProperty, new Binding("ToggleContentCommand"));
+        toggleButton.Bind(IsVisibleProperty, new Binding("ShowToggleButton"));
+
+        var reportButton = new Button();
+        reportButton.Classes.Add("quiet");
+        reportButton.Bind(ContentControl.ContentProperty, new Binding("ReportActionText"));
+        reportButton.Bind(Button.CommandProperty, new Binding("ReportContentCommand"));
+        reportButton.Bind(IsVisibleProperty, new Binding("ShowReportButton"));
+
+        actionRow.Children.Add(toggleButton);
+        actionRow.Children.Add(reportButton);
+
+        wrap.Children.Add(button);
+        wrap.Children.Add(actionRow);
+
+        return border;
+    }
+}

@@ -1,0 +1,74 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
+using Avalonia.Layout;
+using FluentAvalonia.UI.Controls;
+using Bramenex.Ui.Views.Meetings.Phases;
+
+namespace Bramenex.Ui.Views.Meetings;
+
+public sealed partial class MeetingPageView
+{
+    /// <summary>
+    /// Each call builds a fresh control instance.
+    /// </summary>
+    private static class PhaseContentBuilders
+    {
+        public static Control BuildSpeechSetupPanel()
+        {
+            var panel = new StackPanel
+            {
+                Margin = new Thickness(28, 24, 28, 24),
+                Spacing = 14,
+                MaxWidth = 560,
+                HorizontalAlignment = HorizontalAlignment.Left,
+            };
+
+            // IsOpen stays true and closing is disabled, so the IsVisible binding on ErrorMessage
+            // alone decides whether the banner shows; it appears whenever the message is non-null.
+            var errorBar = new InfoBar
+            {
+                Severity = InfoBarSeverity.Error,
+                IsClosable = false,
+                IsOpen = true,
+            };
+            panel.Children.Add(errorBar);
+            errorBar.Bind(InfoBar.MessageProperty, new Binding("ErrorMessage"));
+            errorBar.Bind(Visual.IsVisibleProperty, new Binding("ErrorMessage") { Converter = ObjectConverters.IsNotNull });
+
+            var card = new Border();
+            panel.Children.Add(card);
+            card.Classes.Add("card");
+            card.Bind(Visual.IsVisibleProperty, new Binding("IsSpeechSetupVisible"));
+
+            var speechSetup = new SpeechSetupView();
+            card.Child = speechSetup;
+            // The other bindings resolve against the inherited page DataContext, but the
+            // speech-setup view gets only the SpeechSetup object as its own context.
+            speechSetup.Bind(StyledElement.DataContextProperty, new Binding("SpeechSetup"));
+
+            var startButton = new Button();
+            panel.Children.Add(startButton);
+            startButton.Classes.Add("accent");
+            startButton.Bind(ContentControl.ContentProperty, new Binding("StartButtonText"));
+            startButton.Bind(Button.CommandProperty, new Binding("StartCommand"));
+            // When CanStart is false, the button is hidden rather than disabled.
+            startButton.Bind(Visual.IsVisibleProperty, new Binding("CanStart"));
+
+            return panel;
+        }
+
+        public static Control BuildReviewView() => new ReviewView();
+
+        public static Control BuildChangeTemplateView() => new ChangeTemplateView();
+
+        public static Control BuildReevaluateView() => new ReevaluateView();
+
+        public static Control BuildGlossaryTermView() => new GlossaryTermView();
+
+        public static Control BuildUsageView() => new UsageView();
+
+        public static Control BuildDoneView() => new DoneView();
+    }
+}
