@@ -15,28 +15,28 @@ public sealed class AvaloniaDialogs : IDialogs
     {
         // A destructive confirmation makes Close the default, so Enter does not confirm it. A null
         // close text hides the cancel button when cancelling is not allowed.
-        var dialog = new ContentDialog ()
+        var dialog = new FAContentDialog ()
         {
             Title = c.Title,
             Content = new TextBlock { Text = c.Message, TextWrapping = TextWrapping.Wrap, MaxWidth = 420 },
             PrimaryButtonText = c.ConfirmText,
             CloseButtonText = c.CanCancel ? c.CancelText ?? Texts.Common_Cancel : null,
-            DefaultButton = c.Destructive ? ContentDialogButton.Close : ContentDialogButton.Primary,
+            DefaultButton = c.Destructive ? FAContentDialogButton.Close : FAContentDialogButton.Primary,
         };
         // Anything but the primary button, including dismissal, counts as declined.
-        return await dialog.ShowAsync() == ContentDialogResult.Primary;
+        return await dialog.ShowAsync() == FAContentDialogResult.Primary;
     }
 
     public async Task<string?> PromptAsync(string title, string label, string text, string confirmText)
     {
         var box = new TextBox { Text = text, Watermark = label, MinWidth = 320 };
-        var dialog = new ContentDialog
+        var dialog = new FAContentDialog
         {
             Title = title,
             Content = new StackPanel { Spacing = 8, Children = { new TextBlock { Text = label }, box } },
             PrimaryButtonText = confirmText,
             CloseButtonText = Texts.Common_Cancel,
-            DefaultButton = ContentDialogButton.Primary,
+            DefaultButton = FAContentDialogButton.Primary,
         };
 
         // Each edit disables the primary button while the text is blank or whitespace.
@@ -51,7 +51,7 @@ public sealed class AvaloniaDialogs : IDialogs
 
         // Confirming returns the trimmed text, cancelling returns null, so callers tell the two
         // apart by null.
-        return await dialog.ShowAsync() == ContentDialogResult.Primary ? box.Text?.Trim() : null;
+        return await dialog.ShowAsync() == FAContentDialogResult.Primary ? box.Text?.Trim() : null;
     }
 }
 

@@ -44,7 +44,7 @@ public static class BackgroundHost
             // restart counts as asked.
             var flow = new QuitFlow(sp.GetRequiredService<QuitGuard>(), sp.GetRequiredService<AppState>(),
                 sp.GetRequiredService<IDialogs>(), sp.GetRequiredService<IAppSettings>(),
-                updateRestartAsked: () => sp.GetService<UpdateService>()?.RestartAsked ?? false);
+                restarting: () => sp.GetService<UpdateService>()?.RestartAsked ?? false);
             //declined after an in-app relaunch: the download relaunches from the exit hook as well,
             //so the pending cleanup is withdrawn before the old exit proceeds
             flow.RestartCancelled += () => sp.GetService<UpdateService>()?.CancelApplyOnExit();
@@ -57,7 +57,7 @@ public static class BackgroundHost
             () => ShowWindow(sp),
             sp.GetRequiredService<IAppLifetime>(),
             updates: sp.GetService<IUpdateService>(),
-            openSettings: () => Open(sp, new Route.Settings(SettingsPane.Appearance))));
+            showUpdates: () => Open(sp, new Route.Settings(SettingsPane.General))));
 
         //notifier — shows notifications, opens their route on activation, and asks whether the window
         //is visible and active

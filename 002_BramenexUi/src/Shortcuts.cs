@@ -55,14 +55,14 @@ public static class Shortcuts
   }
   public static ShellShortcut? For(Key key, KeyModifiers modifiers, bool altGr = false) => (key, modifiers) switch
   {
-    (Key.N, KeyModifiers.Control) => ShellShortcut.Settings,
-    (Key.U, KeyModifiers.Control) => ShellShortcut.Assistant,
-    (Key.OemPeriod, KeyModifiers.Control) => ShellShortcut.Recording,
-    (Key.A, KeyModifiers.Control | KeyModifiers.Shift) => ShellShortcut.Activity,
-    (Key.I, KeyModifiers.Control | KeyModifiers.Alt) when !altGr => ShellShortcut.Notes,
+    (Key.N, KeyModifiers.Control) => ShellShortcut.NewChat,
+    (Key.U, KeyModifiers.Control) => ShellShortcut.AttachFiles,
+    (Key.OemPeriod, KeyModifiers.Control) => ShellShortcut.Stop,
+    (Key.A, KeyModifiers.Control | KeyModifiers.Shift) => ShellShortcut.ToggleAuto,
+    (Key.I, KeyModifiers.Control | KeyModifiers.Alt) when !altGr => ShellShortcut.TogglePreview,
     _ => null
   };
   private static bool InDialog(Visual? source) =>
     DialogUx.IsInDialog(source) || source?.GetSelfAndVisualAncestors()
-      .Any(v => v is ContentDialog or OverlayPopupHost) == true;
+      .Any(v => v is FAContentDialog or OverlayPopupHost) == true;
 }

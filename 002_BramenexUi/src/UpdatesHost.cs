@@ -54,7 +54,7 @@ public static class UpdatesHost
     {
       // Short-circuits: the marker and apply steps run only for a ready update; any exception
       // falls back to a normal start.
-      return updates.State.Status == UpdateStatus.Ready &&
+      return updates.State.Status == UpdateStatus.ReadyToRestart &&
         StartupUpdate.ShouldApply(StartupUpdate.MarkerIn(dataDir), updates.State.Version) &&
         updates.ApplyBeforeStart(launchedAtLogin);
     }

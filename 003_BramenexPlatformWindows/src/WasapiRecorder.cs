@@ -142,7 +142,7 @@ public sealed class WasapiRecorder : IRecorder
         EndPreview();
         lock (sync)
         {
-            if (running is not null || starting) return RecorderTrouble.Busy;
+            if (running is not null || starting) return RecorderTrouble.Failed;
             // Reserves the slot while the lock is released during the slow device open; the
             // finally clears it on every path.
             starting = true;
@@ -159,14 +159,14 @@ public sealed class WasapiRecorder : IRecorder
             {
                 // An id GetDevice rejects counts as no mic; COM failures map through their
                 // HResult.
-                return e is ArgumentException ? RecorderTrouble.NoMic : Wasapi.TroubleOf(e.HResult);
+                return e is ArgumentException ? RecorderTrouble.NoInput : Wasapi.TroubleOf(e.HResult);
             }
 
             WasapiCapture? capture = null;
             Take? take = null;
             try
             {
-                if (device.State != DeviceState.Active) return Release(device, capture, take, RecorderTrouble.NoMic);
+                if (device.State != DeviceState.Active) return Release(device, capture, take, RecorderTrouble.NoInput);
 
                 capture = new WasapiCapture(device, useEventSync: true, audioBufferMillisecondsLength: 100);
                 try
@@ -178,8 +178,8 @@ public sealed class WasapiRecorder : IRecorder
                 }
                 catch (Exception e) when (e is IOException or UnauthorizedAccessException or ArgumentException)
                 {
-                    // A take file that can't be created is reported as Busy.
-                    return Release(device, capture, null, RecorderTrouble.Busy);
+                    // A take file that can't be created is reported as failed.
+                    return Release(device, capture, null, RecorderTrouble.Failed);
                 }
 
                 // A non-null local for the callback to capture.
@@ -201,9 +201,9 @@ public sealed class WasapiRecorder : IRecorder
             }
             catch (Exception e) when (e is COMException or UnauthorizedAccessException or InvalidOperationException)
             {
-                // InvalidOperationException maps to Busy; COM and access failures map through
+                // InvalidOperationException maps to Failed; COM and access failures map through
                 // their HResult.
-                return Release(device, capture, take, e is InvalidOperationException ? RecorderTrouble.Busy : Wasapi.TroubleOf(e.HResult));
+                return Release(device, capture, take, e is InvalidOperationException ? RecorderTrouble.Failed : Wasapi.TroubleOf(e.HResult));
             }
         }
         finally { lock (sync) starting = false; }

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Avalonia;
+using Bramenex.Client;
 using Bramenex.Client.Audio;
 using Bramenex.Client.Background;
 using Bramenex.Client.Core;
+using Bramenex.Client.Fakes;
 using Bramenex.Client.Logging;
 using Bramenex.Client.Platform;
 using Bramenex.Client.Updates;
@@ -54,6 +57,12 @@ public static class Program
         // One code path for the environment, read before the guard and the
         // single-instance lock.
         var environment = BramenexHost.EnvironmentNow();
+
+        // Elsewhere (Linux, X11) the project's portable classes stand in for the Windows ones.
+        if (!OperatingSystem.IsWindows())
+        {
+            return RunPortable(environment, args);
+        }
 
         // Before touching the data dir at all: a second launch must see "already
         // running" at once.
@@ -176,6 +185,62 @@ public static class Program
     }
 
     /// <summary>
+    /// The start on systems other than Windows: the same lock, log and host; the data dir
+    /// follows XDG, the core comes from COWORKD_PATH or beside this program.
+    /// </summary>
+    private static int RunPortable(IReadOnlyDictionary<string, string> environment, string[] args)
+    {
+        using var singleInstance = SingleInstance.TryAcquire("Local\\eu.calrefen.bramenex", System.Environment.UserName);
+        if (singleInstance is null)
+        {
+            return 0;
+        }
+        var dataDir = environment.GetValueOrDefault("XDG_DATA_HOME") is { Length: > 0 } xdg
+            ? Path.Combine(xdg, "bramenex")
+            : Path.Combine(environment.GetValueOrDefault("HOME") ?? ".", ".local", "share", "bramenex");
+        // The key file's folder is the user's alone.
+        Directory.CreateDirectory(Path.Combine(dataDir, "app"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        using var logger = new FileLoggerProvider(Path.Combine(dataDir, "app", "logs"), 1024L * 1024L);
+        PlatformTexts.Desktop = Desktop.Linux;
+        using var provider = new ServiceCollection()
+            .AddSingleton<ILoggerProvider>(logger)
+            .AddPortable(environment, dataDir)
+            .AddBramenex()
+            .AddBramenexUpdates(null, null)
+            .BuildServiceProvider();
+        return UpdatesHost.Run(BuildAvaloniaApp(), provider, singleInstance, dataDir, args);
+    }
+
+    /// <summary>The project's portable classes where Windows has its own; the tests compose the same.</summary>
+    public static IServiceCollection AddPortable(this IServiceCollection services, IReadOnlyDictionary<string, string> environment, string dataDir) => services
+        .AddSingleton(new CoreOptions { Environment = environment, DataDir = dataDir, Binary = Path.Combine(AppContext.BaseDirectory, "coworkd") })
+        .AddSingleton<ICoreProcessHost>(sp => new ProcessCoreHost(BramenexHost.Logger(sp, "coworkd")))
+        .AddSingleton<ISecretsKeyStore>(new FileSecretsKeyStore(FileSecretsKeyStore.PathIn(dataDir), new FileKeyProtector()))
+        .AddSingleton<IAudioDevices>(new FakeAudioDevices())
+        .AddSingleton<IRecorder>(new FakeRecorder())
+        .AddSingleton<System.Func<IAudioPlayer>>(() => new FakeAudioPlayer())
+        .AddSingleton(new WindowsShell())
+        .AddSingleton<IShell>(sp => sp.GetRequiredService<WindowsShell>())
+        .AddSingleton<IFileShell>(sp => sp.GetRequiredService<WindowsShell>())
+        .AddSingleton<IBrowser, WindowsBrowser>()
+        .AddSingleton<ISleepGuard, NoSleepGuard>()
+        .AddSingleton<IStartAtLogin, NoStartAtLogin>()
+        .AddSingleton<INotifications, NoNotifications>();
+
+    /// <summary>Linux: a 0600 key file. The key stays as it is, in a folder only the user can open.</summary>
+    private sealed class FileKeyProtector : IKeyProtector
+    {
+        public byte[] Protect(byte[] key) => key;
+        public byte[] Unprotect(byte[] blob) => blob;
+    }
+
+    /// <summary>No inhibitor here: the system's own idle rule stands.</summary>
+    private sealed class NoSleepGuard : ISleepGuard
+    {
+        public void KeepAwake(bool awake) { }
+    }
+
+    /// <summary>
     /// The installed executable and its AppUserModelId. Null when Velopack runs
     /// without an installation.
     /// </summary>
@@ -203,10 +268,10 @@ public static class Program
 
     /// <summary>
     /// The unstarted builder, so Avalonia.Headless can drive the same Configure
-    /// -> UseWin32 -> UseSkia chain under the tests. Nothing runs until a caller
+    /// -> UsePlatformDetect -> UseSkia chain under the tests. Nothing runs until a caller
     /// starts it.
     /// </summary>
     public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<Bramenex.Ui.App>()
-        .UseWin32()
+        .UsePlatformDetect()
         .UseSkia();
 }

@@ -14,12 +14,12 @@ namespace Bramenex.Ui.Views;
 /// and the spoken live regions. Routing, auto-sizing and accent selection are FluentAvalonia's.
 public sealed partial class ShellView : UserControl
     {
-        private readonly NavigationView nav;
-        private readonly Dictionary<NavEntry, NavigationViewItem> items = new();
-        private readonly Dictionary<string, NavigationViewItem> agentItems = new();
+        private readonly FANavigationView nav;
+        private readonly Dictionary<NavEntry, FANavigationViewItem> items = new();
+        private readonly Dictionary<string, FANavigationViewItem> agentItems = new();
         private ShellVm? vm;
-        private NavigationViewItem? archive;
-        private NavigationViewItem? settings;
+        private FANavigationViewItem? archive;
+        private FANavigationViewItem? settings;
         /// <summary>
         /// True while the view itself changes items or selection, so the echo events neither write
         /// Selected back nor store fold state.
@@ -29,7 +29,7 @@ public sealed partial class ShellView : UserControl
         public ShellView()
         {
             AvaloniaXamlLoader.Load(this);
-            nav = this.FindControl<NavigationView>("Nav")
+            nav = this.FindControl<FANavigationView>("Nav")
                 ?? throw new InvalidOperationException("Nav");
             nav.SelectionChanged += OnSelectionChanged;
             // Fold state is neither stored nor reapplied while the pane is closed, so opening it
@@ -105,7 +105,7 @@ public sealed partial class ShellView : UserControl
                 {
                     nav.MenuItems.Add(Item(entry));
                 }
-                nav.MenuItems.Add(new NavigationViewItemHeader { Content = vm.ChatsHeader });
+                nav.MenuItems.Add(new FANavigationViewItemHeader { Content = vm.ChatsHeader });
                 if (vm.HasChats)
                 {
                     foreach (var group in vm.AgentChats)
@@ -122,7 +122,7 @@ public sealed partial class ShellView : UserControl
                 else
                 {
                     // A disabled row without a tag, so it can never become a selection.
-                    nav.MenuItems.Add(new NavigationViewItem
+                    nav.MenuItems.Add(new FANavigationViewItem
                     {
                         Content = vm.NoChatsText,
                         SelectsOnInvoked = false,
@@ -145,13 +145,13 @@ public sealed partial class ShellView : UserControl
             ShowSelected();
         }
 
-        private NavigationViewItem Item(NavEntry entry)
+        private FANavigationViewItem Item(NavEntry entry)
         {
-            var item = new NavigationViewItem
+            var item = new FANavigationViewItem
             {
                 Content = vm?.IsRunning(entry) == true ? Running(entry.Title) : entry.Title,
                 Tag = entry,
-                IconSource = new SymbolIconSource { Symbol = SymbolFor(entry.Icon) }
+                IconSource = new FASymbolIconSource { Symbol = SymbolFor(entry.Icon) }
             };
             // The spoken name stays the plain title even when Content becomes the spinner grid.
             AutomationProperties.SetName(item, entry.Title);
@@ -199,7 +199,7 @@ public sealed partial class ShellView : UserControl
             {
                 new TextBlock { Text = title, TextTrimming = Avalonia.Media.TextTrimming.CharacterEllipsis,
                     VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center },
-                new ProgressRing { IsIndeterminate = true, Width = 14, Height = 14, Margin = new Avalonia.Thickness(8, 0, 4, 0),
+                new FAProgressRing { IsIndeterminate = true, Width = 14, Height = 14, Margin = new Avalonia.Thickness(8, 0, 4, 0),
                     VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center, [Grid.ColumnProperty] = 1 }
             }
         };
@@ -255,32 +255,32 @@ public sealed partial class ShellView : UserControl
 
         /// The archive, carrying its chats; folded by the shell, so the choice is kept with the settings 
         /// rather than restored from every start.
-        private NavigationViewItem ArchiveItem(ShellVm shell)
+        private FANavigationViewItem ArchiveItem(ShellVm shell)
         {
-            return FoldItem(shell.ArchiveHeader, Symbol.Archive, shell.Archived, shell.ArchiveExpanded,
+            return FoldItem(shell.ArchiveHeader, FASymbol.Library, shell.Archived, shell.ArchiveExpanded,
                 item => item == archive, open => shell.ArchiveExpanded = open);
         }
 
         /// One agent's folder: its chats beneath it, its state with the settings, so an agent is folded, 
         /// unfolded or left alone without anyone told about it.
-        private NavigationViewItem AgentItem(ShellVm shell, IGrouping<string, NavEntry> chats)
+        private FANavigationViewItem AgentItem(ShellVm shell, IGrouping<string, NavEntry> chats)
         {
             // First throws on an empty group, so each group must hold at least one chat.
-            return FoldItem(chats.First().AgentName, Symbol.People, chats, shell.AgentExpanded(chats.Key),
+            return FoldItem(chats.First().AgentName, FASymbol.People, chats, shell.AgentExpanded(chats.Key),
                 agentItems.ContainsValue, open => shell.SetAgentExpanded(chats.Key, open));
         }
 
         /// A folder in the rail, its state kept where the caller puts it. Only when the pane is open, so a 
         /// pane opening over the working width has nothing of it hung open at the pane's own width; the switch 
         /// back then is the user's.
-        private NavigationViewItem FoldItem(string title, Symbol icon, IEnumerable<NavEntry> chats, bool open,
-            Func<NavigationViewItem, bool> current, Action<bool> keep)
+        private FANavigationViewItem FoldItem(string title, FASymbol icon, IEnumerable<NavEntry> chats, bool open,
+            Func<FANavigationViewItem, bool> current, Action<bool> keep)
         {
-            var item = new NavigationViewItem
+            var item = new FANavigationViewItem
             {
                 Content = title,
                 SelectsOnInvoked = false,
-                IconSource = new SymbolIconSource { Symbol = icon }
+                IconSource = new FASymbolIconSource { Symbol = icon }
             };
             foreach (var entry in chats)
             {
@@ -291,7 +291,7 @@ public sealed partial class ShellView : UserControl
             {
                 // Ignored while the view syncs or the pane is closed, so only a user's own fold in
                 // the open pane is kept.
-                if (e.Property == NavigationViewItem.IsExpandedProperty && !syncing && nav.IsPaneOpen
+                if (e.Property == FANavigationViewItem.IsExpandedProperty && !syncing && nav.IsPaneOpen
                     && current(item))
                 {
                     keep(item.IsExpanded);
@@ -358,16 +358,16 @@ public sealed partial class ShellView : UserControl
         /// <summary>
         /// Unknown icon names fall back to the chat symbol.
         /// </summary>
-        internal static Symbol SymbolFor(string icon) => icon switch
+        internal static FASymbol SymbolFor(string icon) => icon switch
         {
-            "NewChat" => Symbol.Edit,
-            "Agents" => Symbol.People,
-            "Meetings" => Symbol.Microphone,
-            "Routines" => Symbol.Clock,
-            "Settings" => Symbol.Setting,
-            "Waiting" => Symbol.Important,
-            "Routine" => Symbol.Clock,
-            _ => Symbol.Comment
+            "NewChat" => FASymbol.Edit,
+            "Agents" => FASymbol.People,
+            "Meetings" => FASymbol.Microphone,
+            "Routines" => FASymbol.Clock,
+            "Settings" => FASymbol.Setting,
+            "Waiting" => FASymbol.Important,
+            "Routine" => FASymbol.Clock,
+            _ => FASymbol.Comment
         };
 
         private void ShowSelected()
@@ -386,7 +386,7 @@ public sealed partial class ShellView : UserControl
             }
         }
 
-        private void OnSelectionChanged(object? sender, NavigationViewSelectionChangedEventArgs e)
+        private void OnSelectionChanged(object? sender, FANavigationViewSelectionChangedEventArgs e)
         {
             if (syncing || vm == null)
             {
@@ -394,7 +394,7 @@ public sealed partial class ShellView : UserControl
             }
             // Headers, folders and the empty row carry no NavEntry tag, so they never change
             // Selected.
-            if (e.SelectedItem is NavigationViewItem item && item.Tag is NavEntry entry)
+            if (e.SelectedItem is FANavigationViewItem item && item.Tag is NavEntry entry)
             {
                 vm.Selected = entry;
             }

@@ -56,7 +56,8 @@ public static class Wav
 		return (float)Math.Clamp((20 * Math.Log10(rms) + 60) / 60, 0, 1);
 	}
 
-	/// <summary>The file name for a take, stamped with the UTC time.</summary>
+	/// <summary>The file name for a take, stamped with the UTC time to the millisecond, so two takes
+	/// within one second do not collide.</summary>
 	public static string TakeName(DateTimeOffset now)
-		=> "aufnahme-" + now.UtcDateTime.ToString("yyyy-MM-dd'T'HHmmss'Z'", CultureInfo.InvariantCulture) + ".wav";
+		=> "aufnahme-" + now.UtcDateTime.ToString("yyyy-MM-dd'T'HHmmss.fff'Z'", CultureInfo.InvariantCulture) + ".wav";
 }

@@ -456,6 +456,56 @@ public sealed class PastedImages(string dir, Func<DateTime>? now = null)
     // The names of pasted pictures that went out with a message.
     private string Index => Path.Combine(Dir, "sent.txt");
 
+    // Writes a pasted picture under a fresh name; null when the disk refuses.
+    public string? Save(ReadOnlySpan<byte> png)
+    {
+        try
+        {
+            Directory.CreateDirectory(Dir);
+            var stamp = (now ?? (() => DateTime.Now))();
+            var path = Path.Combine(Dir, $"paste-{stamp:yyyyMMdd-HHmmss}-{Guid.NewGuid().ToString("N")[..8]}.png");
+            using (var file = new FileStream(path, FileMode.CreateNew))
+                file.Write(png);
+            lock (saved) saved.Add(Path.GetFileName(path));
+            return path;
+        }
+        catch (Exception error) when (error is IOException or UnauthorizedAccessException)
+        {
+            return null;
+        }
+    }
+
+    // At start: deletes the pictures pasted before that never went out, sparing the sent ones,
+    // those pasted since this run began, and everything while the keep-all marker stands.
+    public void Sweep()
+    {
+        try
+        {
+            if (!Directory.Exists(Dir) || File.Exists(Path.Combine(Dir, "keep-all")))
+            {
+                return;
+            }
+
+            var sent = File.Exists(Index)
+                ? File.ReadAllLines(Index).ToHashSet(FileRules.PathComparer())
+                : [];
+            foreach (var path in Directory.EnumerateFiles(Dir, "*.png"))
+            {
+                var name = Path.GetFileName(path);
+                bool fresh;
+                lock (saved) fresh = saved.Contains(name);
+                if (!fresh && !sent.Contains(name))
+                {
+                    Discard(path);
+                }
+            }
+        }
+        catch (Exception error) when (error is IOException or UnauthorizedAccessException)
+        {
+            // An unswept folder only wastes disk.
+        }
+    }
+
     public void MarkSent(IEnumerable<string> paths)
     {
         var names = paths.Where(Owns).Select(p => Path.GetFileName(p)).ToList();

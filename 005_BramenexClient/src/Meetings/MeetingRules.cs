@@ -155,7 +155,7 @@ public static class MeetingRules
     /// <summary>Whether the speech won't run until the person sets it up: no usable model, a model
     /// error, or a failed download.</summary>
     public static bool NeedsSetup(this Speech s) =>
-        s.Status is SpeechStatus.Undownloaded or SpeechStatus.ModelError or SpeechStatus.Failed;
+        s.Status is SpeechStatus.Missing or SpeechStatus.Failed;
 
     /// <summary>Whether a meeting offers its chat at all: it is transcribed, in review or done, or
     /// its extraction failed.</summary>

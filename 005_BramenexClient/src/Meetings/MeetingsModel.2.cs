@@ -41,6 +41,8 @@ public sealed partial class MeetingsModel
         RecorderTrouble? trouble;
         try
         {
+            // The meeting's folder is made here: nothing else creates it before the first take.
+            if (input is not null) Directory.CreateDirectory(FolderOf(id));
             // With no input, the recorder is never asked.
             trouble = input is null
                 ? RecorderTrouble.NoInput

@@ -43,9 +43,9 @@ public sealed class QuitGuard(MeetingsModel model, IDialogs dialogs)
         // The running take is checked first, so its own message wins when meetings are also still
         // working.
         if (model.RecordingMeeting != null)
-            return new(Texts.Quit_RecordingTitle, Texts.Quit_RecordingMessage, Texts.Quit_Anyway, Destructive: true, WithCancel: true);
+            return new(Texts.Quit_RecordingTitle, Texts.Quit_RecordingMessage, Texts.Quit_Anyway, Destructive: true, CanCancel: true);
         return model.State.Meetings.Any(m => m.Working)
-            ? new(Texts.Quit_WorkingTitle, Texts.Quit_WorkingMessage, Texts.Quit_Anyway, Destructive: true, WithCancel: true)
+            ? new(Texts.Quit_WorkingTitle, Texts.Quit_WorkingMessage, Texts.Quit_Anyway, Destructive: true, CanCancel: true)
             : null;
     }
 }

@@ -133,19 +133,19 @@ public sealed class CoreSession(ICoreSupervisor supervisor, AppState state, IUiD
 
             if (code is not null && Final.Contains(code))
             {
-                await ui.InvokeAsync(() => state.SetTrouble(failure, waiting: false)).ConfigureAwait(false);
+                await ui.InvokeAsync(() => state.SetTrouble(failure, retrying: false)).ConfigureAwait(false);
                 return;
             }
 
             // A core that stayed up for a while counts as a fresh failure; one that keeps dying
             // is reported after a few attempts.
             failures = time.GetElapsedTime(started) > Healthy ? 1 : failures + 1;
-            // Copied for the lambda, which reports this attempt's count. With the phase Idle,
+            // Copied for the lambda, which reports this attempt's count. With the phase Starting,
             // trouble shows on the second failure in a row; otherwise on the third.
             var n = failures;
             await ui.InvokeAsync(() =>
             {
-                if (n >= 3 || (state.Phase == CorePhase.Idle && n >= 2)) state.SetTrouble(failure, waiting: true);
+                if (n >= 3 || (state.Phase == CorePhase.Starting && n >= 2)) state.SetTrouble(failure, retrying: true);
             }).ConfigureAwait(false);
 
             using var cut = CancellationTokenSource.CreateLinkedTokenSource(ct);

@@ -4,6 +4,7 @@ using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Bramenex.Client.Navigation;
 using Bramenex.Client.Settings;
+using Bramenex.Client.ViewModels.Meetings;
 using Bramenex.Client.Wire;
 
 namespace Bramenex.Client.ViewModels;

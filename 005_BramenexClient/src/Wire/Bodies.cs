@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
-namespace Bramenex.Client.Wire;
+namespace Bramenex.Client.Wire.Bodies;
 
-/// <summary>Request and response bodies for the backend routes.</summary>
-public static class Bodies
-{
+// Request and response bodies for the backend routes.
     /// <summary>Empty request body.</summary>
     public sealed record Empty;
     /// <summary>Process request: the again flag, with an optional source and model.</summary>
@@ -121,4 +119,3 @@ public static class Bodies
 
     /// <summary>Response to adding a glossary term.</summary>
     public sealed record GlossaryAdded(Skill Skill, bool Changed, bool TeamInEffect);
-}

@@ -2,21 +2,6 @@ using System.Text.Json;
 
 namespace Bramenex.Client.Wire;
 
-/// Raw payload envelopes for the events whose `data` is a wrapper object.
-internal static class EventData
-{
-    /// <summary>
-    /// Every reference field is nullable so that absent keys still parse; the decoders below
-    /// replace them with "".
-    /// </summary>
-    internal sealed record MessageData(string? ChatId, Message? Message);
-    internal sealed record TextData(string? ChatId, string? MessageId, string? Text);
-    internal sealed record TurnEndData(string? ChatId, WireError? Error);
-    internal sealed record MeetingProgressData(string? Id, double Progress);
-    internal sealed record MeetingLiveData(string? Id, string? Text, bool Unsure, bool Skipped, bool Ended);
-    internal sealed record SpeechProgressData(double Progress);
-}
-
 /// A decoded core→client envelope.
 public abstract record CoreEvent
 {

@@ -141,4 +141,6 @@ public sealed partial record UsageEntry
 
     /// <summary>True when the call failed.</summary>
     public bool Failed { get; init; }
+    /// <summary>True when the call reported any token count.</summary>
+    public bool HasTokens => InputTokens is not null || OutputTokens is not null;
 }

@@ -1,10 +1,8 @@
 using System.Text.Json.Serialization;
 
-namespace Bramenex.Client.Wire;
+namespace Bramenex.Client.Wire.SkillBodies;
 
-/// <summary>Body forms for a skill's chosen file. <see cref="SkillText.BaseSha256"/> says what a change was written on top of.</summary>
-public static class SkillBodies
-{
+// Body forms for a skill's chosen file. SkillText.BaseSha256 says what a change was written on top of.
     /// <summary>A skill's name and content.</summary>
     public sealed record SkillText(string Name, string Title, string Description, string Body, string? BaseSha256 = null);
 
@@ -37,4 +35,3 @@ public static class SkillBodies
 
     /// <summary>Turns a skill off or back on.</summary>
     public sealed record OffRequest(bool Off);
-}

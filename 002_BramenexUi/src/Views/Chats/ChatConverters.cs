@@ -10,27 +10,27 @@ namespace Bramenex.Ui.Views.Chats;
 public static class ChatConverters
 {
     /// <summary>
-    /// Maps a tool or step icon string (e.g. "delete_file") to a Fluent <see cref="Symbol"/> (e.g. <see cref="Symbol.Delete"/>) for
-    /// rendering a <see cref="FluentAvalonia.UI.Controls.SymbolIcon"/> next to the item's label.
+    /// Maps a tool or step icon string (e.g. "delete_file") to a Fluent <see cref="FASymbol"/> (e.g. <see cref="FASymbol.Delete"/>) for
+    /// rendering a <see cref="FluentAvalonia.UI.Controls.FASymbolIcon"/> next to the item's label.
     /// </summary>
-    public static readonly IValueConverter StepIcon = new FuncValueConverter<string, Symbol>(icon => icon switch
+    public static readonly IValueConverter StepIcon = new FuncValueConverter<string, FASymbol>(icon => icon switch
     {
-        "list_files" => Symbol.Folder,
-        "read_file" => Symbol.Document,
-        "write_file" => Symbol.Save,
-        "delete_file" => Symbol.Delete,
-        "move_file" => Symbol.MoveToFolder,
-        "web_search" => Symbol.Find,
-        "web_fetch" => Symbol.Globe,
-        "remember" or "forget" => (Symbol)0xF8015,
-        "Connector" => Symbol.Link,
-        "Waiting" => Symbol.Important,
-        _ => Symbol.Settings
+        "list_files" => FASymbol.Folder,
+        "read_file" => FASymbol.Document,
+        "write_file" => FASymbol.Save,
+        "delete_file" => FASymbol.Delete,
+        "move_file" => FASymbol.MoveToFolder,
+        "web_search" => FASymbol.Find,
+        "web_fetch" => FASymbol.Globe,
+        "remember" or "forget" => FASymbol.Memo,
+        "Connector" => FASymbol.Link,
+        "Waiting" => FASymbol.Important,
+        _ => FASymbol.Settings
     });
 
     /// <summary>Applies a 0.55 opacity to the target when <see langword="true"/>, otherwise full opacity.</summary>
     public static readonly IValueConverter Dim = new FuncValueConverter<bool, double>(dimmed => dimmed ? 0.55 : 1.0);
 
-    /// <summary>Chevron / nav arrow <see cref="FluentAvalonia.UI.Controls.SymbolIcon"/> symbol — <see cref="Symbol.ChevronDown"/> when true (expanded), otherwise <see cref="Symbol.ChevronRight"/>.</summary>
-    public static readonly IValueConverter Chevron = new FuncValueConverter<bool, Symbol>(open => open ? Symbol.ChevronDown : Symbol.ChevronRight);
+    /// <summary>Chevron / nav arrow <see cref="FluentAvalonia.UI.Controls.FASymbolIcon"/> symbol — <see cref="FASymbol.ChevronDown"/> when true (expanded), otherwise <see cref="FASymbol.ChevronRight"/>.</summary>
+    public static readonly IValueConverter Chevron = new FuncValueConverter<bool, FASymbol>(open => open ? FASymbol.ChevronDown : FASymbol.ChevronRight);
 }

@@ -47,14 +47,14 @@ public sealed partial class ComposerMenusView : UserControl
         }
     }
 
-    /// <summary>A menu's icon key as the <see cref="SymbolIcon"/>'s <see cref="Symbol"/>.</summary>
-    public static readonly IValueConverter MenuIcon = new FuncValueConverter<string?, Symbol>(icon => icon switch
+    /// <summary>A menu's icon key as the <see cref="FASymbolIcon"/>'s <see cref="FASymbol"/>.</summary>
+    public static readonly IValueConverter MenuIcon = new FuncValueConverter<string?, FASymbol>(icon => icon switch
     {
-        "Folder" => Symbol.Folder,
-        "Mode" => Symbol.Permissions,
-        "ModeAuto" => Symbol.Admin,
-        "Connectors" => Symbol.Link,
-        "Skills" => Symbol.Library,
-        _ => Symbol.Settings
+        "Folder" => FASymbol.Folder,
+        "Mode" => FASymbol.Permissions,
+        "ModeAuto" => FASymbol.Admin,
+        "Connectors" => FASymbol.Link,
+        "Skills" => FASymbol.Library,
+        _ => FASymbol.Settings
     });
 }

@@ -22,8 +22,10 @@ public sealed partial class ComposerView : UserControl
     private const long MaxImageBytes = 5L << 20;
 
     internal Task Pasting { get; private set; } = Task.CompletedTask;
+    internal Task Dropping { get; private set; } = Task.CompletedTask;
 
     private readonly TextBox box;
+    private readonly Border dropNote;
     private Flyout? modelMenu;
     private ComposerViewModel? vm;
 
@@ -41,6 +43,34 @@ public sealed partial class ComposerView : UserControl
         }
         box = this.FindControl<TextBox>("Box") ?? throw new InvalidOperationException("Box");
         box.PastingFromClipboard += OnPasting;
+        // Files dragged onto the composer are attached like picked ones.
+        var drop = this.FindControl<Border>("DropTarget") ?? throw new InvalidOperationException("DropTarget");
+        dropNote = this.FindControl<Border>("DropNote") ?? throw new InvalidOperationException("DropNote");
+        drop.AddHandler(DragDrop.DragOverEvent, OnDragOver);
+        drop.AddHandler(DragDrop.DragLeaveEvent, (_, _) => dropNote.IsVisible = false);
+        drop.AddHandler(DragDrop.DropEvent, OnDrop);
+    }
+
+    private void OnDragOver(object? sender, DragEventArgs e)
+    {
+        // Only files, and only where the chat takes attachments, show the note and the copy cursor.
+        var files = DataContext is ComposerViewModel { CanAttach: true } && e.DataTransfer.Contains(DataFormat.File);
+        e.DragEffects = files ? DragDropEffects.Copy : DragDropEffects.None;
+        dropNote.IsVisible = files;
+        e.Handled = true;
+    }
+
+    private void OnDrop(object? sender, DragEventArgs e)
+    {
+        dropNote.IsVisible = false;
+        if (DataContext is not ComposerViewModel composer) return;
+        // Files without a local path are dropped, as on paste; AddFiles keeps those that exist.
+        var paths = (e.DataTransfer.TryGetFiles() ?? [])
+            .Select(f => f.TryGetLocalPath())
+            .OfType<string>()
+            .ToList();
+        e.Handled = true;
+        if (paths.Count > 0) Dropping = composer.AddFiles(paths);
     }
 
     protected override void OnDataContextChanged(EventArgs e)

@@ -21,8 +21,8 @@ public sealed partial class ConversationView : UserControl
         border.Classes.Add("fileCard");
         // Neither binding sets a source, so both paths resolve against the card's inherited
         // DataContext, and each class is switched on or off by its bound boolean.
-        border.BindClass("shown", new Binding("ContentVisible"), null);
-        border.BindClass("gone", new Binding("ContentHidden"), null);
+        border.BindClass("shown", new Binding("Shown"), null);
+        border.BindClass("gone", new Binding("Gone"), null);
         border.MaxWidth = 620;
 
         // The body and the action row sit in a wrap panel, so when the 620 width cap leaves no
@@ -35,12 +35,11 @@ public sealed partial class ConversationView : UserControl
 
         var button = new Button();
         button.Classes.Add("fileCardBody");
-        button.Bind(Button.CommandProperty, new Binding("OpenFileCommand"));
-        button.Bind(ToolTip.TipProperty, new Binding("OpenActionTooltip"));
-        button.Bind(AutomationProperties.NameProperty, new Binding("AutomationName"));
-        // The tooltip text doubles as accessibility help text, so a screen reader gets the same
-        // hint.
-        button.Bind(AutomationProperties.HelpTextProperty, new Binding("OpenActionTooltip"));
+        button.Bind(Button.CommandProperty, new Binding("ShowCommand"));
+        button.Bind(ToolTip.TipProperty, new Binding("Help"));
+        button.Bind(AutomationProperties.NameProperty, new Binding("AccessibleName"));
+        // The hint says what pressing the card does.
+        button.Bind(AutomationProperties.HelpTextProperty, new Binding("Hint"));
 
         var fileStack = new Grid();
         // The icon keeps its natural width in column 0, and the text takes the rest.
@@ -51,15 +50,15 @@ public sealed partial class ConversationView : UserControl
         };
         fileStack.ColumnSpacing = 12;
 
-        var icon = new SymbolIcon();
-        icon.Bind(SymbolIcon.SymbolProperty, new Binding("Type")
+        var icon = new FASymbolIcon();
+        icon.Bind(FASymbolIcon.SymbolProperty, new Binding("Symbol")
         {
             Converter = FileConverters.Symbol
         });
         icon.FontSize = 24;
         // Bound as a dynamic resource, so the icon colour follows a resource change without
         // rebuilding the card.
-        icon.Bind(FAIconElement.ForegroundProperty, new DynamicResourceExtension("BramenexText2"));
+        icon.Bind(FAIconElement.ForegroundProperty, new DynamicResourceExtension("BramenexQuiet"));
         icon.VerticalAlignment = VerticalAlignment.Center;
 
         var textStack = new StackPanel
@@ -74,7 +73,7 @@ public sealed partial class ConversationView : UserControl
 
         var sizeText = new TextBlock();
         sizeText.Classes.Add("explaining");
-        sizeText.Bind(TextBlock.TextProperty, new Binding("SizeText"));
+        sizeText.Bind(TextBlock.TextProperty, new Binding("Line"));
         // The detail stays on one line and ends in an ellipsis when too long, while the
         // explanation below wraps within 420.
         sizeText.TextWrapping = TextWrapping.NoWrap;
@@ -82,8 +81,8 @@ public sealed partial class ConversationView : UserControl
 
         var explainingText = new TextBlock();
         explainingText.Classes.Add("explaining");
-        explainingText.Bind(TextBlock.TextProperty, new Binding("ExplainingText"));
-        explainingText.Bind(IsVisibleProperty, new Binding("ShowExplainingText"));
+        explainingText.Bind(TextBlock.TextProperty, new Binding("Note"));
+        explainingText.Bind(IsVisibleProperty, new Binding("HasNote"));
         explainingText.TextWrapping = TextWrapping.Wrap;
         explainingText.MaxWidth = 420;
 
@@ -101,19 +100,19 @@ public sealed partial class ConversationView : UserControl
         actionRow.Spacing = 2;
         actionRow.VerticalAlignment = VerticalAlignment.Center;
         // Hiding this row hides both buttons, whatever their own visibility bindings say.
-        actionRow.Bind(IsVisibleProperty, new Binding("ShowActions"));
+        actionRow.Bind(IsVisibleProperty, new Binding("There"));
 
         var toggleButton = new Button();
         toggleButton.Classes.Add("quiet");
-        toggleButton.Bind(ContentControl.ContentProperty, new Binding("ToggleActionText"));
-        toggleButton.Bind(Button.CommandProperty, new Binding("ToggleContentCommand"));
-        toggleButton.Bind(IsVisibleProperty, new Binding("ShowToggleButton"));
+        toggleButton.Bind(ContentControl.ContentProperty, new Binding("OpenText"));
+        toggleButton.Bind(Button.CommandProperty, new Binding("OpenCommand"));
+        toggleButton.Bind(IsVisibleProperty, new Binding("CanOpen"));
 
         var reportButton = new Button();
         reportButton.Classes.Add("quiet");
-        reportButton.Bind(ContentControl.ContentProperty, new Binding("ReportActionText"));
-        reportButton.Bind(Button.CommandProperty, new Binding("ReportContentCommand"));
-        reportButton.Bind(IsVisibleProperty, new Binding("ShowReportButton"));
+        reportButton.Bind(ContentControl.ContentProperty, new Binding("ShowInFolderText"));
+        reportButton.Bind(Button.CommandProperty, new Binding("ShowInFolderCommand"));
+        reportButton.Bind(IsVisibleProperty, new Binding("CanShowInFolder"));
 
         actionRow.Children.Add(toggleButton);
         actionRow.Children.Add(reportButton);

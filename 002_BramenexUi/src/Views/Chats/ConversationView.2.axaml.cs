@@ -29,11 +29,11 @@ namespace Bramenex.Ui.Views.Chats
 
             var explaining = new TextBlock();
             explaining.Classes.Add("explaining");
-            explaining.Bind(TextBlock.TextProperty, new Binding("Explanation"));
-            explaining.Bind(Visual.IsVisibleProperty, new Binding("HasExplanation"));
-            explaining.Bind(ToolTip.TipProperty, new Binding("ExplanationToolTip"));
+            explaining.Bind(TextBlock.TextProperty, new Binding("Skills"));
+            explaining.Bind(Visual.IsVisibleProperty, new Binding("HasSkills"));
+            explaining.Bind(ToolTip.TipProperty, new Binding("SkillsHelp"));
 
-            // Child order sets display order: attachments, then text, then explanation.
+            // Child order sets display order: attachments, then text, then the skills it names.
             var content = new StackPanel { Spacing = 6d };
             content.Children.Add(attachments);
             content.Children.Add(message);

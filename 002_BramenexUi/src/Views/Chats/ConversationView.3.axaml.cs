@@ -6,7 +6,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
-using Bramenex.Ui.ViewModels.Chats;
 using FluentAvalonia.UI.Controls;
 
 namespace Bramenex.Ui.Views.Chats;
@@ -19,15 +18,15 @@ public sealed partial class ConversationView : UserControl
     /// <summary>
     /// Builds the item for a sent file: a picture preview or a file chip inside a button.
     /// </summary>
-    private static Button BuildSentFile()
+    private static Button BuildSentAttachment()
     {
         var button = new Button();
         button.Classes.Add("sent");
         // The bindings name no source, so they resolve against the DataContext each sent item
         // inherits.
-        button.Bind(Button.CommandProperty, new Binding("OpenCommand"));
-        button.Bind(ToolTip.TipProperty, new Binding("FullPath"));
-        button.Bind(AutomationProperties.NameProperty, new Binding("FileName"));
+        button.Bind(Button.CommandProperty, new Binding("ShowCommand"));
+        button.Bind(ToolTip.TipProperty, new Binding("Help"));
+        button.Bind(AutomationProperties.NameProperty, new Binding("AccessibleName"));
 
         // A Panel places both children in the same cell, so the visibility bindings below decide
         // whether the preview or the chip shows.
@@ -36,7 +35,7 @@ public sealed partial class ConversationView : UserControl
 
         var picture = new Border();
         picture.Classes.Add("picture");
-        picture.Bind(IsVisibleProperty, new Binding("IsPicture"));
+        picture.Bind(IsVisibleProperty, new Binding("HasThumbnail"));
         panel.Children.Add(picture);
 
         // Uniform with DownOnly keeps the aspect ratio and only shrinks to fit 220x160: a 1000x400
@@ -48,12 +47,12 @@ public sealed partial class ConversationView : UserControl
             Stretch = Stretch.Uniform,
             StretchDirection = StretchDirection.DownOnly,
         };
-        image.Bind(FilePicture.PathProperty, new Binding("FullPath"));
+        image.Bind(FilePicture.PathProperty, new Binding("ThumbnailPath"));
         picture.Child = image;
 
         var chip = new Border();
         chip.Classes.Add("chip");
-        chip.Bind(IsVisibleProperty, new Binding("IsNotPicture"));
+        chip.Bind(IsVisibleProperty, new Binding("IsChip"));
         panel.Children.Add(chip);
 
         var row = new StackPanel
@@ -63,12 +62,12 @@ public sealed partial class ConversationView : UserControl
         };
         chip.Child = row;
 
-        var icon = new SymbolIcon { FontSize = 13 };
-        icon.Bind(SymbolIcon.SymbolProperty, new Binding("FullPath") { Converter = FileConverters.Symbol });
+        var icon = new FASymbolIcon { FontSize = 13 };
+        icon.Bind(FASymbolIcon.SymbolProperty, new Binding("Symbol") { Converter = FileConverters.Symbol });
         row.Children.Add(icon);
 
         var name = new TextBlock();
-        name.Bind(TextBlock.TextProperty, new Binding("FileName"));
+        name.Bind(TextBlock.TextProperty, new Binding("Name"));
         row.Children.Add(name);
 
         return button;

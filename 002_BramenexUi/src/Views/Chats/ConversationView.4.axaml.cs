@@ -8,40 +8,40 @@ namespace Bramenex.Ui.Views.Chats;
 
 public sealed partial class ConversationView : UserControl
 {
-    /// <summary>Builds one message row: the message body, shown either as
-    /// plain selectable text or as markdown blocks, followed by a small
-    /// caption line.</summary>
+    /// <summary>Builds one answer row: the answer, shown as plain selectable
+    /// text while it streams in and as markdown blocks once settled, followed
+    /// by a small usage line.</summary>
     private static StackPanel BuildMessageRow()
     {
         var panel = new StackPanel { Spacing = 6 };
 
-        // Both bodies share one Panel cell and overlap; IsPlainText and IsMarkdown decide which
-        // one shows, and if both are false only the caption remains.
+        // Both bodies share one Panel cell and overlap; Streaming and Settled decide which one
+        // shows.
         var body = new Panel();
         body.Children.Add(new SelectableTextBlock
         {
             Classes = { "message" },
             [!TextBlock.TextProperty] = new Binding("Text"),
-            [!IsVisibleProperty] = new Binding("IsPlainText"),
+            [!IsVisibleProperty] = new Binding("Streaming"),
         });
         body.Children.Add(new MarkdownView
         {
             [!MarkdownView.BlocksProperty] = new Binding("Blocks"),
             [!MarkdownView.CiteCommandProperty] = new Binding("CiteCommand"),
-            [!IsVisibleProperty] = new Binding("IsMarkdown"),
+            [!IsVisibleProperty] = new Binding("Settled"),
         });
         panel.Children.Add(body);
 
         panel.Children.Add(new SelectableTextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("Caption"),
-            [!IsVisibleProperty] = new Binding("HasCaption"),
+            [!TextBlock.TextProperty] = new Binding("UsageLine"),
+            [!IsVisibleProperty] = new Binding("ShowUsage"),
             FontSize = 12,
             TextWrapping = TextWrapping.Wrap,
             [!TextBlock.ForegroundProperty] =
-                new DynamicResourceExtension("BramenexText2"),
+                new DynamicResourceExtension("BramenexQuiet"),
             [!AutomationProperties.NameProperty] =
-                new Binding("CaptionAccessibleName"),
+                new Binding("UsageName"),
         });
         return panel;
     }

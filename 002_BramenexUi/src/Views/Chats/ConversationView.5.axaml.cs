@@ -23,12 +23,12 @@ public sealed partial class ConversationView : UserControl
 
         var expand = new ExpandButton();
         expand.Classes.Add("steps");
-        expand.Bind(Button.CommandProperty, new Binding("ToggleStepsCommand"));
+        expand.Bind(Button.CommandProperty, new Binding("ToggleCommand"));
         expand.Bind(Visual.IsVisibleProperty, new Binding("HasSteps"));
-        expand.Bind(ExpandButton.IsExpandedProperty, new Binding("StepsExpanded"));
-        expand.Bind(ToolTip.TipProperty, new Binding("StepsToolTip"));
-        expand.Bind(AutomationProperties.NameProperty, new Binding("StepsAutomationName"));
-        expand.Bind(AutomationProperties.HelpTextProperty, new Binding("StepsHelpText"));
+        expand.Bind(ExpandButton.IsExpandedProperty, new Binding("IsOpen"));
+        expand.Bind(ToolTip.TipProperty, new Binding("Help"));
+        expand.Bind(AutomationProperties.NameProperty, new Binding("AccessibleName"));
+        expand.Bind(AutomationProperties.HelpTextProperty, new Binding("Hint"));
 
         var header = new StackPanel
         {
@@ -36,36 +36,37 @@ public sealed partial class ConversationView : UserControl
             Spacing = 8,
         };
 
-        var headerRing = new ProgressRing
+        var headerRing = new FAProgressRing
         {
             IsIndeterminate = true,
             Width = 12,
             Height = 12,
         };
-        headerRing.Bind(Visual.IsVisibleProperty, new Binding("IsWorking"));
+        headerRing.Bind(Visual.IsVisibleProperty, new Binding("Working"));
         header.Children.Add(headerRing);
 
-        var warning = new SymbolIcon
+        var warning = new FASymbolIcon
         {
-            Symbol = Symbol.Important,
+            Symbol = FASymbol.Important,
             FontSize = 13,
         };
         // The brush is looked up as a live resource, so the icon follows theme switches; a
         // one-time lookup would keep the old colour.
         warning.Bind(FAIconElement.ForegroundProperty, warning.GetResourceObservable("BramenexWarn"));
-        warning.Bind(Visual.IsVisibleProperty, new Binding("HasWarnings"));
+        // Shown while a step waits for the person to allow it.
+        warning.Bind(Visual.IsVisibleProperty, new Binding("Asking"));
         header.Children.Add(warning);
 
         var summary = new TextBlock();
         summary.Classes.Add("explaining");
-        summary.Bind(TextBlock.TextProperty, new Binding("StepsSummary"));
+        summary.Bind(TextBlock.TextProperty, new Binding("Label"));
         summary.VerticalAlignment = VerticalAlignment.Center;
         header.Children.Add(summary);
 
-        var chevron = new SymbolIcon();
-        chevron.Bind(SymbolIcon.SymbolProperty, new Binding("StepsExpanded") { Converter = ChatConverters.Chevron });
+        var chevron = new FASymbolIcon();
+        chevron.Bind(FASymbolIcon.SymbolProperty, new Binding("IsOpen") { Converter = ChatConverters.Chevron });
         chevron.FontSize = 11;
-        chevron.Bind(FAIconElement.ForegroundProperty, chevron.GetResourceObservable("BramenexText2"));
+        chevron.Bind(FAIconElement.ForegroundProperty, chevron.GetResourceObservable("BramenexQuiet"));
         chevron.VerticalAlignment = VerticalAlignment.Center;
         header.Children.Add(chevron);
 
@@ -74,26 +75,26 @@ public sealed partial class ConversationView : UserControl
 
         // This ring sits outside the toggle, so it still shows while HasSteps is false and the
         // whole header, its own ring included, is hidden.
-        var pendingRing = new ProgressRing
+        var pendingRing = new FAProgressRing
         {
             IsIndeterminate = true,
             Width = 12,
             Height = 12,
             HorizontalAlignment = HorizontalAlignment.Left,
         };
-        pendingRing.Bind(Visual.IsVisibleProperty, new Binding("IsPending"));
+        pendingRing.Bind(Visual.IsVisibleProperty, new Binding("ShowWorkingMark"));
         root.Children.Add(pendingRing);
 
         var stepsBorder = new Border();
         stepsBorder.Classes.Add("stepsOpen");
-        // StepsExpanded drives the toggle state, this panel and the chevron together, so all three
+        // IsOpen drives the toggle state, this panel and the chevron together, so all three
         // stay in step.
-        stepsBorder.Bind(Visual.IsVisibleProperty, new Binding("StepsExpanded"));
+        stepsBorder.Bind(Visual.IsVisibleProperty, new Binding("IsOpen"));
 
         var steps = new ItemsControl();
-        steps.Bind(ItemsControl.ItemsSourceProperty, new Binding("StepItems"));
+        steps.Bind(ItemsControl.ItemsSourceProperty, new Binding("Parts"));
         steps.ItemsPanel = new FuncTemplate<Panel?>(BuildStepsItemsPanel);
-        // StepItems holds mixed items, and the template is picked by item type: notes and step
+        // Parts holds mixed items, and the template is picked by item type: notes and step
         // lines render differently.
         steps.DataTemplates.Add(new FuncDataTemplate<ThinkingNoteViewModel>((_, _) => BuildThinkingNote()));
         steps.DataTemplates.Add(new FuncDataTemplate<StepLineViewModel>((_, _) => BuildStepLine()));
@@ -101,12 +102,12 @@ public sealed partial class ConversationView : UserControl
         root.Children.Add(stepsBorder);
 
         var notes = new ItemsControl();
-        notes.Bind(ItemsControl.ItemsSourceProperty, new Binding("Notes"));
+        notes.Bind(ItemsControl.ItemsSourceProperty, new Binding("Concerns"));
         notes.ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildNote());
         root.Children.Add(notes);
 
         var memory = new ItemsControl();
-        memory.Bind(ItemsControl.ItemsSourceProperty, new Binding("MemoryLines"));
+        memory.Bind(ItemsControl.ItemsSourceProperty, new Binding("Notes"));
         memory.ItemTemplate = new FuncDataTemplate<MemoryLineViewModel>((_, _) => BuildMemoryLine());
         root.Children.Add(memory);
 
@@ -125,6 +126,67 @@ public sealed partial class ConversationView : UserControl
         approvals.ItemTemplate = new FuncDataTemplate<ApprovalViewModel>((_, _) => BuildApproval());
         approvalsGrid.Children.Add(approvals);
         root.Children.Add(approvalsGrid);
+
+        return root;
+    }
+
+    /// <summary>
+    /// What the agent did for memory in the run: the note (dimmed once taken back), its undo, why
+    /// an undo failed, and the one-time card that says where notes live.
+    /// </summary>
+    private static Control BuildMemoryLine()
+    {
+        var root = new StackPanel { Spacing = 4 };
+
+        var line = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
+        var icon = new FASymbolIcon { Symbol = FASymbol.Memo, FontSize = 13, VerticalAlignment = VerticalAlignment.Center };
+        line.Children.Add(icon);
+        var text = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center };
+        text.Classes.Add("explaining");
+        text.Bind(TextBlock.TextProperty, new Binding("Text"));
+        line.Bind(Visual.OpacityProperty, new Binding("Dimmed") { Converter = ChatConverters.Dim });
+        line.Children.Add(text);
+        var undo = new HyperlinkButton { VerticalAlignment = VerticalAlignment.Center };
+        undo.Classes.Add("link");
+        undo.Bind(ContentControl.ContentProperty, new Binding("UndoText"));
+        undo.Bind(Button.CommandProperty, new Binding("UndoCommand"));
+        undo.Bind(Visual.IsVisibleProperty, new Binding("CanUndo"));
+        undo.Bind(AutomationProperties.NameProperty, new Binding("UndoAccessibleName"));
+        line.Children.Add(undo);
+        root.Children.Add(line);
+
+        var error = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+        error.Classes.Add("explaining");
+        error.Classes.Add("warn");
+        error.Bind(TextBlock.TextProperty, new Binding("Error"));
+        error.Bind(Visual.IsVisibleProperty, new Binding("HasError"));
+        root.Children.Add(error);
+
+        var intro = new Border { MaxWidth = 620, HorizontalAlignment = HorizontalAlignment.Left };
+        intro.Classes.Add("card");
+        intro.Bind(Visual.IsVisibleProperty, new Binding("ShowIntro"));
+        var introPanel = new StackPanel { Spacing = 6 };
+        var title = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+        title.Classes.Add("heading");
+        title.Bind(TextBlock.TextProperty, new Binding("IntroTitle"));
+        introPanel.Children.Add(title);
+        var body = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+        body.Classes.Add("explaining");
+        body.Bind(TextBlock.TextProperty, new Binding("IntroText"));
+        introPanel.Children.Add(body);
+        var buttons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right };
+        var open = new Button();
+        open.Bind(ContentControl.ContentProperty, new Binding("IntroOpenText"));
+        open.Bind(Button.CommandProperty, new Binding("OpenMemoryCommand"));
+        buttons.Children.Add(open);
+        var ok = new Button();
+        ok.Classes.Add("accent");
+        ok.Bind(ContentControl.ContentProperty, new Binding("IntroOkText"));
+        ok.Bind(Button.CommandProperty, new Binding("UnderstoodCommand"));
+        buttons.Children.Add(ok);
+        introPanel.Children.Add(buttons);
+        intro.Child = introPanel;
+        root.Children.Add(intro);
 
         return root;
     }

@@ -10,16 +10,11 @@ namespace Bramenex.Ui.Views.Chats;
 
 public sealed partial class ConversationView : UserControl
 {
-    public ConversationView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
-    /// Timeline step: an ExpandButton header carrying the "stepLine" style class,
-    /// followed by the explanation and the details shown while expanded.
+    /// One step of an opened run: an ExpandButton header carrying the "stepLine" style class,
+    /// followed by the routine's concern and the details shown while open.
     /// </summary>
-    private Control BuildStepRow()
+    private static Control BuildStepLine()
     {
         var root = new StackPanel { Spacing = 4 };
 
@@ -29,7 +24,7 @@ public sealed partial class ConversationView : UserControl
         // Rows without details ignore pointer input, so ToggleCommand never fires for them;
         // CanExpand uses the same flag so header and chevron stay in step.
         header[!InputElement.IsHitTestVisibleProperty] = new Binding("HasDetails");
-        header[!ExpandButton.IsExpandedProperty] = new Binding("IsExpanded");
+        header[!ExpandButton.IsExpandedProperty] = new Binding("IsOpen");
         header[!ExpandButton.CanExpandProperty] = new Binding("HasDetails");
         header[!AutomationProperties.NameProperty] = new Binding("AccessibleName");
         root.Children.Add(header);
@@ -41,47 +36,47 @@ public sealed partial class ConversationView : UserControl
         };
         header.Content = headerPanel;
 
-        var stateIcon = new SymbolIcon();
-        stateIcon.BindClass("failed", new Binding("IsFailed"), null);
-        stateIcon.BindClass("waits", new Binding("IsWaiting"), null);
-        stateIcon[!SymbolIcon.SymbolProperty] = new Binding("State") { Converter = ChatConverters.StepIcon };
+        var stateIcon = new FASymbolIcon();
+        stateIcon.BindClass("failed", new Binding("Failed"), null);
+        stateIcon.BindClass("waits", new Binding("Waits"), null);
+        stateIcon[!FASymbolIcon.SymbolProperty] = new Binding("Icon") { Converter = ChatConverters.StepIcon };
         stateIcon.FontSize = 13;
         stateIcon.VerticalAlignment = VerticalAlignment.Center;
         headerPanel.Children.Add(stateIcon);
 
-        var progress = new ProgressRing
+        var progress = new FAProgressRing
         {
             IsIndeterminate = true,
             Width = 10,
             Height = 10
         };
-        // Spinner appears only while IsRunning, beside the state icon.
-        progress[!Visual.IsVisibleProperty] = new Binding("IsRunning");
+        // Spinner appears only while the call is at work, beside the state icon.
+        progress[!Visual.IsVisibleProperty] = new Binding("AtWork");
         headerPanel.Children.Add(progress);
 
         var title = new TextBlock();
         title.Classes.Add("explaining");
-        title.BindClass("danger", new Binding("IsFailed"), null);
-        title[!TextBlock.TextProperty] = new Binding("Title");
+        title.BindClass("danger", new Binding("Failed"), null);
+        title[!TextBlock.TextProperty] = new Binding("Label");
         title.VerticalAlignment = VerticalAlignment.Center;
         headerPanel.Children.Add(title);
 
         var summary = new TextBlock();
         summary.Classes.Add("explaining");
-        // The dot separates summary from title; visibility follows HasSummary rather than Summary
-        // itself.
-        summary[!TextBlock.TextProperty] = new Binding("Summary") { StringFormat = "· {0}" };
-        summary[!Visual.IsVisibleProperty] = new Binding("HasSummary");
-        summary[!ToolTip.TipProperty] = new Binding("SummaryToolTip");
+        // The dot separates the checked note from the label; it shows when a permission check
+        // allowed the call, with the check's reason as its tip.
+        summary[!TextBlock.TextProperty] = new Binding("CheckedText") { StringFormat = "· {0}" };
+        summary[!Visual.IsVisibleProperty] = new Binding("Checked");
+        summary[!ToolTip.TipProperty] = new Binding("CheckReason");
         summary.VerticalAlignment = VerticalAlignment.Center;
         headerPanel.Children.Add(summary);
 
-        var chevron = new SymbolIcon();
-        chevron[!SymbolIcon.SymbolProperty] = new Binding("IsExpanded") { Converter = ChatConverters.Chevron };
+        var chevron = new FASymbolIcon();
+        chevron[!FASymbolIcon.SymbolProperty] = new Binding("IsOpen") { Converter = ChatConverters.Chevron };
         chevron.FontSize = 10;
-        // Resource observable, so the chevron colour follows changes to BramenexText2, such as a
+        // Resource observable, so the chevron colour follows changes to BramenexQuiet, such as a
         // theme switch.
-        chevron.Bind(FAIconElement.ForegroundProperty, chevron.GetResourceObservable("BramenexText2"));
+        chevron.Bind(FAIconElement.ForegroundProperty, chevron.GetResourceObservable("BramenexQuiet"));
         chevron[!Visual.IsVisibleProperty] = new Binding("HasDetails");
         chevron.VerticalAlignment = VerticalAlignment.Center;
         headerPanel.Children.Add(chevron);
@@ -90,10 +85,9 @@ public sealed partial class ConversationView : UserControl
         explanation.Classes.Add("explaining");
         // Same 29 left indent as the details panel, so text below the header lines up.
         explanation.Margin = new Avalonia.Thickness(29, 0, 0, 0);
-        explanation[!TextBlock.TextProperty] = new Binding("Explanation");
-        // Shown whenever Explanation is non-null, expanded or not; an empty string still counts as
-        // non-null and takes a line.
-        explanation[!Visual.IsVisibleProperty] = new Binding("Explanation") { Converter = ObjectConverters.IsNotNull };
+        explanation[!TextBlock.TextProperty] = new Binding("Concern");
+        // Shown whenever Concern is non-null, open or not.
+        explanation[!Visual.IsVisibleProperty] = new Binding("Concern") { Converter = ObjectConverters.IsNotNull };
         root.Children.Add(explanation);
 
         var details = new StackPanel
@@ -101,26 +95,26 @@ public sealed partial class ConversationView : UserControl
             Spacing = 6,
             Margin = new Avalonia.Thickness(29, 0, 0, 4)
         };
-        // Only the outer panel tracks IsExpanded; each section inside also hides itself when its
+        // Only the outer panel tracks IsOpen; each section inside also hides itself when its
         // data is null or empty.
-        details[!Visual.IsVisibleProperty] = new Binding("IsExpanded");
+        details[!Visual.IsVisibleProperty] = new Binding("IsOpen");
         root.Children.Add(details);
 
         var detailLines = new ItemsControl();
-        detailLines[!ItemsControl.ItemsSourceProperty] = new Binding("DetailLines");
-        detailLines[!Visual.IsVisibleProperty] = new Binding("HasDetailLines");
+        detailLines[!ItemsControl.ItemsSourceProperty] = new Binding("Places");
+        detailLines[!Visual.IsVisibleProperty] = new Binding("HasPlaces");
         // The factory ignores the item; each built line gets its string through the DataContext
         // the ItemsControl assigns.
         detailLines.ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildDetailLine());
         details.Children.Add(detailLines);
 
         var outputPanel = new StackPanel { Spacing = 4 };
-        outputPanel[!Visual.IsVisibleProperty] = new Binding("Output") { Converter = ObjectConverters.IsNotNull };
+        outputPanel[!Visual.IsVisibleProperty] = new Binding("Arguments") { Converter = ObjectConverters.IsNotNull };
         details.Children.Add(outputPanel);
 
         var outputLabel = new TextBlock();
         outputLabel.Classes.Add("explaining");
-        outputLabel[!TextBlock.TextProperty] = new Binding("OutputLabel");
+        outputLabel[!TextBlock.TextProperty] = new Binding("ArgumentsHeading");
         outputPanel.Children.Add(outputLabel);
 
         var outputBorder = new Border();
@@ -128,18 +122,18 @@ public sealed partial class ConversationView : UserControl
         var outputText = new SelectableTextBlock();
         outputBorder.Child = outputText;
         outputText.Classes.Add("code");
-        outputText[!TextBlock.TextProperty] = new Binding("Output");
+        outputText[!TextBlock.TextProperty] = new Binding("Arguments");
         outputPanel.Children.Add(outputBorder);
 
         var errorPanel = new StackPanel { Spacing = 4 };
-        // Hidden while Error is null, so the Error.Message and Error.Detail bindings only show
-        // when an error exists.
-        errorPanel[!Visual.IsVisibleProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull };
+        // Hidden while Result is null, so the Result.Heading and Result.Text bindings only show
+        // when the call gave a result to show.
+        errorPanel[!Visual.IsVisibleProperty] = new Binding("Result") { Converter = ObjectConverters.IsNotNull };
         details.Children.Add(errorPanel);
 
         var errorMessage = new TextBlock();
         errorMessage.Classes.Add("explaining");
-        errorMessage[!TextBlock.TextProperty] = new Binding("Error.Message");
+        errorMessage[!TextBlock.TextProperty] = new Binding("Result.Heading");
         errorPanel.Children.Add(errorMessage);
 
         var errorBorder = new Border();
@@ -147,7 +141,7 @@ public sealed partial class ConversationView : UserControl
         var errorText = new SelectableTextBlock();
         errorBorder.Child = errorText;
         errorText.Classes.Add("code");
-        errorText[!TextBlock.TextProperty] = new Binding("Error.Detail");
+        errorText[!TextBlock.TextProperty] = new Binding("Result.Text");
         errorPanel.Children.Add(errorBorder);
 
         return root;

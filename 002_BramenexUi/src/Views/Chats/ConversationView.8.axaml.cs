@@ -11,9 +11,8 @@ namespace Bramenex.Ui.Views.Chats
 {
     public sealed partial class ConversationView : UserControl
     {
-        private partial class XamlClosure_9
-        {
-            public static object Build_12(IServiceProvider serviceProvider)
+            // The approvals under a run of steps, one card each.
+            private static Panel BuildApprovalsItemsPanel()
             {
                 // A new panel is built on every call, so no two hosts share one instance.
                 var panel = new StackPanel();
@@ -23,13 +22,13 @@ namespace Bramenex.Ui.Views.Chats
                 return panel;
             }
 
-            public static object Build_13(IServiceProvider serviceProvider)
+            private static Control BuildApproval()
             {
                 // Bindings resolve against the card's DataContext, so each path must match a view
-                // model member or that part shows nothing. The output block and explanation hide
-                // through HasCommittedOutput and HasExplanation, not through empty text, so each
-                // flag must change with its text. Line rows ignore the template arguments and get
-                // their ApprovalLine as DataContext, so Build_14 binds ApprovalLine members.
+                // model member or that part shows nothing. The code block and the concern hide
+                // through HasCode and HasConcern, not through empty text, so each flag must change
+                // with its text. Line rows ignore the template arguments and get their ApprovalLine
+                // as DataContext, so Build_14 binds ApprovalLine members.
                 // Output never wraps and stops growing at 260 units, so long or wide output
                 // scrolls inside the card.
                 return new Border
@@ -49,12 +48,12 @@ namespace Bramenex.Ui.Views.Chats
                             {
                                 [!ItemsControl.ItemsSourceProperty] = new Binding("Lines"),
                                 ItemTemplate = new FuncDataTemplate<ApprovalLine>(
-                                    (line, scope) => (Control)Build_14(serviceProvider))
+                                    (line, scope) => Build_14())
                             },
                             new Border
                             {
                                 Classes = { "code" },
-                                [!Border.IsVisibleProperty] = new Binding("HasCommittedOutput"),
+                                [!Border.IsVisibleProperty] = new Binding("HasCode"),
                                 MaxHeight = 260d,
                                 Child = new ScrollViewer
                                 {
@@ -62,7 +61,7 @@ namespace Bramenex.Ui.Views.Chats
                                     Content = new SelectableTextBlock
                                     {
                                         Classes = { "code" },
-                                        [!TextBlock.TextProperty] = new Binding("CommittedOutput"),
+                                        [!TextBlock.TextProperty] = new Binding("Code"),
                                         TextWrapping = TextWrapping.NoWrap
                                     }
                                 }
@@ -70,8 +69,9 @@ namespace Bramenex.Ui.Views.Chats
                             new TextBlock
                             {
                                 Classes = { "explaining" },
-                                [!TextBlock.TextProperty] = new Binding("Explanation"),
-                                [!TextBlock.IsVisibleProperty] = new Binding("HasExplanation")
+                                [!TextBlock.TextProperty] = new Binding("Concern"),
+                                [!TextBlock.IsVisibleProperty] = new Binding("HasConcern"),
+                                TextWrapping = TextWrapping.Wrap
                             },
                             new StackPanel
                             {
@@ -83,22 +83,22 @@ namespace Bramenex.Ui.Views.Chats
                                     new Button
                                     {
                                         // This button has no visibility binding and is always
-                                        // shown. Only the deny button hides, when HasDenyCommand
-                                        // is false.
-                                        [!ContentControl.ContentProperty] = new Binding("SecondaryLabel"),
-                                        [!Button.CommandProperty] = new Binding("SecondaryCommand")
+                                        // shown. Only "always" hides, when the call is not a
+                                        // connector's.
+                                        [!ContentControl.ContentProperty] = new Binding("DenyText"),
+                                        [!Button.CommandProperty] = new Binding("DenyCommand")
                                     },
                                     new Button
                                     {
-                                        [!ContentControl.ContentProperty] = new Binding("DenyLabel"),
-                                        [!Button.CommandProperty] = new Binding("DenyCommand"),
-                                        [!Button.IsVisibleProperty] = new Binding("HasDenyCommand"),
-                                        [!ToolTip.TipProperty] = new Binding("DenyTooltip")
+                                        [!ContentControl.ContentProperty] = new Binding("AlwaysText"),
+                                        [!Button.CommandProperty] = new Binding("AlwaysCommand"),
+                                        [!Button.IsVisibleProperty] = new Binding("CanAlways"),
+                                        [!ToolTip.TipProperty] = new Binding("AlwaysHelp")
                                     },
                                     new Button
                                     {
                                         Classes = { "accent" },
-                                        [!ContentControl.ContentProperty] = new Binding("AllowLabel"),
+                                        [!ContentControl.ContentProperty] = new Binding("AllowText"),
                                         [!Button.CommandProperty] = new Binding("AllowCommand")
                                     }
                                 }
@@ -107,6 +107,19 @@ namespace Bramenex.Ui.Views.Chats
                     }
                 };
             }
-        }
+
+            // One line of an approval card; its kind picks the approval style's class.
+            private static Control Build_14()
+            {
+                var line = new SelectableTextBlock
+                {
+                    Classes = { "approval" },
+                    [!TextBlock.TextProperty] = new Binding("Text"),
+                };
+                line.BindClass("name", new Binding("IsName"), null);
+                line.BindClass("quiet", new Binding("IsQuiet"), null);
+                line.BindClass("warn", new Binding("IsWarn"), null);
+                return line;
+            }
     }
 }

@@ -24,7 +24,19 @@ public sealed partial class ConversationView : UserControl
             nameof(Inset), new Thickness(28, 20));
 
     /// <summary>Construct (from XAML).</summary>
-    public ConversationView() => AvaloniaXamlLoader.Load(this);
+    public ConversationView()
+    {
+        AvaloniaXamlLoader.Load(this);
+        // The rows the markup has no template for are built in code: the person's bubble, the
+        // answer, and a run of steps with its approvals and memory notes.
+        DataTemplates.Add(new FuncDataTemplate<UserRowViewModel>((_, _) => BuildSentMessage()));
+        DataTemplates.Add(new FuncDataTemplate<AnswerRowViewModel>((_, _) => BuildMessageRow()));
+        DataTemplates.Add(new FuncDataTemplate<StepsRowViewModel>((_, _) => BuildTurnActivity()));
+    }
+
+    /// <summary>A file the chat wrote, as a card (the files row's item template).</summary>
+    public static IDataTemplate FileCard { get; } =
+        new FuncDataTemplate<FileCardViewModel>((_, _) => CreateFileMessageCard());
 
     /// <summary>Distance from a side edge to the reading column's content; the transcript column
     /// takes it as its margin.</summary>

@@ -10,16 +10,16 @@ namespace Bramenex.Ui.Views.Chats
     public sealed partial class ConversationView :
         global::Avalonia.Controls.UserControl
     {
-        private partial class ToolCallTemplates
-        {
-            public static Control BuildItemsPanel()
+            // The open steps: thoughts and step lines one under the other.
+            private static Panel BuildStepsItemsPanel()
             {
                 var panel = new StackPanel();
                 panel.SetValue(StackPanel.SpacingProperty, 6d, BindingPriority.Template);
                 return panel;
             }
 
-            public static Control BuildToolCallItem()
+            // A thought between the steps, folded to a few lines when long.
+            private static Control BuildThinkingNote()
             {
                 var panel = new StackPanel();
                 panel.Spacing = 2d;
@@ -27,19 +27,19 @@ namespace Bramenex.Ui.Views.Chats
                 var summary = new SelectableTextBlock();
                 panel.Children.Add(summary);
                 summary.Classes.Add("thought");
-                summary.Bind(TextBlock.TextProperty, new Binding("Summary"));
+                summary.TextWrapping = Avalonia.Media.TextWrapping.Wrap;
+                summary.Bind(TextBlock.TextProperty, new Binding("Text"));
                 summary.Bind(TextBlock.MaxLinesProperty, new Binding("MaxLines"));
 
                 var toggle = new HyperlinkButton();
                 panel.Children.Add(toggle);
                 toggle.Classes.Add("link");
-                toggle.Bind(ContentControl.ContentProperty, new Binding("ExpandOrCollapseLabel"));
-                toggle.Bind(Button.CommandProperty, new Binding("ToggleExpandedCommand"));
-                toggle.Bind(Visual.IsVisibleProperty, new Binding("CanExpand"));
+                toggle.Bind(ContentControl.ContentProperty, new Binding("ToggleText"));
+                toggle.Bind(Button.CommandProperty, new Binding("ToggleCommand"));
+                toggle.Bind(Visual.IsVisibleProperty, new Binding("ShowToggle"));
                 toggle.FontSize = 12.5;
 
                 return panel;
             }
-        }
     }
 }

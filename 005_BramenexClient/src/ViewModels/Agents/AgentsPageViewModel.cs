@@ -315,8 +315,8 @@ public sealed partial class AgentsPageViewModel : PageViewModel, ILeaveGuard, ID
             AgentRules.TileHue(a.Id),
             AgentRules.TileLetter(a.Name),
             AgentRules.FolderName(a.Folder),
-            ConnectorText: a.Connectors.Count == 0 ? "" : AgentTexts.Connectors(a.Connectors.Count),
-            SkillText: a.Skills.Count == 0 ? "" : AgentTexts.Skills(a.Skills.Count)))
+            ConnectorsText: a.Connectors.Count == 0 ? "" : AgentTexts.Connectors(a.Connectors.Count),
+            SkillsText: a.Skills.Count == 0 ? "" : AgentTexts.Skills(a.Skills.Count)))
             .ToList();
 
     private List<SkillRow> SkillsNow()

@@ -235,7 +235,7 @@ public sealed partial class SkillEditorViewModel : ObservableObject, IDisposable
                     new Confirmation("Skill überschreiben?",
                         "Der Skill wurde auf einem anderen PC geändert, seit du ihn hier geöffnet " +
                         "hast. Sicherst du jetzt, ersetzt deine Fassung diese Änderung.",
-                        "Überschreiben", Destructive: true, DefaultCancel: true)))
+                        "Überschreiben", Destructive: true)))
                 {
                     Error = "Nicht gesichert. Willst du die Fassung vom anderen PC sehen, " +
                         "schließ den Editor und öffne den Skill neu; deine Änderung hier ist dann weg. " +
@@ -284,7 +284,7 @@ public sealed partial class SkillEditorViewModel : ObservableObject, IDisposable
                     "Trotzdem vorschlagen?",
                     "Im Text steht etwas, das wie eine Versichertennummer oder IBAN aussieht. " +
                     "Skills sind Anleitungen und enthalten keine Daten über Patienten, Kunden oder andere Personen.",
-                    "Trotzdem vorschlagen", Destructive: false, DefaultCancel: true)))
+                    "Trotzdem vorschlagen", Destructive: true)))
                     return;
                 confirmed = true;
             }

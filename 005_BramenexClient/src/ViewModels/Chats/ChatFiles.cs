@@ -324,7 +324,7 @@ public sealed class FilesRowViewModel : ChatRowViewModel
             // Only the writer of the file in an open preview counts as shown. A closed preview
             // marks no card.
             string? shown = transcript is { PreviewOpen: true, Preview: { } target } &&
-                            FileRules.Resolve(target, files) is { } found ? found.Writer : null;
+                            FileRules.Resolve(target, files) is { } found ? found.Write : null;
 
             var list = calls.Take(CardsShown).Select(c => new FileCardViewModel(ctx, chatId, c, files, shown)).ToList();
             more = null;

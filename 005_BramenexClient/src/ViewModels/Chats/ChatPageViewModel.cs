@@ -2,10 +2,8 @@ using System.ComponentModel;
 using System.Windows.Input;
 
 using Bramenex.Client.Chats;
-using Bramenex.Client.Connectors;
-using Bramenex.Client.Files;
-using Bramenex.Client.Models;
 using Bramenex.Client.Settings;
+using Bramenex.Client.State;
 using Bramenex.Client.ViewModels.Meetings;
 using Bramenex.Client.Wire;
 
@@ -50,18 +48,18 @@ public sealed partial class ChatPageViewModel : PageViewModel, IChatShortcuts, I
         watches.On(ctx.State, property => {
             // Title, Subtitle, Greeting, AgentGone and the archive flags all derive from these
             // lists, so the empty name tells bindings that every property may have changed.
-            if (property is nameof(MainViewModel.Chats) or nameof(MainViewModel.Agents) or nameof(MainViewModel.Team))
+            if (property is nameof(AppState.Chats) or nameof(AppState.Agents) or nameof(AppState.Team))
                 OnPropertyChanged(string.Empty);
             // Notices depend on the chat's agent and on connector state; Team does not affect
             // them.
-            if (property is nameof(MainViewModel.Chats) or nameof(MainViewModel.Agents) or nameof(MainViewModel.Connectors))
+            if (property is nameof(AppState.Chats) or nameof(AppState.Agents) or nameof(AppState.Connectors))
                 RefreshNotices();
         });
         watches.On(ctx.Model, property => {
-            if (property != nameof(MainViewModel.Alert)) return;
+            if (property != nameof(ChatsModel.Alert)) return;
             OnPropertyChanged(nameof(Alert));
             // A dismissed (null) alert changes the binding but announces nothing.
-            if (Alert is { } announced) ctx.Announcer.Announce(announced, assertive: true);
+            if (Alert is { } announced) ctx.Announcer.Announce(announced, urgent: true);
         });
         Starters = [
             new StarterViewModel(ChatTexts.Starter_Letter,
@@ -117,7 +115,7 @@ public sealed partial class ChatPageViewModel : PageViewModel, IChatShortcuts, I
         foreach (var row in Chat.Rows.OfType<FilesRowViewModel>())
             row.Refresh();
         if (Preview.IsOpen)
-            Preview.Reload(loading: false);
+            Preview.Reload(again: false);
     }
 
     /// <summary>The chat's topic — the sidebar, the caption menu, but not this page's window title.</summary>
@@ -176,7 +174,7 @@ public sealed partial class ChatPageViewModel : PageViewModel, IChatShortcuts, I
         if (Notices.SequenceEqual(rebuilt)) return;
         // Announce only what appeared - a button going busy isn't news.
         foreach (var added in rebuilt.Where(n => Notices.All(o => o.Id != n.Id)))
-            ctx.Announcer.Announce(added.Text, assertive: false);
+            ctx.Announcer.Announce(added.Text, urgent: false);
         Notices = rebuilt;
         OnPropertyChanged(nameof(Notices));
     }
@@ -273,8 +271,8 @@ public sealed partial class ChatPageViewModel : PageViewModel, IChatShortcuts, I
     private Task Delete() => ctx.DeleteAsync(Id);
 
     [RelayCommand]
-    private Task Archive() => ctx.ArchiveAsync(Id, archived: true);
+    private Task Archive() => ctx.ArchiveAsync(Id, on: true);
 
     [RelayCommand]
-    private Task Restore() => ctx.ArchiveAsync(Id, archived: false);
+    private Task Restore() => ctx.ArchiveAsync(Id, on: false);
 }

@@ -38,6 +38,12 @@ public abstract class ChatRowViewModel(string id) : ObservableObject, IDisposabl
 
 /// <summary>One message from the person: its words, its attachments, and the skills it names.</summary>
 public sealed class UserRowViewModel : ChatRowViewModel {
+	public UserRowViewModel(MessageItem item, ChatContext ctx, string chatId) : base("u:" + item.Id) {
+		Text = item.Text ?? "";
+		Attachments = item.Attachments.Select(a => new SentAttachmentViewModel(ctx, chatId, a)).ToList();
+		Skills = string.Join(", ", item.Skills.Select(s => s.Title.Length > 0 ? s.Title : s.Id));
+	}
+
 	public string Text { get; }
 
 	public bool HasText => Text.Length > 0;
@@ -106,9 +112,9 @@ public sealed partial class StepLineViewModel : ObservableObject {
 		this.call = call; this.open = open;
 		Label = ChatRules.Label(call, connectors, queued, routine);
 		AtWork = ChatRules.AtWork(call, queued);
-		// Pending takes precedence; Error and Denied both count as failed; every other status is
+		// Pending takes precedence; Failed and Denied both count as failed; every other status is
 		// normal.
-		Tone = call.Status == ToolCallStatus.Pending ? StepTone.Waiting : call.Status is ToolCallStatus.Error or ToolCallStatus.Denied ? StepTone.Failed : StepTone.Normal;
+		Tone = call.Status == ToolCallStatus.Pending ? StepTone.Waiting : call.Status is ToolCallStatus.Failed or ToolCallStatus.Denied ? StepTone.Failed : StepTone.Normal;
 		// All connector tools share one icon, while other tools are keyed by their tool name.
 		Icon = call.Status == ToolCallStatus.Pending ? "Waiting" : call.IsConnector ? "Connector" : call.Name;
 		Checked = call.Check?.Allowed ?? false;
@@ -120,7 +126,7 @@ public sealed partial class StepLineViewModel : ObservableObject {
 		Result = ChatRules.Result(call);
 		// A line opens only when the call has run to a showable state and there is something to
 		// show.
-		HasDetails = call.Status is not (ToolCallStatus.Pending or ToolCallStatus.Denied or ToolCallStatus.Discarded) && (call.IsConnector || Places.Count > 0 || Result != null);
+		HasDetails = call.Status is not (ToolCallStatus.Pending or ToolCallStatus.Denied or ToolCallStatus.Cancelled) && (call.IsConnector || Places.Count > 0 || Result != null);
 	}
 
 	/// <summary>

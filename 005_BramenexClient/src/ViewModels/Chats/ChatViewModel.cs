@@ -74,7 +74,7 @@ public sealed partial class ChatViewModel : ObservableObject, IDisposable
                     break;
             }
         });
-        watches.On(ctx.Model, p => { if (p == nameof(ChatContext.ChatApi.Models)) Composer.Refresh(); });
+        watches.On(ctx.Model, p => { if (p == nameof(ChatContext.Model.Models)) Composer.Refresh(); });
         Sync();
     }
 
@@ -129,7 +129,7 @@ public sealed partial class ChatViewModel : ObservableObject, IDisposable
         Composer.Refresh();
         // Each new error is announced once. Clearing it resets saidError, so the same error
         // returning is announced again.
-        if (Error != saidError && Error is { } e) ctx.Announcer.Announce(e, assertive: true);
+        if (Error != saidError && Error is { } e) ctx.Announcer.Announce(e, urgent: true);
         saidError = Error;
     }
 

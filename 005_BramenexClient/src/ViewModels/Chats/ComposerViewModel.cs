@@ -1,7 +1,5 @@
 using Bramenex.Client.Chats;
-using Bramenex.Client.Files;
 using Bramenex.Client.Navigation;
-using Bramenex.Client.Services;
 using Bramenex.Client.ViewModels.Meetings;
 using Bramenex.Client.Wire;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -266,7 +264,7 @@ public sealed partial class ComposerViewModel : ObservableObject, IDisposable
         // Relative paths are dropped before anything touches the disk.
         var asked = paths.Where(Path.IsPathFullyQualified).ToList();
         // The existence checks run on the thread pool, so the UI thread does not wait on the disk.
-        var there = await Task.Run(() => asked.Where(p => FileChecks.Read(p).There).ToList());
+        var there = await Task.Run(() => asked.Where(p => FileChecks.Read(p, []).There).ToList());
         return Add(there);
     }
 

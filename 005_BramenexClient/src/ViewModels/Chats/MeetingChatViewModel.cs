@@ -140,7 +140,7 @@ public sealed partial class MeetingChatViewModel : ObservableObject, IDisposable
 	[RelayCommand]
 	private async Task Clear() {
 		if (Chat is not { } chat || !CanClear) return;
-		var confirmation = new Confirmation(ChatTexts.MeetingChat_ClearTitle, ChatTexts.MeetingChat_ClearMessage, Texts.Common_Delete, Destructive: true, Details: true);
+		var confirmation = new Confirmation(ChatTexts.MeetingChat_ClearTitle, ChatTexts.MeetingChat_ClearMessage, Texts.Common_Delete, Destructive: true);
 		if (!await ctx.Dialogs.ConfirmAsync(confirmation)) return;
 		ActionError = null;
 		// A failed delete reports through Failed and keeps the current chat open.

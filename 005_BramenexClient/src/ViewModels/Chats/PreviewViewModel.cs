@@ -154,6 +154,26 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
         if (transcript.Preview is { } target && !IsDraft) await ChatFileAccess.ShowInFolder(ctx, chatId, target);
     }
 
+    /// <summary>
+    /// Saves a copy of the shown file where the person picks, starting in the folder of the last
+    /// copy; the folder is then named under the file. A failed copy is said as the chat's alert.
+    /// </summary>
+    [RelayCommand]
+    private async Task SaveAs()
+    {
+        if (!There || Shown() is not var (file, _)) return;
+        if (await ctx.Files.Picker.SaveCopyAsync(FileTexts.Preview_SaveAs, Name, transcript.SavedIn) is not { } copy) return;
+        try
+        {
+            await Task.Run(() => File.Copy(file.Path, copy, overwrite: true));
+            transcript.SavedIn = Path.GetDirectoryName(copy);
+        }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+        {
+            ctx.Model.Alert = string.Format(FileTexts.Preview_SaveFailed, Name);
+        }
+    }
+
     // Einmal als Seite, dann ohne — nie im Kreis (DR-056).
     public void PageFailed()
     {

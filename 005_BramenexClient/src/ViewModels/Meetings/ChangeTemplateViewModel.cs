@@ -32,9 +32,9 @@ public sealed partial class ChangeTemplateViewModel : ObservableObject {
         // picking "a" leaves Change disabled.
         repick = meeting.Template != "" && meeting.Fields.Count == 0;
 
-        // On a running or paused meeting, the footer warns of the reset whichever template is
+        // On a meeting whose fields are filled or being filled, the footer warns of the reset whichever template is
         // picked.
-        var refills = meeting.Status is MeetingStatus.Running or MeetingStatus.Paused;
+        var refills = meeting.Status is MeetingStatus.Extracting or MeetingStatus.Review or MeetingStatus.Done;
 
         Picker = new TemplatePicker(ctx, close,
             t => refills

@@ -160,7 +160,7 @@ public sealed partial class DoneViewModel : MeetingColumnsViewModel
     private async Task DeleteAudio()
     {
         bool ok = await Ctx.Dialogs.ConfirmAsync(new Confirmation(
-            Texts.Meeting_DeleteAudioTitle, Texts.Meeting_DeleteAudioDone, Texts.Common_Delete, Dangerous: true));
+            Texts.Meeting_DeleteAudioTitle, Texts.Meeting_DeleteAudioDone, Texts.Common_Delete, Destructive: true));
         if (!ok) return;
         // Let the file go before it is deleted.
         ClosePlayer();

@@ -4,6 +4,7 @@ using Bramenex.Client.Chats;
 using Bramenex.Client.Meetings;
 using Bramenex.Client.Navigation;
 using Bramenex.Client.Platform;
+using Bramenex.Client.State;
 using Bramenex.Client.ViewModels.Chats;
 using Bramenex.Client.Wire;
 
@@ -106,12 +107,12 @@ public sealed partial class MeetingPageViewModel : PageViewModel, IDisposable
             {
                 switch (property)
                 {
-                    case nameof(MeetingModel.Detail)
-                    or nameof(MeetingModel.RecordingMeeting)
-                    or nameof(MeetingModel.Notices):
+                    case nameof(MeetingsModel.Detail)
+                    or nameof(MeetingsModel.RecordingMeeting)
+                    or nameof(MeetingsModel.Notices):
                         Refresh();
                         break;
-                    case nameof(MeetingModel.Alert):
+                    case nameof(MeetingsModel.Alert):
                         OnPropertyChanged(nameof(Alert));
                         break;
                 }
@@ -133,7 +134,7 @@ public sealed partial class MeetingPageViewModel : PageViewModel, IDisposable
                 chats.Model,
                 property =>
                 {
-                    if (property == nameof(ChatModel.MeetingChatShown))
+                    if (property == nameof(ChatsModel.MeetingChatShown))
                         Refresh();
                 }
             );
@@ -308,7 +309,7 @@ public sealed partial class MeetingPageViewModel : PageViewModel, IDisposable
     {
         var confirmation = new Confirmation(Texts.Meeting_ProcessAgainTitle, Texts.Meeting_ProcessAgainMessage, Texts.Meeting_ProcessAgainConfirm, true);
         if (await ctx.Dialogs.ConfirmAsync(confirmation))
-            await ctx.Model.ProcessAsync(Id, restart: true);
+            await ctx.Model.ProcessAsync(Id, again: true);
     }
 
     [RelayCommand]

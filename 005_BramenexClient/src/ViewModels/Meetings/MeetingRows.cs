@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Bramenex.Client.Meetings;
 
 namespace Bramenex.Client.ViewModels.Meetings;
 

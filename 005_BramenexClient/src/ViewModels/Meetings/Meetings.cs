@@ -41,12 +41,14 @@ public sealed class MeetingContext(
     public Func<string, string?> Environment { get; init; } = System.Environment.GetEnvironmentVariable;
     /// <summary>The chat screens' context, when there is one.</summary>
     public Chats.ChatContext? Chats { get; init; }
+    /// <summary>The settings panes but Meetings (the app passes <c>SettingsContext.Pane</c>).</summary>
+    public Func<SettingsPane, object?>? Panes { get; init; }
     /// <summary>The page for a route, or null for a route these screens don't show.</summary>
     public PageViewModel? Page(Route route) => route switch
     {
         Route.Meetings => new MeetingsPageViewModel(this),
         Route.Meeting m => new MeetingPageViewModel(this, m.Id),
-        Route.Settings s => new SettingsPageViewModel(this, s.Pane),
+        Route.Settings s => new SettingsPageViewModel(this, s.Pane, Panes),
         _ => null,
     };
 }

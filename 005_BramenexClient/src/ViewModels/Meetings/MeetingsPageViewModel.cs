@@ -85,6 +85,9 @@ public sealed partial class MeetingsPageViewModel : PageViewModel, IDisposable
   [ObservableProperty]
   public partial bool OpenOnly { get; set; }
 
+  /// <summary>Either end of the date range is set.</summary>
+  public bool HasRange => From is not null || To is not null;
+
   [RelayCommand(CanExecute = nameof(HasRange))]
   void ClearRange()
   {

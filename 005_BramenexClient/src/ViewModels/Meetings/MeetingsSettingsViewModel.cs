@@ -30,7 +30,7 @@ public sealed partial class MeetingsSettingsViewModel : ObservableObject, IDispo
     public MeetingsSettingsViewModel(MeetingContext ctx)
     {
         this.ctx = ctx;
-        Speech = new SpeechSetupViewModel(ctx, needInteraction: false);
+        Speech = new SpeechSetupViewModel(ctx, intro: false);
         Microphone = new MicrophonePickerViewModel(ctx) { ShowLabel = false };
         // Vorlagen
         Templates = TemplatesNow();
@@ -113,10 +113,10 @@ public sealed partial class MeetingsSettingsViewModel : ObservableObject, IDispo
         {
             var glossary = ctx.State.Skills
                 .Where(k => k.Name == "glossar")
-                .OrderBy(k => Agents.AgentRules.IsOwn(k))
+                .OrderBy(k => Client.Agents.AgentRules.IsOwn(k))
                 .FirstOrDefault();
             return glossary is not null
-                ? $"{glossary.Title} ({(Agents.AgentRules.IsOwn(glossary) ? Texts.SettingsMeetings_GlossaryOwn : Texts.SettingsMeetings_GlossaryTeam)})"
+                ? $"{glossary.Title} ({(Client.Agents.AgentRules.IsOwn(glossary) ? Texts.SettingsMeetings_GlossaryOwn : Texts.SettingsMeetings_GlossaryTeam)})"
                 : Texts.SettingsMeetings_NoGlossary;
         }
     }
@@ -182,7 +182,7 @@ public sealed partial class MeetingsSettingsViewModel : ObservableObject, IDispo
     private async Task DeleteTemplate(TemplateRow row)
     {
         if (await ctx.Dialogs.ConfirmAsync(new Confirmation(
-            Texts.SettingsMeetings_DeleteTitle, Texts.SettingsMeetings_DeleteMessage, Texts.Common_Delete, destructive: true)))
+            Texts.SettingsMeetings_DeleteTitle, Texts.SettingsMeetings_DeleteMessage, Texts.Common_Delete, Destructive: true)))
         {
             TemplateError = await ctx.Model.DeleteTemplateAsync(row.Template.Id);
         }
@@ -311,7 +311,7 @@ public sealed partial class MeetingsSettingsViewModel : ObservableObject, IDispo
         if (days != 0 && (old == 0 || days < old))
         {
             var shorter = await ctx.Dialogs.ConfirmAsync(new Confirmation(Texts.SettingsMeetings_ShorterTitle, Texts.SettingsMeetings_ShorterMessage,
-                Texts.Common_Delete, destructive: true));
+                Texts.Common_Delete, Destructive: true));
             if (!shorter)
             {
                 // Declining puts the selection back to the stored value through SetRetention, so

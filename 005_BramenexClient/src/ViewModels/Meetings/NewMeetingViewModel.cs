@@ -21,7 +21,7 @@ namespace Bramenex.Client.ViewModels.Meetings {
             // The selection is the path of the template marked default, or empty when none is
             // marked, which shows the no-template footer.
             Picker = new TemplatePicker(ctx, close, t => t.Length == 0 ? Texts.NewMeeting_FooterNone : Texts.NewMeeting_FooterTemplate,
-                selection: ctx.State.MeetingTemplates.FirstOrDefault(m => m.IsDefault)?.Path ?? "");
+                current: ctx.State.MeetingTemplates.FirstOrDefault(m => m.IsDefault)?.Path ?? "");
             Models = new ModelPicker(ctx, "");
         }
 

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Bramenex.Client.Meetings;
+using Bramenex.Client.State;
 using Bramenex.Client.Wire;
 
 namespace Bramenex.Client.ViewModels.Meetings;

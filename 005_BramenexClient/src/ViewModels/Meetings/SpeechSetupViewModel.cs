@@ -1,5 +1,5 @@
 using Bramenex.Client.Audio;
-using Bramenex.Client.Components;
+using Bramenex.Client.State;
 using Bramenex.Client.Meetings;
 using Bramenex.Client.Navigation;
 using Bramenex.Client.Platform;
@@ -85,7 +85,7 @@ public sealed partial class SpeechSetupViewModel : ObservableObject, IDisposable
 
     [RelayCommand] async Task Cancel() {
         if (!await ctx.Dialogs.ConfirmAsync(new Confirmation(
-            Texts.Speech_CancelTitle, Texts.Speech_CancelMessage, Texts.Common_Delete, destructive: true)))
+            Texts.Speech_CancelTitle, Texts.Speech_CancelMessage, Texts.Common_Delete, Destructive: true)))
             return;
         // The dialog is awaited, so the download may have finished or failed meanwhile; deleting
         // only while still downloading keeps a late confirm from removing a finished model.
@@ -94,7 +94,7 @@ public sealed partial class SpeechSetupViewModel : ObservableObject, IDisposable
 
     [RelayCommand] async Task Remove() {
         if (await ctx.Dialogs.ConfirmAsync(new Confirmation(
-            Texts.Speech_RemoveTitle, Texts.Speech_RemoveMessage, Texts.Common_Delete, destructive: true)))
+            Texts.Speech_RemoveTitle, Texts.Speech_RemoveMessage, Texts.Common_Delete, Destructive: true)))
             ActionError = await ctx.Model.DeleteSpeechAsync();
     }
 }

@@ -151,7 +151,7 @@ public sealed partial class RoutinesPageViewModel : PageViewModel, ILeaveGuard, 
             ctx,
             routine,
             close: () => Editor = null,
-            delete: DeleteAsync,
+            deleted: DeleteAsync,
             mayDiscard: MayDiscardAsync
         );
     }
@@ -170,7 +170,7 @@ public sealed partial class RoutinesPageViewModel : PageViewModel, ILeaveGuard, 
             "Was du hier geändert hast, ist dann weg.",
             "Verwerfen",
             Destructive: true,
-            Cancellable: true
+            CanCancel: true
         ));
 
     [RelayCommand]
@@ -194,7 +194,7 @@ public sealed partial class RoutinesPageViewModel : PageViewModel, ILeaveGuard, 
             "Die Chats, die sie schon angelegt hat, bleiben erhalten.",
             Texts.Common_Delete,
             Destructive: true,
-            Cancellable: true
+            CanCancel: true
         ));
 
     private Task DeleteAsync(string id) => Attempt(() => ctx.Api.DeleteRoutineAsync(id));

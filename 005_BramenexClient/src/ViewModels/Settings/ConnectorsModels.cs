@@ -65,8 +65,8 @@ public sealed record ConnectorRow(
 
     public bool ShowWaiting => LoginError is null && Kind == ConnectorKind.Waiting;
     public string WaitingText => SettingsTexts.Connectors_Waiting;
-    public bool IsWarning => LoginError is null && Kind is ConnectorKind.NeedsAuth or ConnectorKind.Expired;
-    public bool IsError => LoginError is not null || Kind is ConnectorKind.Error or ConnectorKind.Disabled;
+    public bool IsWarning => LoginError is null && Kind is ConnectorKind.SignInNeeded or ConnectorKind.Expired;
+    public bool IsError => LoginError is not null || Kind is ConnectorKind.Error or ConnectorKind.SignInFailed or ConnectorKind.Blocked;
 
     /// <summary>
     /// A login error replaces whatever the kind would show.
@@ -117,7 +117,7 @@ public sealed record ConnectorRow(
     /// <summary>
     /// Tools stay hidden while sign-in is needed, even if the connector lists some.
     /// </summary>
-    public bool HasTools => Tools.Count > 0 && Kind != ConnectorKind.NeedsAuth;
+    public bool HasTools => Tools.Count > 0 && Kind != ConnectorKind.SignInNeeded;
 }
 
 // One service in the directory.

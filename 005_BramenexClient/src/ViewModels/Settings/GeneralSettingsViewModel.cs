@@ -58,7 +58,10 @@ public sealed partial class GeneralSettingsViewModel : ObservableObject, System.
             .Select(level => new Choice(level.Value, level.Title)));
         Efforts = ladder;
         Updates = ctx.Updates();
+        // Read under the guard, so showing the stored value does not write it back.
+        syncing = true;
         StartAtLogin = ctx.StartAtLogin.Enabled;
+        syncing = false;
         // SetExpert sets the toggle without sending it back to the server.
         SetExpert(ctx.State.MeetingSettings.Expert);
         Sync();

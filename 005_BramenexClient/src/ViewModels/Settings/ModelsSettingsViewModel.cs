@@ -188,7 +188,7 @@ public sealed partial class ModelsSettingsViewModel : ObservableObject, IDisposa
             : SettingsTexts.Models_RemoveOther;
         bool confirmed = await ctx.Dialogs.ConfirmAsync(new Confirmation(
             Title: SettingsTexts.Models_RemoveTitle, Message: message,
-            AcceptText: SettingsTexts.Models_RemoveConfirm, Destructive: true));
+            ConfirmText: SettingsTexts.Models_RemoveConfirm, Destructive: true));
         if (!confirmed)
         {
             return;
@@ -275,8 +275,8 @@ public sealed partial class ModelsSettingsViewModel : ObservableObject, IDisposa
             await ctx.Setup.Api().AddConnectionAsync(new NewConnection(
                 Name: NewName.Trim(),
                 Kind: server.Length == 0 ? "konduit" : "openai",
-                Base: server,
-                Key: NewKey.Trim()));
+                BaseURL: server,
+                ApiKey: NewKey.Trim()));
             // The key is cleared once used; name and address are reset by StartAdding.
             NewKey = "";
             IsAdding = false;

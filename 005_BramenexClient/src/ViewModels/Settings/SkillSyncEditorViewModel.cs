@@ -102,9 +102,9 @@ public sealed partial class SkillSyncEditorViewModel : ObservableObject
             // Which code argument carries Code, and the reset flag, is what tells the three cases
             // apart.
             SkillSync sync = reset
-                ? await api.SetSkillSyncAsync(Code, oldCode: null, reset: true)
+                ? await api.SetSkillSyncAsync(Code, newCode: null, reset: true)
                 : newCode
-                    ? await api.SetSkillSyncAsync(null, Code, reset: false)
+                    ? await api.SetSkillSyncAsync(null, newCode: Code, reset: false)
                     : await api.SetSkillSyncAsync(Code, null, reset: false);
 
             // The new state at once rather than left to the next poll.

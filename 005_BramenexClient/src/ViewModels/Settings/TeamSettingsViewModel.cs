@@ -238,7 +238,7 @@ public sealed partial class TeamSettingsViewModel : ObservableObject, IDisposabl
 	{
 		if (!await ctx.Dialogs.ConfirmAsync(new Confirmation(
 			SettingsTexts.Team_SignOutTitle, SettingsTexts.Team_SignOutMessage,
-			SettingsTexts.Team_SignOut, Danger: true))) return;
+			SettingsTexts.Team_SignOut, Destructive: true))) return;
 		await Attempt(api => api.SignOutAsync());
 	}
 

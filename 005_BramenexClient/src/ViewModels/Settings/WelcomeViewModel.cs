@@ -266,6 +266,10 @@ public sealed partial class WelcomeViewModel : PageViewModel, IDisposable
     [RelayCommand]
     void OpenTeamServer() => setup.OpenTeamServer();
 
+    /// <summary>"Check again" once a team has been made on the server: the team fetch runs anew.</summary>
+    [RelayCommand]
+    Task Sync() => Attempt(api => api.SyncTeamAsync());
+
     async Task Attempt(Func<Api.CoreApi, Task> call)
     {
         SignInError = null;
