@@ -7,7 +7,8 @@ using Bramenex.Ui.Views.Settings;
 namespace Bramenex.Ui;
 
 /// <summary>
-/// Maps settings view models to views, building a fresh view on every call.
+/// Maps settings view models to views, building a fresh view on every call. The welcome is
+/// found by <see cref="ViewLocator"/> once its view is built.
 /// </summary>
 public sealed class SettingsViewLocator : IDataTemplate
 {
@@ -15,7 +16,6 @@ public sealed class SettingsViewLocator : IDataTemplate
   {
     return param switch
     {
-      WelcomeViewModel => new WelcomeView(),
       GeneralSettingsViewModel => new GeneralSettingsView(),
       ModelsSettingsViewModel => new ModelsSettingsView(),
       TeamSettingsViewModel => new TeamSettingsView(),
@@ -30,6 +30,6 @@ public sealed class SettingsViewLocator : IDataTemplate
   /// </summary>
   public bool Match(object? data)
   {
-    return data is WelcomeViewModel || data is GeneralSettingsViewModel || data is ModelsSettingsViewModel || data is TeamSettingsViewModel || data is MemorySettingsViewModel || data is ConnectorsSettingsViewModel || data is UpdatesViewModel;
+    return data is GeneralSettingsViewModel || data is ModelsSettingsViewModel || data is TeamSettingsViewModel || data is MemorySettingsViewModel || data is ConnectorsSettingsViewModel || data is UpdatesViewModel;
   }
 }

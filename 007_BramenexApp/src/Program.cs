@@ -225,13 +225,20 @@ public static class Program
         .AddSingleton<IBrowser, WindowsBrowser>()
         .AddSingleton<ISleepGuard, NoSleepGuard>()
         .AddSingleton<IStartAtLogin, NoStartAtLogin>()
-        .AddSingleton<INotifications, NoNotifications>();
+        .AddSingleton<INotifications, NoNotifications>()
+        .AddSingleton<ITraySupport>(new SessionBusTray(environment));
 
     /// <summary>Linux: a 0600 key file. The key stays as it is, in a folder only the user can open.</summary>
     private sealed class FileKeyProtector : IKeyProtector
     {
         public byte[] Protect(byte[] key) => key;
         public byte[] Unprotect(byte[] blob) => blob;
+    }
+
+    /// <summary>The tray icon lives on the session bus; without one there is no tray to come back to.</summary>
+    private sealed class SessionBusTray(IReadOnlyDictionary<string, string> environment) : ITraySupport
+    {
+        public bool Available => environment.ContainsKey("DBUS_SESSION_BUS_ADDRESS");
     }
 
     /// <summary>No inhibitor here: the system's own idle rule stands.</summary>

@@ -125,7 +125,7 @@ public sealed partial class Core
     /// <summary>Transcribes (unless it starts from the transcript) and fills the fields, with progress events.</summary>
     public void Process(string id, bool again, string? from, string? model)
     {
-        bool transcribe = from != "transcript" && !(again && from == "fields");
+        bool transcribe = from != "transcript";
         var m = Read(s => MeetingOf(id));
         if (m.ConsentAt.Length == 0) throw new Fail(409, "consent_missing", "Ohne Einwilligung wird nichts transkribiert.");
         if (m.Working) throw new Fail(409, "busy", "Die Besprechung wird schon verarbeitet.");

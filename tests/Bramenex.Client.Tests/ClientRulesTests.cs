@@ -108,7 +108,7 @@ public class ClientRulesTests
         var folder = Directory.CreateTempSubdirectory("bramenex-take").FullName;
         try
         {
-            using var recorder = new FakeRecorder(manual: true);
+            var recorder = new FakeRecorder(manual: true);
             Assert.Null(recorder.StartAsync(folder, "fake").Result);
             recorder.Pump(10); // ten 100 ms packets
             var take = recorder.Stop();

@@ -79,7 +79,7 @@ public class PlatformTests
         var target = Path.GetTempFileName();
         try
         {
-            await source.DownloadReleaseEntry(null!, asset, target, null);
+            await source.DownloadReleaseEntry(null!, asset, target, _ => { });
             Assert.Equal("PK..", File.ReadAllText(target));
         }
         finally { File.Delete(target); }
@@ -90,6 +90,8 @@ public class PlatformTests
     [Fact]
     public void Outside_an_installed_app_updates_read_as_unavailable()
     {
+        // As the program starts: Velopack's hooks first, then the backend.
+        UpdateStartup.App().Run();
         var backend = UpdateStartup.Backend(UpdateFeed.Parse("https://updates.example.org/bramenex")!, Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance);
         Assert.NotNull(backend);
         Assert.False(backend.IsInstalled);

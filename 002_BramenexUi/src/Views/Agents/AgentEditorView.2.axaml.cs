@@ -5,10 +5,10 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
-using Bramenex.Ui.Dialogs;
 using Bramenex.Client.ViewModels.Agents;
 using FluentAvalonia.UI.Controls;
 
@@ -119,17 +119,17 @@ public sealed partial class AgentEditorView : UserControl
         body.Children.Add(new TextBlock
         {
             Classes = { "subtitle" },
-            [!TextBlock.TextProperty] = new Binding("Subtitle"),
+            [!TextBlock.TextProperty] = new Binding("Heading"),
             TextTrimming = TextTrimming.CharacterEllipsis,
         });
 
-        body.Children.Add(new InfoBar
+        body.Children.Add(new FAInfoBar
         {
-            Severity = InfoBarSeverity.Informational,
+            Severity = FAInfoBarSeverity.Informational,
             IsClosable = false,
-            [!InfoBar.IsOpenProperty] = new Binding("HasNotice"),
-            [!Visual.IsVisibleProperty] = new Binding("HasNotice"),
-            [!InfoBar.MessageProperty] = new Binding("Notice"),
+            [!FAInfoBar.IsOpenProperty] = new Binding("Locked"),
+            [!Visual.IsVisibleProperty] = new Binding("Locked"),
+            [!FAInfoBar.MessageProperty] = new Binding("LockedText"),
         });
 
         // Tile and name.
@@ -154,9 +154,9 @@ public sealed partial class AgentEditorView : UserControl
             Name = "NameBox",
             [Grid.ColumnProperty] = 1,
             [!TextBox.TextProperty] = new Binding("Name"),
-            [!TextBox.WatermarkProperty] = new Binding("NameWatermark"),
-            [!InputElement.IsEnabledProperty] = new Binding("IsEditable"),
-            [!AutomationProperties.NameProperty] = new Binding("NameWatermark"),
+            [!TextBox.WatermarkProperty] = new Binding("NameLabel"),
+            [!InputElement.IsEnabledProperty] = new Binding("Unlocked"),
+            [!AutomationProperties.NameProperty] = new Binding("NameLabel"),
             MaxLength = 200,
             VerticalAlignment = VerticalAlignment.Center,
         };
@@ -166,9 +166,9 @@ public sealed partial class AgentEditorView : UserControl
         body.Children.Add(new TextBox
         {
             [!TextBox.TextProperty] = new Binding("Description"),
-            [!TextBox.WatermarkProperty] = new Binding("DescriptionWatermark"),
-            [!AutomationProperties.NameProperty] = new Binding("DescriptionWatermark"),
-            [!InputElement.IsEnabledProperty] = new Binding("IsEditable"),
+            [!TextBox.WatermarkProperty] = new Binding("DescriptionPrompt"),
+            [!AutomationProperties.NameProperty] = new Binding("DescriptionPrompt"),
+            [!InputElement.IsEnabledProperty] = new Binding("Unlocked"),
             AcceptsReturn = true,
             TextWrapping = TextWrapping.Wrap,
             MinHeight = 56,
@@ -179,7 +179,7 @@ public sealed partial class AgentEditorView : UserControl
         var modelRow = new Grid
         {
             ColumnDefinitions = new ColumnDefinitions("*,Auto"),
-            [!Visual.IsVisibleProperty] = new Binding("ShowModel"),
+            [!Visual.IsVisibleProperty] = new Binding("HasModels"),
         };
         body.Children.Add(modelRow);
 
@@ -194,11 +194,12 @@ public sealed partial class AgentEditorView : UserControl
         {
             Name = "ModelBox",
             [Grid.ColumnProperty] = 1,
-            [!ItemsControl.ItemsSourceProperty] = new Binding("Models"),
-            [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedModel"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("ModelChoices"),
+            [!SelectingItemsControl.SelectedItemProperty] = new Binding("Model"),
+            DisplayMemberBinding = new Binding("Label"),
             MinWidth = 260,
             MaxWidth = 320,
-            [!InputElement.IsEnabledProperty] = new Binding("IsEditable"),
+            [!InputElement.IsEnabledProperty] = new Binding("Unlocked"),
             [!AutomationProperties.NameProperty] = new Binding("ModelLabel"),
         };
         nameScope.Register("ModelBox", ModelBox);
@@ -223,8 +224,9 @@ public sealed partial class AgentEditorView : UserControl
         {
             Name = "EffortBox",
             [Grid.ColumnProperty] = 1,
-            [!ItemsControl.ItemsSourceProperty] = new Binding("Efforts"),
-            [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedEffort"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("EffortChoices"),
+            [!SelectingItemsControl.SelectedItemProperty] = new Binding("Effort"),
+            DisplayMemberBinding = new Binding("Label"),
             MinWidth = 260,
             [!AutomationProperties.NameProperty] = new Binding("EffortLabel"),
         };
@@ -238,7 +240,7 @@ public sealed partial class AgentEditorView : UserControl
         instructionsSection.Children.Add(new TextBlock
         {
             Classes = { "section" },
-            [!TextBlock.TextProperty] = new Binding("InstructionsLabel"),
+            [!TextBlock.TextProperty] = new Binding("InstructionsHeader"),
         });
 
         InstructionsBox = new TextBox
@@ -249,8 +251,8 @@ public sealed partial class AgentEditorView : UserControl
             TextWrapping = TextWrapping.Wrap,
             MinHeight = 140,
             MaxHeight = 300,
-            [!InputElement.IsEnabledProperty] = new Binding("IsEditable"),
-            [!AutomationProperties.NameProperty] = new Binding("InstructionsLabel"),
+            [!InputElement.IsEnabledProperty] = new Binding("Unlocked"),
+            [!AutomationProperties.NameProperty] = new Binding("InstructionsHeader"),
         };
         nameScope.Register("InstructionsBox", InstructionsBox);
         instructionsSection.Children.Add(InstructionsBox);
@@ -285,7 +287,7 @@ public sealed partial class AgentEditorView : UserControl
             Name = "FolderText",
             [Grid.ColumnProperty] = 1,
             Classes = { "explaining" },
-            [!TextBlock.TextProperty] = new Binding("FolderDisplay"),
+            [!TextBlock.TextProperty] = new Binding("FolderText"),
             FontSize = 13,
             VerticalAlignment = VerticalAlignment.Center,
             TextTrimming = TextTrimming.PrefixCharacterEllipsis,
@@ -307,43 +309,43 @@ public sealed partial class AgentEditorView : UserControl
         {
             [!ContentControl.ContentProperty] = new Binding("ChooseFolderText"),
             [!Button.CommandProperty] = new Binding("ChooseFolderCommand"),
-            [!Visual.IsVisibleProperty] = new Binding("CanChooseFolder"),
         });
 
         folderButtons.Children.Add(new Button
         {
-            [!ContentControl.ContentProperty] = new Binding("CopyFolderPathText"),
-            [!Button.CommandProperty] = new Binding("CopyFolderPathCommand"),
+            [!ContentControl.ContentProperty] = new Binding("RemoveFolderText"),
+            [!Button.CommandProperty] = new Binding("RemoveFolderCommand"),
+            [!Visual.IsVisibleProperty] = new Binding("HasFolder"),
         });
 
         folderSection.Children.Add(new TextBlock
         {
             Classes = { "explaining" },
-            [!TextBlock.TextProperty] = new Binding("FolderHint"),
+            [!TextBlock.TextProperty] = new Binding("FolderFooter"),
             Margin = new Thickness(2, 0, 0, 0),
         });
 
-        // Source note with its link.
+        // Without connectors: where to set them up, with its link.
         var sourceRow = new StackPanel
         {
             Orientation = Orientation.Horizontal,
             Spacing = 4,
-            [!Visual.IsVisibleProperty] = new Binding("ShowSource"),
+            [!Visual.IsVisibleProperty] = new Binding("NoConnectors"),
         };
         body.Children.Add(sourceRow);
 
         sourceRow.Children.Add(new TextBlock
         {
             Classes = { "explaining" },
-            [!TextBlock.TextProperty] = new Binding("SourceText"),
+            [!TextBlock.TextProperty] = new Binding("NoConnectorsText"),
             VerticalAlignment = VerticalAlignment.Center,
         });
 
         sourceRow.Children.Add(new HyperlinkButton
         {
             Classes = { "link" },
-            [!ContentControl.ContentProperty] = new Binding("SourceLinkText"),
-            [!Button.CommandProperty] = new Binding("OpenSourceCommand"),
+            [!ContentControl.ContentProperty] = new Binding("NoConnectorsLink"),
+            [!Button.CommandProperty] = new Binding("OpenConnectorsCommand"),
             FontSize = 12.5,
         });
 
@@ -351,14 +353,14 @@ public sealed partial class AgentEditorView : UserControl
         var connectorsSection = new StackPanel
         {
             Spacing = 6,
-            [!Visual.IsVisibleProperty] = new Binding("ShowConnectors"),
+            [!Visual.IsVisibleProperty] = new Binding("HasConnectors"),
         };
         body.Children.Add(connectorsSection);
 
         connectorsSection.Children.Add(new TextBlock
         {
             Classes = { "section" },
-            [!TextBlock.TextProperty] = new Binding("ConnectorsLabel"),
+            [!TextBlock.TextProperty] = new Binding("ConnectorsHeader"),
         });
 
         var connectorsCard = new Border
@@ -388,7 +390,7 @@ public sealed partial class AgentEditorView : UserControl
         skillsSection.Children.Add(new TextBlock
         {
             Classes = { "section" },
-            [!TextBlock.TextProperty] = new Binding("SkillsLabel"),
+            [!TextBlock.TextProperty] = new Binding("SkillsHeader"),
         });
 
         var skillsCard = new Border
@@ -403,7 +405,7 @@ public sealed partial class AgentEditorView : UserControl
 
         skillsList.Children.Add(new ItemsControl
         {
-            [!ItemsControl.ItemsSourceProperty] = new Binding("SkillNotes"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("MissingSkills"),
             ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildSkillNoteRow()),
         });
 
@@ -411,7 +413,7 @@ public sealed partial class AgentEditorView : UserControl
         {
             Name = "Skills",
             [!ItemsControl.ItemsSourceProperty] = new Binding("Skills"),
-            ItemTemplate = new FuncDataTemplate<ToggleRow>((_, _) => BuildSkillRow()),
+            ItemTemplate = new FuncDataTemplate<ToggleRow>((_, _) => BuildOptionItem()),
         };
         nameScope.Register("Skills", Skills);
         skillsList.Children.Add(Skills);
@@ -419,7 +421,7 @@ public sealed partial class AgentEditorView : UserControl
         skillsSection.Children.Add(new TextBlock
         {
             Classes = { "explaining" },
-            [!TextBlock.TextProperty] = new Binding("SkillsHint"),
+            [!TextBlock.TextProperty] = new Binding("SkillsFooter"),
             Margin = new Thickness(2, 0, 0, 0),
         });
 
@@ -452,7 +454,7 @@ public sealed partial class AgentEditorView : UserControl
         {
             Name = "ManualRadio",
             GroupName = "AgentMode",
-            [!ContentControl.ContentProperty] = new Binding("ManualLabel"),
+            [!ContentControl.ContentProperty] = new Binding("ManualText"),
             [!ToggleButton.IsCheckedProperty] = new Binding("IsManual"),
         };
         nameScope.Register("ManualRadio", ManualRadio);
@@ -462,7 +464,7 @@ public sealed partial class AgentEditorView : UserControl
         {
             Name = "AutoRadio",
             GroupName = "AgentMode",
-            [!ContentControl.ContentProperty] = new Binding("AutoLabel"),
+            [!ContentControl.ContentProperty] = new Binding("AutoText"),
             [!ToggleButton.IsCheckedProperty] = new Binding("IsAuto"),
         };
         nameScope.Register("AutoRadio", AutoRadio);
@@ -471,18 +473,18 @@ public sealed partial class AgentEditorView : UserControl
         modeSection.Children.Add(new TextBlock
         {
             Classes = { "explaining" },
-            [!TextBlock.TextProperty] = new Binding("ModeHint"),
+            [!TextBlock.TextProperty] = new Binding("ModeFooter"),
             Margin = new Thickness(2, 0, 0, 0),
         });
 
         // Error banner.
-        body.Children.Add(new InfoBar
+        body.Children.Add(new FAInfoBar
         {
-            Severity = InfoBarSeverity.Error,
+            Severity = FAInfoBarSeverity.Error,
             IsClosable = false,
-            [!InfoBar.IsOpenProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull },
+            [!FAInfoBar.IsOpenProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull },
             [!Visual.IsVisibleProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull },
-            [!InfoBar.MessageProperty] = new Binding("Error"),
+            [!FAInfoBar.MessageProperty] = new Binding("Error"),
         });
 
         NameScope.SetNameScope(this, nameScope);

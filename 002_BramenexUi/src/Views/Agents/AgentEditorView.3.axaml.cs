@@ -3,30 +3,36 @@ using Avalonia.Automation;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
-using Avalonia.Data.Core;
 using Avalonia.Input;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
-using CompiledAvaloniaXaml;
-using Bramenex.Client.ViewModels.Agents;
+using Avalonia.Markup.Xaml.Styling;
+using Avalonia.Styling;
 
 namespace Bramenex.Ui.Views.Agents;
 
 public sealed partial class AgentEditorView : UserControl
 {
     /// <summary>
-    /// Tick-box row with a name line and an optional hint line underneath.
+    /// The editors' shared look (avares://Bramenex.Ui/Styles/EditorStyles.axaml, as the skill
+    /// editor loads it).
     /// </summary>
-    private static Control BuildOptionRow()
+    private static IStyle CreateEditorStyles() => new StyleInclude(new Uri("avares://Bramenex.Ui/"))
+    {
+        Source = new Uri("avares://Bramenex.Ui/Styles/EditorStyles.axaml"),
+    };
+
+    /// <summary>
+    /// Connector row: a tick box with a name line and an optional hint line underneath.
+    /// </summary>
+    private static Control BuildConnectorRow()
     {
         var checkBox = new CheckBox();
-        checkBox.Bind(ToggleButton.IsCheckedProperty, ItemBinding(XamlIlHelpers.cbc()));
+        checkBox.Bind(ToggleButton.IsCheckedProperty, ItemBinding("IsOn"));
         // Adds the "blocked" style class only while the bound value is true.
-        checkBox.BindClass("blocked", ItemBinding(XamlIlHelpers.cbf()), null);
+        checkBox.BindClass("blocked", ItemBinding("Locked"), null);
         checkBox.Margin = new Thickness(0d, 2d, 0d, 2d);
         // The content is a panel rather than text, so the accessible name is bound separately.
-        checkBox.Bind(AutomationProperties.NameProperty, ItemBinding(XamlIlHelpers.cbh()));
+        checkBox.Bind(AutomationProperties.NameProperty, ItemBinding("SpokenName"));
 
         var content = new StackPanel { Spacing = 1d };
         checkBox.Content = content;
@@ -34,22 +40,23 @@ public sealed partial class AgentEditorView : UserControl
         var nameText = new TextBlock();
         content.Children.Add(nameText);
         nameText.Classes.Add("text");
-        nameText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.cbj()));
+        nameText.Bind(TextBlock.TextProperty, ItemBinding("Title"));
 
         var hintText = new TextBlock();
         content.Children.Add(hintText);
         hintText.Classes.Add("explaining");
-        hintText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.cbl()));
+        hintText.Bind(TextBlock.TextProperty, ItemBinding("Detail"));
         // A hidden hint takes no layout space.
-        hintText.Bind(Visual.IsVisibleProperty, ItemBinding(XamlIlHelpers.cbn()));
+        hintText.Bind(Visual.IsVisibleProperty, ItemBinding("HasDetail"));
 
         return checkBox;
     }
 
     /// <summary>
-    /// Warning line with an action button on the right, bound to the editor's view model.
+    /// A chosen skill that no longer exists, with a button on the right that drops it, bound to
+    /// the editor's view model.
     /// </summary>
-    private static Control BuildWarningRow()
+    private static Control BuildSkillNoteRow()
     {
         var grid = new Grid
         {
@@ -66,18 +73,18 @@ public sealed partial class AgentEditorView : UserControl
         warningText.Classes.Add("warn");
         warningText.FontSize = 14d;
         warningText.VerticalAlignment = VerticalAlignment.Center;
-        warningText.Bind(TextBlock.TextProperty, EditorBinding(XamlIlHelpers.cbv()));
+        warningText.Bind(TextBlock.TextProperty, EditorBinding("MissingSkillText"));
 
         var actionButton = new Button();
         grid.Children.Add(actionButton);
         // Column 1 is Auto-sized, so the button keeps its width and the text gets the rest.
         Grid.SetColumn(actionButton, 1);
-        actionButton.Bind(ContentControl.ContentProperty, EditorBinding(XamlIlHelpers.cbx()));
-        actionButton.Bind(Button.CommandProperty, EditorBinding(XamlIlHelpers.cbz()));
+        actionButton.Bind(ContentControl.ContentProperty, EditorBinding("RemoveText"));
+        actionButton.Bind(Button.CommandProperty, EditorBinding("RemoveMissingCommand"));
         // A pathless binding yields the row's own DataContext, so the command receives the item
         // this row shows.
-        actionButton.Bind(Button.CommandParameterProperty, new CompiledBindingExtension());
-        actionButton.Bind(InputElement.IsEnabledProperty, EditorBinding(XamlIlHelpers.byt()));
+        actionButton.Bind(Button.CommandParameterProperty, new Binding());
+        actionButton.Bind(InputElement.IsEnabledProperty, EditorBinding("Unlocked"));
 
         return grid;
     }
@@ -86,25 +93,15 @@ public sealed partial class AgentEditorView : UserControl
     /// Resolves against the row's own DataContext through property-change notification, so item
     /// edits update the row.
     /// </summary>
-    private static IBinding ItemBinding(IPropertyInfo property)
-    {
-        return new CompiledBindingExtension(
-            new CompiledBindingPathBuilder(1)
-                .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
-    }
+    private static Binding ItemBinding(string path) => new(path);
 
-    private static IBinding EditorBinding(IPropertyInfo property)
+    private static Binding EditorBinding(string path)
     {
-        // The path climbs to the nearest UserControl ancestor and casts its DataContext to
-        // AgentEditorViewModel, so these bindings reach the editor, not the row's item. If that
-        // DataContext is another type, the binding gives no value.
-        return new CompiledBindingExtension(
-            new CompiledBindingPathBuilder(1)
-                .Ancestor(typeof(UserControl), 0)
-                .Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
-                .TypeCast<AgentEditorViewModel>()
-                .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
+        // The path climbs to the nearest UserControl ancestor, the editor, so these bindings reach
+        // the editor's view model, not the row's item.
+        return new Binding("DataContext." + path)
+        {
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
+        };
     }
 }

@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Media;
 
 namespace Bramenex.Ui.Views.Agents;
@@ -9,7 +10,7 @@ namespace Bramenex.Ui.Views.Agents;
 public sealed partial class AgentEditorView : UserControl
 {
     /// <summary>
-    /// Builds one selectable option: a checkbox whose content is the option's
+    /// Builds one selectable option (a skill row): a checkbox whose content is the option's
     /// title and, when present, a short description trimmed to two lines.
     /// </summary>
     internal static Control BuildOptionItem()
@@ -20,10 +21,10 @@ public sealed partial class AgentEditorView : UserControl
         };
         // Bindings have no source, so they resolve against the item's DataContext, which must
         // expose these property names.
-        checkBox.Bind(CheckBox.IsCheckedProperty, new Binding("IsSelected"));
-        checkBox.Bind(InputElement.IsEnabledProperty, new Binding("IsAvailable"));
-        // The content is a panel, not text, so the accessible name is bound to Name explicitly.
-        checkBox.Bind(AutomationProperties.NameProperty, new Binding("Name"));
+        checkBox.Bind(CheckBox.IsCheckedProperty, new Binding("IsOn"));
+        checkBox.Bind(InputElement.IsEnabledProperty, new Binding("IsEnabled"));
+        // The content is a panel, not text, so the accessible name is bound to SpokenName explicitly.
+        checkBox.Bind(AutomationProperties.NameProperty, new Binding("SpokenName"));
 
         var content = new StackPanel
         {
@@ -33,14 +34,14 @@ public sealed partial class AgentEditorView : UserControl
 
         var title = new TextBlock();
         title.Classes.Add("text");
-        title.Bind(TextBlock.TextProperty, new Binding("Name"));
+        title.Bind(TextBlock.TextProperty, new Binding("Title"));
         content.Children.Add(title);
 
         var description = new TextBlock();
         description.Classes.Add("explaining");
-        description.Bind(TextBlock.TextProperty, new Binding("Description"));
+        description.Bind(TextBlock.TextProperty, new Binding("Detail"));
         // Hidden when there is no description, so an empty block adds no space below the title.
-        description.Bind(Visual.IsVisibleProperty, new Binding("HasDescription"));
+        description.Bind(Visual.IsVisibleProperty, new Binding("HasDetail"));
         description.MaxLines = 2;
         description.TextTrimming = TextTrimming.CharacterEllipsis;
         content.Children.Add(description);

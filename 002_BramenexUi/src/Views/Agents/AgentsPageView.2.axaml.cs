@@ -49,15 +49,15 @@ public sealed partial class AgentsPageView : UserControl
         Grid.SetColumn(newAgentButton, 1);
         newAgentButton.Classes.Add("accent");
         newAgentButton.Bind(Button.CommandProperty, new Binding("NewAgentCommand"));
-        newAgentButton.Bind(ToolTip.TipProperty, new Binding("NewAgentLabel"));
-        newAgentButton.Bind(AutomationProperties.NameProperty, new Binding("NewAgentLabel"));
+        newAgentButton.Bind(ToolTip.TipProperty, new Binding("NewAgentText"));
+        newAgentButton.Bind(AutomationProperties.NameProperty, new Binding("NewAgentText"));
         header.Children.Add(newAgentButton);
 
         var newAgentContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         newAgentButton.Content = newAgentContent;
-        newAgentContent.Children.Add(new SymbolIcon { Symbol = Symbol.Add, FontSize = 16 });
+        newAgentContent.Children.Add(new FASymbolIcon { Symbol = FASymbol.Add, FontSize = 16 });
         var newAgentText = new TextBlock();
-        newAgentText.Bind(TextBlock.TextProperty, new Binding("NewAgentLabel"));
+        newAgentText.Bind(TextBlock.TextProperty, new Binding("NewAgentText"));
         newAgentContent.Children.Add(newAgentText);
 
         var scroller = new ScrollViewer();
@@ -69,9 +69,9 @@ public sealed partial class AgentsPageView : UserControl
         var agentCards = new ItemsControl { Name = "AgentCards" };
         nameScope.Register("AgentCards", agentCards);
         agentCards.Bind(ItemsControl.ItemsSourceProperty, new Binding("Agents"));
-        agentCards.ItemsPanel = new FuncTemplate<Panel?>(CreateAgentCardsPanel);
+        agentCards.ItemsPanel = AgentsItemsPanel;
         // This template builds views only for AgentCard items.
-        agentCards.ItemTemplate = new FuncDataTemplate<AgentCard>((card, _) => CreateAgentCardView(card));
+        agentCards.ItemTemplate = new FuncDataTemplate<AgentCard>((_, _) => BuildAgentCard());
         sections.Children.Add(agentCards);
 
         var skillsSection = new StackPanel
@@ -87,7 +87,7 @@ public sealed partial class AgentsPageView : UserControl
 
         var skillsTitle = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         skillsTitle.Classes.Add("subtitle");
-        skillsTitle.Bind(TextBlock.TextProperty, new Binding("SkillsHeader"));
+        skillsTitle.Bind(TextBlock.TextProperty, new Binding("SkillsTitle"));
         skillsHeader.Children.Add(skillsTitle);
 
         var skillActions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
@@ -96,7 +96,7 @@ public sealed partial class AgentsPageView : UserControl
 
         var importSkillButton = new Button { Name = "ImportSkillButton" };
         nameScope.Register("ImportSkillButton", importSkillButton);
-        importSkillButton.Bind(ContentControl.ContentProperty, new Binding("ImportSkillLabel"));
+        importSkillButton.Bind(ContentControl.ContentProperty, new Binding("ImportText"));
         importSkillButton.Bind(Button.CommandProperty, new Binding("ImportSkillCommand"));
         skillActions.Children.Add(importSkillButton);
 
@@ -105,19 +105,19 @@ public sealed partial class AgentsPageView : UserControl
         newSkillButton.Bind(Button.CommandProperty, new Binding("NewSkillCommand"));
         // The button's content is an icon and text panel, so its accessible name is bound
         // explicitly to the label.
-        newSkillButton.Bind(AutomationProperties.NameProperty, new Binding("NewSkillLabel"));
+        newSkillButton.Bind(AutomationProperties.NameProperty, new Binding("NewSkillText"));
         skillActions.Children.Add(newSkillButton);
 
         var newSkillContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         newSkillButton.Content = newSkillContent;
-        newSkillContent.Children.Add(new SymbolIcon { Symbol = Symbol.Add, FontSize = 14 });
+        newSkillContent.Children.Add(new FASymbolIcon { Symbol = FASymbol.Add, FontSize = 14 });
         var newSkillText = new TextBlock();
-        newSkillText.Bind(TextBlock.TextProperty, new Binding("NewSkillLabel"));
+        newSkillText.Bind(TextBlock.TextProperty, new Binding("NewSkillText"));
         newSkillContent.Children.Add(newSkillText);
 
         var skillsDescription = new TextBlock();
         skillsDescription.Classes.Add("body");
-        skillsDescription.Bind(TextBlock.TextProperty, new Binding("SkillsDescription"));
+        skillsDescription.Bind(TextBlock.TextProperty, new Binding("SkillsIntro"));
         skillsSection.Children.Add(skillsDescription);
 
         var skillsCard = new Border { Padding = new Thickness(0) };
@@ -130,7 +130,7 @@ public sealed partial class AgentsPageView : UserControl
         var skillRows = new ItemsControl { Name = "SkillRows" };
         nameScope.Register("SkillRows", skillRows);
         skillRows.Bind(ItemsControl.ItemsSourceProperty, new Binding("Skills"));
-        skillRows.ItemTemplate = new FuncDataTemplate<SkillRow>((row, _) => CreateSkillRowView(row));
+        skillRows.ItemTemplate = new FuncDataTemplate<SkillRow>((_, _) => CreateSkillRowView());
         skillsCard.Child = skillRows;
 
         var agentEditorOverlay = new Panel();
@@ -197,24 +197,24 @@ public sealed partial class AgentsPageView : UserControl
         };
         root.Children.Add(bars);
 
-        var alertBar = new InfoBar { Name = "AlertBar", Severity = InfoBarSeverity.Error };
+        var alertBar = new FAInfoBar { Name = "AlertBar", Severity = FAInfoBarSeverity.Error };
         nameScope.Register("AlertBar", alertBar);
-        // IsOpen and IsVisible share the same null test, so a null ErrorMessage both closes and
+        // IsOpen and IsVisible share the same null test, so a null Alert both closes and
         // hides the bar. A non-null message opens it.
-        alertBar.Bind(InfoBar.IsOpenProperty, new Binding("ErrorMessage") { Converter = ObjectConverters.IsNotNull });
-        alertBar.Bind(Visual.IsVisibleProperty, new Binding("ErrorMessage") { Converter = ObjectConverters.IsNotNull });
-        alertBar.Bind(InfoBar.MessageProperty, new Binding("ErrorMessage"));
+        alertBar.Bind(FAInfoBar.IsOpenProperty, new Binding("Alert") { Converter = ObjectConverters.IsNotNull });
+        alertBar.Bind(Visual.IsVisibleProperty, new Binding("Alert") { Converter = ObjectConverters.IsNotNull });
+        alertBar.Bind(FAInfoBar.MessageProperty, new Binding("Alert"));
         alertBar.IsClosable = true;
-        alertBar.Bind(InfoBar.CloseButtonCommandProperty, new Binding("DismissErrorCommand"));
+        alertBar.Bind(FAInfoBar.CloseButtonCommandProperty, new Binding("DismissAlertCommand"));
         bars.Children.Add(alertBar);
 
-        var noticeBar = new InfoBar { Name = "NoticeBar", Severity = InfoBarSeverity.Success };
+        var noticeBar = new FAInfoBar { Name = "NoticeBar", Severity = FAInfoBarSeverity.Success };
         nameScope.Register("NoticeBar", noticeBar);
-        noticeBar.Bind(InfoBar.IsOpenProperty, new Binding("NoticeMessage") { Converter = ObjectConverters.IsNotNull });
-        noticeBar.Bind(Visual.IsVisibleProperty, new Binding("NoticeMessage") { Converter = ObjectConverters.IsNotNull });
-        noticeBar.Bind(InfoBar.MessageProperty, new Binding("NoticeMessage"));
+        noticeBar.Bind(FAInfoBar.IsOpenProperty, new Binding("Notice") { Converter = ObjectConverters.IsNotNull });
+        noticeBar.Bind(Visual.IsVisibleProperty, new Binding("Notice") { Converter = ObjectConverters.IsNotNull });
+        noticeBar.Bind(FAInfoBar.MessageProperty, new Binding("Notice"));
         noticeBar.IsClosable = true;
-        noticeBar.Bind(InfoBar.CloseButtonCommandProperty, new Binding("DismissNoticeCommand"));
+        noticeBar.Bind(FAInfoBar.CloseButtonCommandProperty, new Binding("DismissNoticeCommand"));
         bars.Children.Add(noticeBar);
 
         // Complete must come last, because after it the scope accepts no more registrations.

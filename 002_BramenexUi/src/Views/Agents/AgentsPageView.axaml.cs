@@ -4,13 +4,13 @@ using Avalonia.Markup.Xaml;
 namespace Bramenex.Ui.Views.Agents;
 
 /// <summary>
-/// The Agent Studio page. This code-behind is a thin shell: it only loads the XAML.
+/// The Agent Studio page, built in code by BuildLayout.
 /// </summary>
 public sealed partial class AgentsPageView : UserControl
 {
     public AgentsPageView()
     {
         // Without this call the control has no content and renders empty.
-        AvaloniaXamlLoader.Load(this);
+        BuildLayout();
     }
 }

@@ -12,6 +12,7 @@ using global::Avalonia.Layout;
 using global::Avalonia.Media;
 using global::Avalonia.Media.Immutable;
 using global::Avalonia.Styling;
+using global::Avalonia.Markup.Xaml.MarkupExtensions;
 
 namespace Bramenex.Ui.Views.Agents;
 
@@ -28,4 +29,25 @@ public sealed partial class AgentsPageView : UserControl
         panel.SetValue(WrapPanel.LineSpacingProperty, 16d, BindingPriority.Template);
         return panel;
     });
+
+    /// <summary>
+    /// The page's own class over the shared theme: the small badge beside a name.
+    /// </summary>
+    private static Styles CreatePageStyles() => new()
+    {
+        new Style(x => x.OfType<Border>().Class("pill"))
+        {
+            Setters =
+            {
+                new Setter(Border.BackgroundProperty, new DynamicResourceExtension("BramenexAccentSoft")),
+                new Setter(Border.CornerRadiusProperty, new CornerRadius(10)),
+                new Setter(Border.PaddingProperty, new Thickness(8, 1)),
+                new Setter(Layoutable.VerticalAlignmentProperty, VerticalAlignment.Center),
+            },
+        },
+        new Style(x => x.OfType<Border>().Class("pill").Child().OfType<TextBlock>())
+        {
+            Setters = { new Setter(TextBlock.FontSizeProperty, 12d) },
+        },
+    };
 }

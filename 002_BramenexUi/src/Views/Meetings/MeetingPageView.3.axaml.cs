@@ -13,16 +13,16 @@ public sealed partial class MeetingPageView : UserControl
 	// Adapts the page's navigation pane to ISidebarPane.
 	private sealed class Sidebar : ISidebarPane
 	{
-		private readonly NavigationView nav;
+		private readonly FANavigationView nav;
 
-		public Sidebar(NavigationView nav)
+		public Sidebar(FANavigationView nav)
 		{
 			this.nav = nav;
 			// Raise Changed on every IsPaneOpen change, including ones the user makes in the pane
 			// itself, not only those made through IsOpen.
 			nav.PropertyChanged += (_, e) =>
 			{
-				if (e.Property == NavigationView.IsPaneOpenProperty) Changed?.Invoke();
+				if (e.Property == FANavigationView.IsPaneOpenProperty) Changed?.Invoke();
 			};
 		}
 
@@ -39,7 +39,7 @@ public sealed partial class MeetingPageView : UserControl
 	{
 		public int Views;
 
-		public Shared(NavigationView nav) => Room = Attached(new Sidebar(nav));
+		public Shared(FANavigationView nav) => Room = Attached(new Sidebar(nav));
 
 		public PanelRoom Room { get; }
 
@@ -54,22 +54,21 @@ public sealed partial class MeetingPageView : UserControl
 		}
 	}
 
-	private static Control BuildLoadingPanel()
+	internal static Control BuildLoadingPanel()
 	{
-		var ring = new ProgressRing
+		var ring = new FAProgressRing
 		{
 			IsIndeterminate = true,
 			Width = 28,
 			Height = 28,
 			HorizontalAlignment = HorizontalAlignment.Left,
 		};
-		// Both bindings read the inherited DataContext, so the ring shows only while IsLoading is
-		// true.
-		ring.Bind(Visual.IsVisibleProperty, new Binding("IsLoading"));
+		// Both bindings read the inherited DataContext, so the ring shows only while Busy is true.
+		ring.Bind(Visual.IsVisibleProperty, new Binding("Busy"));
 
 		var text = new TextBlock();
 		text.Classes.Add("body");
-		text.Bind(TextBlock.TextProperty, new Binding("LoadingText"));
+		text.Bind(TextBlock.TextProperty, new Binding("Text"));
 
 		return new StackPanel
 		{

@@ -20,7 +20,7 @@ public sealed partial class MeetingPageView : UserControl
     /// This builds the recorder page: the voice meter on top, then a column capped at 440 wide. The
     /// column holds the recording view and the idle view.
     /// </summary>
-    private static ScrollViewer BuildRecorderPanel(INameScope names)
+    internal static ScrollViewer BuildRecorderPanel(INameScope names)
     {
         // The meter sits outside the 440-wide column, so only its own MaxWidth of 488 limits it.
         // The bound name gives assistive tools a text for the graphic.
@@ -28,9 +28,9 @@ public sealed partial class MeetingPageView : UserControl
         {
             MaxWidth = 488,
             Height = 88,
-            [!VoiceMeter.TraceProperty] = new Binding("LevelTrace"),
+            [!VoiceMeter.TraceProperty] = new Binding("Trace"),
             [!VoiceMeter.FillProperty] = new DynamicResourceExtension("BramenexAccent"),
-            [!AutomationProperties.NameProperty] = new Binding("LevelDescription"),
+            [!AutomationProperties.NameProperty] = new Binding("LevelText"),
         };
 
         var caption = new TextBlock
@@ -39,7 +39,7 @@ public sealed partial class MeetingPageView : UserControl
             Classes = { "explaining" },
             VerticalAlignment = VerticalAlignment.Center,
             [!TextBlock.TextProperty] = new Binding("Caption"),
-            [!Visual.IsVisibleProperty] = new Binding("IsShowing"),
+            [!Visual.IsVisibleProperty] = new Binding("WordsShown"),
             [!AutomationProperties.NameProperty] = new Binding("Caption"),
         };
         // A Name set in code does not enter any name scope by itself, so each control is
@@ -47,7 +47,7 @@ public sealed partial class MeetingPageView : UserControl
         // another control throws, so this method builds into a given scope only once.
         names.Register("LiveCaption", caption);
 
-        // Content and accessible name both come from ToggleLabel, so the screen-reader name
+        // Content and accessible name both come from ToggleText, so the screen-reader name
         // changes whenever the label does.
         var toggle = new Button
         {
@@ -58,9 +58,9 @@ public sealed partial class MeetingPageView : UserControl
             Background = Brushes.Transparent,
             BorderThickness = new Thickness(0),
             [!Button.CommandProperty] = new Binding("ToggleCommand"),
-            [!ContentControl.ContentProperty] = new Binding("ToggleLabel"),
+            [!ContentControl.ContentProperty] = new Binding("ToggleText"),
             [!TemplatedControl.ForegroundProperty] = new DynamicResourceExtension("BramenexText2"),
-            [!AutomationProperties.NameProperty] = new Binding("ToggleLabel"),
+            [!AutomationProperties.NameProperty] = new Binding("ToggleText"),
         };
         Grid.SetColumn(toggle, 1);
         names.Register("LiveToggle", toggle);
@@ -70,19 +70,19 @@ public sealed partial class MeetingPageView : UserControl
             Name = "LiveWords",
             Height = 80,
             [!LiveText.PiecesProperty] = new Binding("Pieces"),
-            [!Visual.IsVisibleProperty] = new Binding("IsShowing"),
-            [!AutomationProperties.NameProperty] = new Binding("WordsDescription"),
+            [!Visual.IsVisibleProperty] = new Binding("WordsShown"),
+            [!AutomationProperties.NameProperty] = new Binding("Words"),
         };
         names.Register("LiveWords", words);
 
         // The hint sits inside a panel with a MinHeight of 20. This space stays reserved, so the
-        // layout does not shift when HasHint turns on or off.
+        // layout does not shift when Hint turns on or off.
         var hint = new TextBlock
         {
             Name = "LiveHint",
             Classes = { "explaining", "warn" },
-            [!TextBlock.TextProperty] = new Binding("Hint"),
-            [!Visual.IsVisibleProperty] = new Binding("HasHint"),
+            [!TextBlock.TextProperty] = new Binding("HintText"),
+            [!Visual.IsVisibleProperty] = new Binding("Hint"),
         };
         // Polite asks screen readers to announce a changed hint without interrupting what they are
         // already reading.
@@ -90,7 +90,7 @@ public sealed partial class MeetingPageView : UserControl
         names.Register("LiveHint", hint);
 
         // The outer panel hides the whole live block while Live is null. The inner panel switches
-        // DataContext to Live, so Caption, IsShowing, Pieces, Hint and the other bindings below
+        // DataContext to Live, so Caption, WordsShown, Pieces, Hint and the other bindings below
         // resolve against that object rather than the page.
         var live = new StackPanel
         {
@@ -122,7 +122,7 @@ public sealed partial class MeetingPageView : UserControl
         {
             Name = "Clock",
             Classes = { "clock" },
-            [!TextBlock.TextProperty] = new Binding("Elapsed"),
+            [!TextBlock.TextProperty] = new Binding("Clock"),
         };
         names.Register("Clock", clock);
 
@@ -140,7 +140,7 @@ public sealed partial class MeetingPageView : UserControl
         stopSquare.Bind(Shape.FillProperty, stopSquare.GetObservable(TextElement.ForegroundProperty));
 
         // The content is a panel holding a shape, not plain text, so the automation name is bound
-        // to StopLabel on its own.
+        // to StopText on its own.
         var stop = new Button
         {
             Name = "StopButton",
@@ -148,7 +148,7 @@ public sealed partial class MeetingPageView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
             Padding = new Thickness(20, 10),
             [!Button.CommandProperty] = new Binding("StopCommand"),
-            [!AutomationProperties.NameProperty] = new Binding("StopLabel"),
+            [!AutomationProperties.NameProperty] = new Binding("StopText"),
             Content = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
@@ -156,7 +156,7 @@ public sealed partial class MeetingPageView : UserControl
                 Children =
                 {
                     stopSquare,
-                    new TextBlock { [!TextBlock.TextProperty] = new Binding("StopLabel") },
+                    new TextBlock { [!TextBlock.TextProperty] = new Binding("StopText") },
                 },
             },
         };
@@ -165,7 +165,7 @@ public sealed partial class MeetingPageView : UserControl
         var recording = new StackPanel
         {
             Spacing = 22,
-            [!Visual.IsVisibleProperty] = new Binding("IsRecording"),
+            [!Visual.IsVisibleProperty] = new Binding("RecordingHere"),
             Children =
             {
                 live,
@@ -187,13 +187,13 @@ public sealed partial class MeetingPageView : UserControl
                         clock,
                     },
                 },
-                new InfoBar
+                new FAInfoBar
                 {
-                    Severity = InfoBarSeverity.Warning,
+                    Severity = FAInfoBarSeverity.Warning,
                     IsClosable = false,
-                    [!InfoBar.IsOpenProperty] = new Binding("HasWarning"),
-                    [!Visual.IsVisibleProperty] = new Binding("HasWarning"),
-                    [!InfoBar.MessageProperty] = new Binding("Warning"),
+                    [!FAInfoBar.IsOpenProperty] = new Binding("Silent"),
+                    [!Visual.IsVisibleProperty] = new Binding("Silent"),
+                    [!FAInfoBar.MessageProperty] = new Binding("SilentText"),
                 },
                 stop,
             },
@@ -205,18 +205,18 @@ public sealed partial class MeetingPageView : UserControl
             Classes = { "accent" },
             HorizontalAlignment = HorizontalAlignment.Center,
             Padding = new Thickness(20, 10),
-            [!ContentControl.ContentProperty] = new Binding("ProcessLabel"),
+            [!ContentControl.ContentProperty] = new Binding("ProcessText"),
             [!Button.CommandProperty] = new Binding("ProcessCommand"),
             [!Visual.IsVisibleProperty] = new Binding("CanProcess"),
         };
         names.Register("ProcessButton", process);
 
-        // This panel sits inside the idle panel, so it shows only when IsIdle and HasRecording are
+        // This panel sits inside the idle panel, so it shows only when NotRecordingHere and HasTake are
         // both true. The Process button and its hint both follow CanProcess.
         var ready = new StackPanel
         {
             Spacing = 14,
-            [!Visual.IsVisibleProperty] = new Binding("HasRecording"),
+            [!Visual.IsVisibleProperty] = new Binding("HasTake"),
             Children =
             {
                 new StackPanel
@@ -226,16 +226,16 @@ public sealed partial class MeetingPageView : UserControl
                     HorizontalAlignment = HorizontalAlignment.Center,
                     Children =
                     {
-                        new SymbolIcon
+                        new FASymbolIcon
                         {
-                            Symbol = Symbol.Accept,
+                            Symbol = FASymbol.Accept,
                             FontSize = 16,
                             [!FAIconElement.ForegroundProperty] = new DynamicResourceExtension("BramenexAccent"),
                         },
                         new TextBlock
                         {
                             Classes = { "heading" },
-                            [!TextBlock.TextProperty] = new Binding("RecordingTitle"),
+                            [!TextBlock.TextProperty] = new Binding("TakeText"),
                         },
                     },
                 },
@@ -250,25 +250,25 @@ public sealed partial class MeetingPageView : UserControl
                 new Border
                 {
                     Classes = { "card" },
-                    [!Visual.IsVisibleProperty] = new Binding("NeedsSpeechSetup"),
+                    [!Visual.IsVisibleProperty] = new Binding("ShowSetup"),
                     Child = new SpeechSetupView
                     {
-                        [!StyledElement.DataContextProperty] = new Binding("SpeechSetup"),
+                        [!StyledElement.DataContextProperty] = new Binding("Speech"),
                     },
                 },
                 new Separator { Margin = new Thickness(0, 10, 0, 0) },
             },
         };
 
-        // The checkbox and the hairline below it both follow IsFirstRun. Outside the first run,
+        // The checkbox and the hairline below it both follow NeedsConsent. Outside the first run,
         // the card then holds only the microphone picker.
         var agreed = new CheckBox
         {
             Name = "AgreedBox",
             Margin = new Thickness(16, 8),
-            [!ToggleButton.IsCheckedProperty] = new Binding("HasAgreed"),
-            [!ContentControl.ContentProperty] = new Binding("AgreementText"),
-            [!Visual.IsVisibleProperty] = new Binding("IsFirstRun"),
+            [!ToggleButton.IsCheckedProperty] = new Binding("Agreed"),
+            [!ContentControl.ContentProperty] = new Binding("AgreedText"),
+            [!Visual.IsVisibleProperty] = new Binding("NeedsConsent"),
         };
         names.Register("AgreedBox", agreed);
 
@@ -281,7 +281,7 @@ public sealed partial class MeetingPageView : UserControl
         var dot = new Ellipse { Width = 6, Height = 6 };
         dot.Bind(Shape.FillProperty, dot.GetObservable(TextElement.ForegroundProperty));
 
-        // The content is an icon panel plus text, so the accessible name is given from StartLabel
+        // The content is an icon panel plus text, so the accessible name is given from StartText
         // directly.
         var start = new Button
         {
@@ -289,7 +289,7 @@ public sealed partial class MeetingPageView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
             Padding = new Thickness(20, 10),
             [!Button.CommandProperty] = new Binding("StartCommand"),
-            [!AutomationProperties.NameProperty] = new Binding("StartLabel"),
+            [!AutomationProperties.NameProperty] = new Binding("StartText"),
             Content = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
@@ -305,48 +305,53 @@ public sealed partial class MeetingPageView : UserControl
                         VerticalAlignment = VerticalAlignment.Center,
                         Children = { ring, dot },
                     },
-                    new TextBlock { [!TextBlock.TextProperty] = new Binding("StartLabel") },
+                    new TextBlock { [!TextBlock.TextProperty] = new Binding("StartText") },
                 },
             },
         };
-        // The accent class is on only while HasRecording is false. When a recording is waiting,
+        // The accent class is on only while HasTake is false. When a recording is waiting,
         // the Process button is the accent action and Start is shown as secondary.
-        start.BindClass("accent", new Binding("HasRecording") { Converter = BoolConverters.Not }, null);
+        start.BindClass("accent", new Binding("HasTake") { Converter = BoolConverters.Not }, null);
         names.Register("StartButton", start);
 
         var idle = new StackPanel
         {
             Spacing = 22,
-            [!Visual.IsVisibleProperty] = new Binding("IsIdle"),
+            [!Visual.IsVisibleProperty] = new Binding("NotRecordingHere"),
             Children =
             {
-                new InfoBar
+                new FAInfoBar
                 {
-                    // IsOpen and IsVisible both follow HasError. The user cannot close the bar, so
-                    // only the view model clearing HasError removes it. The warning bar under
-                    // recording works the same way with HasWarning.
-                    Severity = InfoBarSeverity.Error,
+                    // IsOpen and IsVisible both follow Denied. The user cannot close the bar, so
+                    // only the view model clearing Denied removes it. The warning bar under
+                    // recording works the same way with Silent. Why the microphone failed is the
+                    // page's notice; the bar holds the way to the system's settings.
+                    Severity = FAInfoBarSeverity.Error,
                     IsClosable = false,
-                    [!InfoBar.IsOpenProperty] = new Binding("HasError"),
-                    [!Visual.IsVisibleProperty] = new Binding("HasError"),
-                    [!InfoBar.MessageProperty] = new Binding("Error"),
+                    [!FAInfoBar.IsOpenProperty] = new Binding("Denied"),
+                    [!Visual.IsVisibleProperty] = new Binding("Denied"),
+                    ActionButton = new Button
+                    {
+                        [!ContentControl.ContentProperty] = new Binding("OpenSettingsText"),
+                        [!Button.CommandProperty] = new Binding("OpenSettingsCommand"),
+                    },
                 },
                 ready,
                 new StackPanel
                 {
                     Spacing = 10,
-                    [!Visual.IsVisibleProperty] = new Binding("IsFirstRun"),
+                    [!Visual.IsVisibleProperty] = new Binding("NeedsConsent"),
                     Children =
                     {
                         new TextBlock
                         {
                             Classes = { "wizard" },
-                            [!TextBlock.TextProperty] = new Binding("WizardTitle"),
+                            [!TextBlock.TextProperty] = new Binding("ConsentTitle"),
                         },
                         new TextBlock
                         {
                             Classes = { "wizardDetail" },
-                            [!TextBlock.TextProperty] = new Binding("WizardDetail"),
+                            [!TextBlock.TextProperty] = new Binding("ConsentText"),
                         },
                     },
                 },
@@ -363,12 +368,12 @@ public sealed partial class MeetingPageView : UserControl
                             {
                                 Height = 1,
                                 [!Border.BackgroundProperty] = new DynamicResourceExtension("BramenexHairline"),
-                                [!Visual.IsVisibleProperty] = new Binding("IsFirstRun"),
+                                [!Visual.IsVisibleProperty] = new Binding("NeedsConsent"),
                             },
                             new MicrophonePickerView
                             {
                                 Margin = new Thickness(16, 14),
-                                [!StyledElement.DataContextProperty] = new Binding("Microphones"),
+                                [!StyledElement.DataContextProperty] = new Binding("Microphone"),
                             },
                         },
                     },
@@ -383,30 +388,30 @@ public sealed partial class MeetingPageView : UserControl
                         {
                             Classes = { "explaining" },
                             TextAlignment = TextAlignment.Center,
-                            [!TextBlock.TextProperty] = new Binding("StartHint"),
-                            [!Visual.IsVisibleProperty] = new Binding("HasRecording"),
+                            [!TextBlock.TextProperty] = new Binding("ReplacesText"),
+                            [!Visual.IsVisibleProperty] = new Binding("HasTake"),
                         },
                         new TextBlock
                         {
                             Classes = { "explaining" },
                             TextAlignment = TextAlignment.Center,
-                            [!TextBlock.TextProperty] = new Binding("MicrophoneHint"),
-                            [!Visual.IsVisibleProperty] = new Binding("HasMicrophoneHint"),
+                            [!TextBlock.TextProperty] = new Binding("ElsewhereText"),
+                            [!Visual.IsVisibleProperty] = new Binding("RecordingElsewhere"),
                         },
-                        new Button
+                        new TextBlock
                         {
-                            HorizontalAlignment = HorizontalAlignment.Center,
-                            [!ContentControl.ContentProperty] = new Binding("ImportLabel"),
-                            [!Button.CommandProperty] = new Binding("ImportCommand"),
-                            [!Visual.IsVisibleProperty] = new Binding("CanImport"),
+                            Classes = { "explaining" },
+                            TextAlignment = TextAlignment.Center,
+                            [!TextBlock.TextProperty] = new Binding("NeedsNewText"),
+                            [!Visual.IsVisibleProperty] = new Binding("NeedsNewRecording"),
                         },
                     },
                 },
             },
         };
 
-        // Recording and idle content are built once as siblings, and only IsRecording and IsIdle
-        // decide which one shows. Nothing here stops both from showing at the same time.
+        // Recording and idle content are built once as siblings, and only RecordingHere and NotRecordingHere
+        // decide which one shows; they are each other's opposite.
         return new ScrollViewer
         {
             Content = new StackPanel

@@ -7,13 +7,11 @@ using FluentAvalonia.UI.Controls;
 namespace Bramenex.Ui.Views.Meetings;
 
 public sealed partial class MeetingPageView : UserControl {
-    public MeetingPageView() => InitializeComponent();
-
     /// <summary>
     /// Bindings name view-model properties as strings, so a rename breaks them without a compile
     /// error.
     /// </summary>
-    private static Control BuildProgressPanel() {
+    internal static Control BuildProgressPanel() {
         var panel = new StackPanel {
             Margin = new Thickness(28, 24, 28, 24),
             Spacing = 12,
@@ -23,7 +21,7 @@ public sealed partial class MeetingPageView : UserControl {
 
         var status = new TextBlock();
         status.Classes.Add("text");
-        status.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        status.Bind(TextBlock.TextProperty, new Binding("Text"));
         panel.Children.Add(status);
 
         var progress = new ProgressBar();
@@ -32,20 +30,20 @@ public sealed partial class MeetingPageView : UserControl {
         // 0.25 fills a quarter of the bar.
         progress.Maximum = 1;
         // While indeterminate, the bar animates and ignores Progress.
-        progress.Bind(ProgressBar.IsIndeterminateProperty, new Binding("IsProgressIndeterminate"));
+        progress.Bind(ProgressBar.IsIndeterminateProperty, new Binding("Indeterminate"));
         progress.Width = 360;
         progress.HorizontalAlignment = HorizontalAlignment.Left;
         panel.Children.Add(progress);
 
         var detail = new TextBlock();
         detail.Classes.Add("explaining");
-        detail.Bind(TextBlock.TextProperty, new Binding("StatusDetail"));
+        detail.Bind(TextBlock.TextProperty, new Binding("Note"));
         panel.Children.Add(detail);
 
         return panel;
     }
 
-    private static Control BuildCompletedPanel() {
+    internal static Control BuildCompletedPanel() {
         var panel = new StackPanel {
             Margin = new Thickness(28, 24, 28, 24),
             Spacing = 14
@@ -57,8 +55,8 @@ public sealed partial class MeetingPageView : UserControl {
         };
         panel.Children.Add(header);
 
-        var icon = new SymbolIcon {
-            Symbol = Symbol.Accept,
+        var icon = new FASymbolIcon {
+            Symbol = FASymbol.Accept,
             FontSize = 16
         };
         // A resource observable recolors the check mark when the theme changes; a one-time lookup
@@ -68,13 +66,13 @@ public sealed partial class MeetingPageView : UserControl {
 
         var message = new TextBlock();
         message.Classes.Add("text");
-        message.Bind(TextBlock.TextProperty, new Binding("CompletionText"));
+        message.Bind(TextBlock.TextProperty, new Binding("Text"));
         header.Children.Add(message);
 
         var action = new Button();
         action.Classes.Add("accent");
-        action.Bind(ContentControl.ContentProperty, new Binding("ActionText"));
-        action.Bind(Button.CommandProperty, new Binding("ActionCommand"));
+        action.Bind(ContentControl.ContentProperty, new Binding("FillText"));
+        action.Bind(Button.CommandProperty, new Binding("FillCommand"));
         action.HorizontalAlignment = HorizontalAlignment.Left;
         panel.Children.Add(action);
 

@@ -4,7 +4,6 @@ using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using FluentAvalonia.UI.Controls;
-using Bramenex.Ui.Views.Meetings.Phases;
 
 namespace Bramenex.Ui.Views.Meetings;
 
@@ -13,7 +12,7 @@ public sealed partial class MeetingPageView
     /// <summary>
     /// Each call builds a fresh control instance.
     /// </summary>
-    private static class PhaseContentBuilders
+    internal static class PhaseContentBuilders
     {
         public static Control BuildSpeechSetupPanel()
         {
@@ -25,36 +24,36 @@ public sealed partial class MeetingPageView
                 HorizontalAlignment = HorizontalAlignment.Left,
             };
 
-            // IsOpen stays true and closing is disabled, so the IsVisible binding on ErrorMessage
+            // IsOpen stays true and closing is disabled, so the IsVisible binding on ErrorText
             // alone decides whether the banner shows; it appears whenever the message is non-null.
-            var errorBar = new InfoBar
+            var errorBar = new FAInfoBar
             {
-                Severity = InfoBarSeverity.Error,
+                Severity = FAInfoBarSeverity.Error,
                 IsClosable = false,
                 IsOpen = true,
             };
             panel.Children.Add(errorBar);
-            errorBar.Bind(InfoBar.MessageProperty, new Binding("ErrorMessage"));
-            errorBar.Bind(Visual.IsVisibleProperty, new Binding("ErrorMessage") { Converter = ObjectConverters.IsNotNull });
+            errorBar.Bind(FAInfoBar.MessageProperty, new Binding("ErrorText"));
+            errorBar.Bind(Visual.IsVisibleProperty, new Binding("ErrorText") { Converter = ObjectConverters.IsNotNull });
 
             var card = new Border();
             panel.Children.Add(card);
             card.Classes.Add("card");
-            card.Bind(Visual.IsVisibleProperty, new Binding("IsSpeechSetupVisible"));
+            card.Bind(Visual.IsVisibleProperty, new Binding("ShowSetup"));
 
             var speechSetup = new SpeechSetupView();
             card.Child = speechSetup;
             // The other bindings resolve against the inherited page DataContext, but the
-            // speech-setup view gets only the SpeechSetup object as its own context.
-            speechSetup.Bind(StyledElement.DataContextProperty, new Binding("SpeechSetup"));
+            // speech-setup view gets only the Speech object as its own context.
+            speechSetup.Bind(StyledElement.DataContextProperty, new Binding("Speech"));
 
             var startButton = new Button();
             panel.Children.Add(startButton);
             startButton.Classes.Add("accent");
-            startButton.Bind(ContentControl.ContentProperty, new Binding("StartButtonText"));
-            startButton.Bind(Button.CommandProperty, new Binding("StartCommand"));
-            // When CanStart is false, the button is hidden rather than disabled.
-            startButton.Bind(Visual.IsVisibleProperty, new Binding("CanStart"));
+            startButton.Bind(ContentControl.ContentProperty, new Binding("RetryText"));
+            startButton.Bind(Button.CommandProperty, new Binding("RetryCommand"));
+            // When ShowRetry is false, the button is hidden rather than disabled.
+            startButton.Bind(Visual.IsVisibleProperty, new Binding("ShowRetry"));
 
             return panel;
         }

@@ -6,7 +6,6 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Bramenex.Client.ViewModels.Meetings;
-using Bramenex.Ui.Views.Main;
 using FluentAvalonia.UI.Controls;
 
 namespace Bramenex.Ui.Views.Meetings;
@@ -14,11 +13,11 @@ namespace Bramenex.Ui.Views.Meetings;
 public sealed partial class MeetingPageView : UserControl
 {
     /// <summary>
-    /// One Shared per NavigationView, so every meeting view under the same frame counts into one
+    /// One Shared per FANavigationView, so every meeting view under the same frame counts into one
     /// Views total and one Room.
     /// </summary>
     private static readonly AttachedProperty<Shared?> SharedProperty =
-        AvaloniaProperty.RegisterAttached<MeetingPageView, NavigationView, Shared?>("Shared");
+        AvaloniaProperty.RegisterAttached<MeetingPageView, FANavigationView, Shared?>("Shared");
 
     private Shared? shared;
     private MeetingPageViewModel? vm;
@@ -30,7 +29,7 @@ public sealed partial class MeetingPageView : UserControl
     {
         base.OnAttachedToVisualTree(e);
 
-        if (this.FindAncestorOfType<NavigationView>() is { } nv)
+        if (this.FindAncestorOfType<FANavigationView>() is { } nv)
         {
             shared = nv.GetValue(SharedProperty);
 

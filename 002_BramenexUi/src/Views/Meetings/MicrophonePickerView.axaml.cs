@@ -7,7 +7,7 @@ public sealed partial class MicrophonePickerView : UserControl
 {
     public MicrophonePickerView()
     {
-        // Loads the paired markup; the hint line shows only when MicrophoneHint is non-null.
+        // Loads the paired markup; the hint line shows only when Hint is non-null.
         AvaloniaXamlLoader.Load(this);
     }
 }

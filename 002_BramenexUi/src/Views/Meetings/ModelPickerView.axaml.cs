@@ -7,7 +7,7 @@ public sealed partial class ModelPickerView : UserControl
 {
     public ModelPickerView()
     {
-        // Loads the paired markup; the whole picker hides while ShowModelPicker is false.
+        // Loads the paired markup; the whole picker hides while HasModels is false.
         AvaloniaXamlLoader.Load(this);
     }
 }

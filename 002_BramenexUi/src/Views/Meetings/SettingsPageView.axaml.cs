@@ -6,8 +6,8 @@ namespace Bramenex.Ui.Views.Meetings;
 
 /// <summary>
 /// The Settings page — a server-backed settings panel, navigation inside the main window rather
-/// than its own screen. Left rail is the pane list; the right shows the selected pane. Today the
-/// "Meetings" pane hosts the meeting-settings form.
+/// than its own screen. Left rail is the pane list; the right shows the selected pane's view model
+/// (General, Meetings, Memory, Models, Connectors, Team).
 /// </summary>
 public sealed partial class SettingsPageView : UserControl
 {

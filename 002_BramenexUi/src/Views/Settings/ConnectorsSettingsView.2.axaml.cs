@@ -4,7 +4,7 @@
  * DataContext. BuildLayout sets up a name scope, a style and a shared item template. It then
  * builds a vertical column: team note, the linked-connectors card, an error bar, suggestions and
  * the add panel. The add panel switches between the catalogue picker, the custom-service fields
- * and the mail fields through the IsPicking, IsOther and IsMail bindings. The static helpers below
+ * and the mail fields through the ShowList, ShowOther and ShowMail bindings. The static helpers below
  * stamp out fields, error bars, bordered groups and service rows, so each piece repeats the same
  * binding pattern.
  */
@@ -29,6 +29,8 @@ public sealed partial class ConnectorsSettingsView : UserControl
     /// Each call adds another style to Styles and adds the Service key to Resources again, so it is
     /// meant to build the view once per instance.
     /// </summary>
+    public ConnectorsSettingsView() => BuildLayout();
+
     private void BuildLayout()
     {
         // A fresh scope attached to this control; every named control below is registered into it
@@ -39,7 +41,7 @@ public sealed partial class ConnectorsSettingsView : UserControl
         // Any ServiceLogo in this view carrying the mail class gets the mail symbol as its
         // fallback, without each instance setting it.
         var mailLogoStyle = new Style(x => x.OfType<ServiceLogo>().Class("mail"));
-        mailLogoStyle.Setters.Add(new Setter(ServiceLogo.FallbackProperty, Symbol.Mail));
+        mailLogoStyle.Setters.Add(new Setter(ServiceLogo.FallbackProperty, FASymbol.Mail));
         Styles.Add(mailLogoStyle);
 
         // Built once and stored under the Service key; the same template instance is reused for
@@ -48,14 +50,14 @@ public sealed partial class ConnectorsSettingsView : UserControl
         Resources.Add("Service", serviceTemplate);
 
         // Text and visibility come from separate properties, so the note is hidden whenever
-        // HasTeamNote is false, whatever TeamNote holds.
+        // HasPolicy is false, whatever TeamNoteText holds.
         var teamNote = new TextBlock
         {
             Name = "TeamNote",
             Classes = { "explaining" },
             TextWrapping = TextWrapping.Wrap,
-            [!TextBlock.TextProperty] = new Binding("TeamNote"),
-            [!Visual.IsVisibleProperty] = new Binding("HasTeamNote"),
+            [!TextBlock.TextProperty] = new Binding("TeamNoteText"),
+            [!Visual.IsVisibleProperty] = new Binding("HasPolicy"),
         };
         nameScope.Register("TeamNote", teamNote);
 
@@ -65,15 +67,15 @@ public sealed partial class ConnectorsSettingsView : UserControl
         {
             Name = "Connectors",
             ItemTemplate = BuildConnectorTemplate(),
-            [!ItemsControl.ItemsSourceProperty] = new Binding("Connectors"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("Rows"),
         };
         nameScope.Register("Connectors", connectors);
 
         var addConnector = new Button
         {
             Name = "AddConnector",
-            [!ContentControl.ContentProperty] = new Binding("AddLabel"),
-            [!Button.CommandProperty] = new Binding("StartAddCommand"),
+            [!ContentControl.ContentProperty] = new Binding("AddConnectorText"),
+            [!Button.CommandProperty] = new Binding("StartAddingCommand"),
         };
         // Column 1 is the Auto column of the "*,Auto" grid below, so the hint text takes the spare
         // width and the button sits at the right.
@@ -114,7 +116,7 @@ public sealed partial class ConnectorsSettingsView : UserControl
                                 // panel are never visible together.
                                 Classes = { "explaining" },
                                 VerticalAlignment = VerticalAlignment.Center,
-                                [!TextBlock.TextProperty] = new Binding("AddHint"),
+                                [!TextBlock.TextProperty] = new Binding("FooterText"),
                             },
                             addConnector,
                         },
@@ -137,7 +139,7 @@ public sealed partial class ConnectorsSettingsView : UserControl
                 {
                     // Heading text is bound, not fixed, so the view model supplies the wording.
                     Classes = { "heading" },
-                    [!TextBlock.TextProperty] = new Binding("SuggestionsHeading"),
+                    [!TextBlock.TextProperty] = new Binding("SuggestedText"),
                 },
                 new ItemsControl
                 {
@@ -151,21 +153,21 @@ public sealed partial class ConnectorsSettingsView : UserControl
         nameScope.Register("Suggestions", suggestions);
 
         // The mail row sets the Mail fallback directly on its logo and is shown only while
-        // ShowMail is true.
-        var mailService = CreateServiceButton("MailService", new ServiceLogo { Fallback = Symbol.Mail }, "MailLabel", "PickMailCommand");
-        mailService[!Visual.IsVisibleProperty] = new Binding("ShowMail");
+        // MailAllowed is true.
+        var mailService = CreateServiceButton("MailService", new ServiceLogo { Fallback = FASymbol.Mail }, "MailText", "ChooseMailCommand");
+        mailService[!Visual.IsVisibleProperty] = new Binding("MailAllowed");
         nameScope.Register("MailService", mailService);
 
         // The other-service row uses a ServiceLogo with no fallback set and is always visible
         // inside the picker.
-        var otherService = CreateServiceButton("OtherService", new ServiceLogo(), "OtherLabel", "PickOtherCommand");
+        var otherService = CreateServiceButton("OtherService", new ServiceLogo(), "OtherText", "ChooseOtherCommand");
         nameScope.Register("OtherService", otherService);
 
         // CreateField returns an unnamed box, so the name is assigned here before registering; the
-        // search box is disabled whenever IsNotBusy is false.
-        var search = CreateField("Query", "SearchHint");
+        // search box is disabled whenever CanLeave is false.
+        var search = CreateField("Query", "SearchPlaceholder");
         search.Name = "Search";
-        search[!InputElement.IsEnabledProperty] = new Binding("IsNotBusy");
+        search[!InputElement.IsEnabledProperty] = new Binding("CanLeave");
         nameScope.Register("Search", search);
 
         // Search results reuse the shared Service template stored in Resources.
@@ -173,82 +175,82 @@ public sealed partial class ConnectorsSettingsView : UserControl
         {
             Name = "Found",
             ItemTemplate = serviceTemplate,
-            [!ItemsControl.ItemsSourceProperty] = new Binding("Results"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("Found"),
         };
         nameScope.Register("Found", found);
 
         // The scroll viewer caps the results at 200 high so long result lists scroll inside the
-        // panel instead of stretching it; the bordered block hides when HasResults is false.
+        // panel instead of stretching it; the bordered block hides when HasFound is false.
         var results = CreateHairlineBorder(new ScrollViewer
         {
             MaxHeight = 200,
             Content = found,
         });
-        results[!Visual.IsVisibleProperty] = new Binding("HasResults");
+        results[!Visual.IsVisibleProperty] = new Binding("HasFound");
 
         // Picker content, top to bottom: the mail and other rows, search box, spinner while
-        // IsSearching, status text, no-results text, results and a closing note.
+        // Searching, status text, no-results text, results and a closing note.
         var picker = new StackPanel
         {
             Spacing = 8,
-            [!Visual.IsVisibleProperty] = new Binding("IsPicking"),
+            [!Visual.IsVisibleProperty] = new Binding("ShowList"),
             Children =
             {
                 CreateHairlineBorder(new StackPanel { Children = { mailService, otherService } }),
                 search,
-                new ProgressRing
+                new FAProgressRing
                 {
                     IsIndeterminate = true,
                     Width = 16,
                     Height = 16,
                     HorizontalAlignment = HorizontalAlignment.Left,
-                    [!Visual.IsVisibleProperty] = new Binding("IsSearching"),
+                    [!Visual.IsVisibleProperty] = new Binding("Searching"),
                 },
                 new TextBlock
                 {
                     Classes = { "explaining" },
-                    [!TextBlock.TextProperty] = new Binding("SearchStatus"),
-                    [!Visual.IsVisibleProperty] = new Binding("HasSearchStatus"),
+                    [!TextBlock.TextProperty] = new Binding("SearchDownText"),
+                    [!Visual.IsVisibleProperty] = new Binding("SearchDown"),
                 },
                 new TextBlock
                 {
                     Classes = { "explaining" },
-                    [!TextBlock.TextProperty] = new Binding("NoResults"),
-                    [!Visual.IsVisibleProperty] = new Binding("ShowNoResults"),
+                    [!TextBlock.TextProperty] = new Binding("NothingFoundText"),
+                    [!Visual.IsVisibleProperty] = new Binding("NothingFound"),
                 },
                 results,
                 new TextBlock
                 {
                     Classes = { "explaining" },
-                    [!TextBlock.TextProperty] = new Binding("SearchNote"),
+                    [!TextBlock.TextProperty] = new Binding("ListFooter"),
                 },
             },
         };
 
         // Masks typed characters with the dot; the Text binding to NewKey still carries the plain
         // text to the view model.
-        var newKey = CreateField("NewKey", "KeyHint");
+        var newKey = CreateField("NewKey", "KeyPlaceholder");
         newKey.Name = "NewKey";
         newKey.PasswordChar = '●';
         nameScope.Register("NewKey", newKey);
 
-        // Disabling the panel through IsNotBusy disables every field inside it, so the custom form
+        // Disabling the panel through CanLeave disables every field inside it, so the custom form
         // is locked as a group while busy.
         var otherFields = new StackPanel
         {
             Name = "OtherFields",
             Spacing = 8,
-            [!Visual.IsVisibleProperty] = new Binding("IsOther"),
-            [!InputElement.IsEnabledProperty] = new Binding("IsNotBusy"),
+            [!Visual.IsVisibleProperty] = new Binding("ShowOther"),
+            [!InputElement.IsEnabledProperty] = new Binding("CanLeave"),
             Children =
             {
-                CreateField("NewName", "NameHint"),
-                CreateField("NewUrl", "UrlHint"),
+                CreateField("NewName", "NamePlaceholder"),
+                CreateField("NewAddress", "AddressPlaceholder"),
                 newKey,
                 new TextBlock
                 {
                     Classes = { "explaining" },
-                    [!TextBlock.TextProperty] = new Binding("KeyNote"),
+                    [!TextBlock.TextProperty] = new Binding("KeyHint"),
                 },
             },
         };
@@ -256,7 +258,7 @@ public sealed partial class ConnectorsSettingsView : UserControl
 
         // Masked the same way as the custom key field, with the hint also used as its accessible
         // name.
-        var mailPassword = CreateField("MailPassword", "MailPasswordHint");
+        var mailPassword = CreateField("MailPassword", "MailPasswordPlaceholder");
         mailPassword.Name = "MailPassword";
         mailPassword.PasswordChar = '●';
         nameScope.Register("MailPassword", mailPassword);
@@ -264,13 +266,13 @@ public sealed partial class ConnectorsSettingsView : UserControl
         var mailStatus = new TextBlock
         {
             Classes = { "explaining" },
-            [!TextBlock.TextProperty] = new Binding("MailStatus"),
+            [!TextBlock.TextProperty] = new Binding("MailHint"),
         };
-        // Polite live setting makes screen readers announce MailStatus changes after current
+        // Polite live setting makes screen readers announce MailHint changes after current
         // speech, without interrupting.
         AutomationProperties.SetLiveSetting(mailStatus, AutomationLiveSetting.Polite);
 
-        // Expansion is bound to ShowMailServers; transparent background and zero border make the
+        // Expansion is bound to ShowServers; transparent background and zero border make the
         // optional IMAP and SMTP fields blend into the mail form.
         var mailServers = new Expander
         {
@@ -279,35 +281,35 @@ public sealed partial class ConnectorsSettingsView : UserControl
             Background = Brushes.Transparent,
             BorderThickness = new Thickness(0),
             HorizontalAlignment = HorizontalAlignment.Stretch,
-            [!Expander.IsExpandedProperty] = new Binding("ShowMailServers"),
+            [!Expander.IsExpandedProperty] = new Binding("ShowServers"),
             Header = new TextBlock
             {
                 Classes = { "explaining" },
-                [!TextBlock.TextProperty] = new Binding("MailServersLabel"),
+                [!TextBlock.TextProperty] = new Binding("MailServersText"),
             },
             Content = new StackPanel
             {
                 Spacing = 8,
                 Children =
                 {
-                    CreateField("ImapServer", "ImapHint"),
-                    CreateField("SmtpServer", "SmtpHint"),
+                    CreateField("MailImap", "MailImapPlaceholder"),
+                    CreateField("MailSmtp", "MailSmtpPlaceholder"),
                 },
             },
         };
         nameScope.Register("MailServers", mailServers);
 
-        // Visible only while IsMail is true and, like the custom fields, locked as a group while
+        // Visible only while ShowMail is true and, like the custom fields, locked as a group while
         // busy.
         var mailFields = new StackPanel
         {
             Name = "MailFields",
             Spacing = 8,
-            [!Visual.IsVisibleProperty] = new Binding("IsMail"),
-            [!InputElement.IsEnabledProperty] = new Binding("IsNotBusy"),
+            [!Visual.IsVisibleProperty] = new Binding("ShowMail"),
+            [!InputElement.IsEnabledProperty] = new Binding("CanLeave"),
             Children =
             {
-                CreateField("MailAddress", "MailAddressHint"),
+                CreateField("MailAddress", "MailAddressPlaceholder"),
                 mailPassword,
                 mailStatus,
                 mailServers,
@@ -315,15 +317,15 @@ public sealed partial class ConnectorsSettingsView : UserControl
         };
         nameScope.Register("MailFields", mailFields);
 
-        // Shares SaveLabel with the custom Save button but runs AddMailCommand, shows only for
+        // Shares AddText with the custom Save button but runs AddMailCommand, shows only for
         // mail and is disabled whenever CanAddMail is false.
         var addMailButton = new Button
         {
             Name = "AddMailButton",
             Classes = { "accent" },
-            [!ContentControl.ContentProperty] = new Binding("SaveLabel"),
+            [!ContentControl.ContentProperty] = new Binding("AddText"),
             [!Button.CommandProperty] = new Binding("AddMailCommand"),
-            [!Visual.IsVisibleProperty] = new Binding("IsMail"),
+            [!Visual.IsVisibleProperty] = new Binding("ShowMail"),
             [!InputElement.IsEnabledProperty] = new Binding("CanAddMail"),
         };
         nameScope.Register("AddMailButton", addMailButton);
@@ -337,17 +339,17 @@ public sealed partial class ConnectorsSettingsView : UserControl
                 new Button
                 {
                     // Cancel stays visible in every add state but is disabled while busy.
-                    [!ContentControl.ContentProperty] = new Binding("CancelLabel"),
-                    [!Button.CommandProperty] = new Binding("CancelCommand"),
-                    [!InputElement.IsEnabledProperty] = new Binding("IsNotBusy"),
+                    [!ContentControl.ContentProperty] = new Binding("CancelText"),
+                    [!Button.CommandProperty] = new Binding("CancelAddingCommand"),
+                    [!InputElement.IsEnabledProperty] = new Binding("CanLeave"),
                 },
                 new Button
                 {
                     Classes = { "accent" },
-                    [!ContentControl.ContentProperty] = new Binding("SaveLabel"),
-                    [!Button.CommandProperty] = new Binding("SaveCommand"),
-                    [!Visual.IsVisibleProperty] = new Binding("IsOther"),
-                    [!InputElement.IsEnabledProperty] = new Binding("CanSave"),
+                    [!ContentControl.ContentProperty] = new Binding("AddText"),
+                    [!Button.CommandProperty] = new Binding("AddOtherCommand"),
+                    [!Visual.IsVisibleProperty] = new Binding("ShowOther"),
+                    [!InputElement.IsEnabledProperty] = new Binding("CanAddOther"),
                 },
                 addMailButton,
             },
@@ -379,13 +381,13 @@ public sealed partial class ConnectorsSettingsView : UserControl
                             {
                                 // The add heading shows in every add state.
                                 Classes = { "heading" },
-                                [!TextBlock.TextProperty] = new Binding("AddHeading"),
+                                [!TextBlock.TextProperty] = new Binding("AddTitle"),
                             },
                             new TextBlock
                             {
                                 Classes = { "explaining" },
-                                [!TextBlock.TextProperty] = new Binding("PickHint"),
-                                [!Visual.IsVisibleProperty] = new Binding("IsPicking"),
+                                [!TextBlock.TextProperty] = new Binding("WhichText"),
+                                [!Visual.IsVisibleProperty] = new Binding("ShowList"),
                             },
                         },
                     },
@@ -402,10 +404,10 @@ public sealed partial class ConnectorsSettingsView : UserControl
                             {
                                 // Back is hidden while picking, so it appears only on the custom
                                 // and mail forms, and is disabled while busy.
-                                [!ContentControl.ContentProperty] = new Binding("BackLabel"),
-                                [!Button.CommandProperty] = new Binding("BackCommand"),
-                                [!Visual.IsVisibleProperty] = new Binding("!IsPicking"),
-                                [!InputElement.IsEnabledProperty] = new Binding("IsNotBusy"),
+                                [!ContentControl.ContentProperty] = new Binding("BackText"),
+                                [!Button.CommandProperty] = new Binding("BackToListCommand"),
+                                [!Visual.IsVisibleProperty] = new Binding("!ShowList"),
+                                [!InputElement.IsEnabledProperty] = new Binding("CanLeave"),
                             },
                             actions,
                         },
@@ -455,13 +457,13 @@ public sealed partial class ConnectorsSettingsView : UserControl
     /// the bar fully; with IsClosable false the user cannot dismiss it, and it goes away only when
     /// the value returns to null.
     /// </summary>
-    private static InfoBar CreateErrorBar(string path) => new InfoBar
+    private static FAInfoBar CreateErrorBar(string path) => new FAInfoBar
     {
-        Severity = InfoBarSeverity.Error,
+        Severity = FAInfoBarSeverity.Error,
         IsClosable = false,
-        [!InfoBar.IsOpenProperty] = new Binding(path) { Converter = ObjectConverters.IsNotNull },
+        [!FAInfoBar.IsOpenProperty] = new Binding(path) { Converter = ObjectConverters.IsNotNull },
         [!Visual.IsVisibleProperty] = new Binding(path) { Converter = ObjectConverters.IsNotNull },
-        [!InfoBar.MessageProperty] = new Binding(path),
+        [!FAInfoBar.MessageProperty] = new Binding(path),
     };
 
     /// <summary>
@@ -496,9 +498,9 @@ public sealed partial class ConnectorsSettingsView : UserControl
         // chevron.
         Grid.SetColumn(label, 1);
 
-        var chevron = new SymbolIcon
+        var chevron = new FASymbolIcon
         {
-            Symbol = Symbol.ChevronRight,
+            Symbol = FASymbol.ChevronRight,
             FontSize = 12,
             [!FAIconElement.ForegroundProperty] = new DynamicResourceExtension("BramenexText2"),
         };

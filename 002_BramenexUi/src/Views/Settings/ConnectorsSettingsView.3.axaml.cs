@@ -1,7 +1,9 @@
+using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
@@ -11,24 +13,22 @@ namespace Bramenex.Ui.Views.Settings;
 
 public sealed partial class ConnectorsSettingsView : Avalonia.Controls.UserControl
 {
-    public ConnectorsSettingsView() => InitializeComponent();
-
     /// <summary>
     /// The factory ignores its item; every value arrives through DataContext bindings.
     /// </summary>
     public static readonly FuncDataTemplate<ServiceRow> ServiceRowTemplate =
-        new FuncDataTemplate<ServiceRow>((_, _) => BuildServiceRow());
+        new FuncDataTemplate<ServiceRow>((_, _) => BuildDirectoryRow());
 
-    private static Control BuildServiceRow()
+    private static Control BuildDirectoryRow()
     {
         var button = new Button();
         button.Classes.Add("row");
-        button.Bind(InputElement.IsEnabledProperty, new Binding("IsEnabled"));
-        button.Bind(ToolTip.TipProperty, new Binding("Tooltip"));
-        button.Bind(AutomationProperties.NameProperty, new Binding("Name"));
+        button.Bind(InputElement.IsEnabledProperty, new Binding("CanAdd"));
+        button.Bind(ToolTip.TipProperty, new Binding("Description"));
+        button.Bind(AutomationProperties.NameProperty, new Binding("ConnectName"));
         // The row's DataContext is the ServiceRow, so the command is found on the nearest
         // enclosing UserControl's view model.
-        button.Bind(Button.CommandProperty, new Binding("DataContext.OpenServiceCommand")
+        button.Bind(Button.CommandProperty, new Binding("DataContext.ChooseServiceCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
@@ -47,7 +47,7 @@ public sealed partial class ConnectorsSettingsView : Avalonia.Controls.UserContr
         button.Content = grid;
 
         var logo = new ServiceLogo();
-        logo.Bind(ServiceLogo.KeyProperty, new Binding("Key"));
+        logo.Bind(ServiceLogo.KeyProperty, new Binding("Logo"));
         // Kept out of the accessibility tree because the button's Name already announces the
         // service.
         AutomationProperties.SetAccessibilityView(logo, AccessibilityView.Raw);
@@ -75,24 +75,24 @@ public sealed partial class ConnectorsSettingsView : Avalonia.Controls.UserContr
         Grid.SetColumn(state, 3);
         grid.Children.Add(state);
 
-        var progress = new FluentAvalonia.UI.Controls.ProgressRing
+        var progress = new FluentAvalonia.UI.Controls.FAProgressRing
         {
             IsIndeterminate = true,
             Width = 14,
             Height = 14,
         };
-        progress.Bind(Visual.IsVisibleProperty, new Binding("IsBusy"));
+        progress.Bind(Visual.IsVisibleProperty, new Binding("Busy"));
         state.Children.Add(progress);
 
         var status = new TextBlock();
         status.Classes.Add("explaining");
-        status.Bind(TextBlock.TextProperty, new Binding("StatusText"));
-        status.Bind(Visual.IsVisibleProperty, new Binding("HasStatus"));
+        status.Bind(TextBlock.TextProperty, new Binding("AddedText"));
+        status.Bind(Visual.IsVisibleProperty, new Binding("Added"));
         state.Children.Add(status);
 
-        var chevron = new FluentAvalonia.UI.Controls.SymbolIcon
+        var chevron = new FluentAvalonia.UI.Controls.FASymbolIcon
         {
-            Symbol = FluentAvalonia.UI.Controls.Symbol.ChevronRight,
+            Symbol = FluentAvalonia.UI.Controls.FASymbol.ChevronRight,
             FontSize = 12,
         };
         // A resource observable keeps the colour in step with theme changes.
@@ -102,4 +102,51 @@ public sealed partial class ConnectorsSettingsView : Avalonia.Controls.UserContr
 
         return button;
     }
+
+    /// <summary>The directory row, shared by the search results.</summary>
+    private static IDataTemplate BuildServiceTemplate() => ServiceRowTemplate;
+
+    /// <summary>Suggestions sit as tiles that wrap across the width.</summary>
+    private static ITemplate<Panel?> BuildSuggestionsPanel() =>
+        new FuncTemplate<Panel?>(() => new WrapPanel());
+
+    /// <summary>
+    /// A suggested service as one tile: a click adds it, with a spinner while that runs.
+    /// </summary>
+    private static IDataTemplate BuildSuggestionTemplate() =>
+        new FuncDataTemplate<ServiceRow>((_, _) =>
+        {
+            var logo = new ServiceLogo();
+            logo.Bind(ServiceLogo.KeyProperty, new Binding("Logo"));
+            AutomationProperties.SetAccessibilityView(logo, AccessibilityView.Raw);
+
+            var name = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
+            name.Classes.Add("text");
+            name.Bind(TextBlock.TextProperty, new Binding("Name"));
+
+            var progress = new FluentAvalonia.UI.Controls.FAProgressRing { IsIndeterminate = true, Width = 14, Height = 14 };
+            progress.Bind(Visual.IsVisibleProperty, new Binding("Busy"));
+
+            var tile = new Button
+            {
+                Margin = new Avalonia.Thickness(0, 0, 8, 8),
+                Content = new StackPanel
+                {
+                    Orientation = Orientation.Horizontal,
+                    Spacing = 10,
+                    Children = { logo, name, progress },
+                },
+            };
+            tile.Classes.Add("tile");
+            tile.Bind(AutomationProperties.NameProperty, new Binding("ConnectName"));
+            tile.Bind(Button.CommandProperty, new Binding("DataContext.AddSuggestedCommand")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
+                {
+                    AncestorType = typeof(UserControl),
+                },
+            });
+            tile.Bind(Button.CommandParameterProperty, new Binding());
+            return tile;
+        });
 }

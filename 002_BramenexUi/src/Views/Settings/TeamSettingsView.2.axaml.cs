@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
@@ -9,9 +10,9 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Bramenex.Client.ViewModels.Settings;
 using AvaloniaIgnoresAndroidResourcePickerWarning = Avalonia.Controls.UserControl;
-using InfoBar = FluentAvalonia.UI.Controls.InfoBar;
-using InfoBarSeverity = FluentAvalonia.UI.Controls.InfoBarSeverity;
-using ProgressRing = FluentAvalonia.UI.Controls.ProgressRing;
+using InfoBar = FluentAvalonia.UI.Controls.FAInfoBar;
+using InfoBarSeverity = FluentAvalonia.UI.Controls.FAInfoBarSeverity;
+using ProgressRing = FluentAvalonia.UI.Controls.FAProgressRing;
 
 namespace Bramenex.Ui.Views.Settings;
 
@@ -24,6 +25,11 @@ namespace Bramenex.Ui.Views.Settings;
 /// </summary>
 public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePickerWarning
 {
+    public TeamSettingsView() => BuildLayout();
+
+    /// <summary>The skill-sync code step, from its markup.</summary>
+    private static Control CreateSkillSyncEditor() => new SkillSyncEditorView();
+
     private void BuildLayout()
     {
         // The tree is built in code, so no XAML loader fills a name scope. Names are registered
@@ -65,13 +71,13 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                     Name = "Waiting",
                                     ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto,Auto"),
                                     ColumnSpacing = 8,
-                                    [!Visual.IsVisibleProperty] = new Binding("IsWaiting"),
+                                    [!Visual.IsVisibleProperty] = new Binding("Waiting"),
                                     Children =
                                     {
                                         new ProgressRing
                                         {
                                             // No progress value is bound, so the ring only spins
-                                            // for as long as IsWaiting holds.
+                                            // for as long as Waiting holds.
                                             IsIndeterminate = true,
                                             Width = 16,
                                             Height = 16,
@@ -86,13 +92,13 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                         new Button
                                         {
                                             [Grid.ColumnProperty] = 2,
-                                            [!ContentControl.ContentProperty] = new Binding("CancelLabel"),
+                                            [!ContentControl.ContentProperty] = new Binding("CancelText"),
                                             [!Button.CommandProperty] = new Binding("CancelSignInCommand"),
                                         },
                                         new Button
                                         {
                                             [Grid.ColumnProperty] = 3,
-                                            [!ContentControl.ContentProperty] = new Binding("TryAgainLabel"),
+                                            [!ContentControl.ContentProperty] = new Binding("ReopenText"),
                                             [!Button.CommandProperty] = new Binding("SignInCommand"),
                                         },
                                     },
@@ -100,15 +106,15 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                 new TextBlock
                                 {
                                     Classes = { "text" },
-                                    [!TextBlock.TextProperty] = new Binding("SignedOutText"),
-                                    [!Visual.IsVisibleProperty] = new Binding("IsSignedOut"),
+                                    [!TextBlock.TextProperty] = new Binding("IntroText"),
+                                    [!Visual.IsVisibleProperty] = new Binding("SignedOut"),
                                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("BramenexText2"),
                                 },
                                 Register(new StackPanel
                                 {
                                     Name = "Account",
                                     Spacing = 12,
-                                    [!Visual.IsVisibleProperty] = new Binding("IsSignedIn"),
+                                    [!Visual.IsVisibleProperty] = new Binding("SignedIn"),
                                     Children =
                                     {
                                         new Grid
@@ -123,7 +129,7 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                                 new TextBlock
                                                 {
                                                     Classes = { "text" },
-                                                    [!TextBlock.TextProperty] = new Binding("SignedInAsLabel"),
+                                                    [!TextBlock.TextProperty] = new Binding("SignedInAsText"),
                                                 },
                                                 new StackPanel
                                                 {
@@ -140,8 +146,8 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                                         new TextBlock
                                                         {
                                                             Classes = { "explaining" },
-                                                            [!TextBlock.TextProperty] = new Binding("AccountDetail"),
-                                                            [!Visual.IsVisibleProperty] = new Binding("HasAccountDetail"),
+                                                            [!TextBlock.TextProperty] = new Binding("Email"),
+                                                            [!Visual.IsVisibleProperty] = new Binding("ShowEmail"),
                                                             HorizontalAlignment = HorizontalAlignment.Right,
                                                         },
                                                     },
@@ -152,41 +158,41 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                         {
                                             Classes = { "text" },
                                             [!TextBlock.TextProperty] = new Binding("NoTeamText"),
-                                            [!Visual.IsVisibleProperty] = new Binding("HasNoTeam"),
+                                            [!Visual.IsVisibleProperty] = new Binding("ShowNoTeam"),
                                         },
                                         new Grid
                                         {
                                             ColumnDefinitions = new ColumnDefinitions("*,Auto"),
-                                            [!Visual.IsVisibleProperty] = new Binding("HasSeveralTeams"),
+                                            [!Visual.IsVisibleProperty] = new Binding("ShowPicker"),
                                             Children =
                                             {
                                                 new TextBlock
                                                 {
                                                     // This row shows only with several teams. The combo
-                                                    // box takes TeamLabel as its accessible name,
+                                                    // box takes TeamText as its accessible name,
                                                     // because the visible label beside it is a separate
                                                     // TextBlock not tied to it. SelectedItem binds
                                                     // two-way by default, so picking a team writes
                                                     // SelectedTeam back.
                                                     Classes = { "text" },
-                                                    [!TextBlock.TextProperty] = new Binding("TeamLabel"),
+                                                    [!TextBlock.TextProperty] = new Binding("TeamText"),
                                                     VerticalAlignment = VerticalAlignment.Center,
                                                 },
                                                 Register(new ComboBox
                                                 {
                                                     Name = "TeamPicker",
                                                     [Grid.ColumnProperty] = 1,
-                                                    [!ItemsControl.ItemsSourceProperty] = new Binding("Teams"),
+                                                    [!ItemsControl.ItemsSourceProperty] = new Binding("TeamOptions"),
                                                     [!ComboBox.SelectedItemProperty] = new Binding("SelectedTeam"),
                                                     MinWidth = 200,
-                                                    [!AutomationProperties.NameProperty] = new Binding("TeamLabel"),
+                                                    [!AutomationProperties.NameProperty] = new Binding("TeamText"),
                                                 }),
                                             },
                                         },
                                         new Grid
                                         {
                                             ColumnDefinitions = new ColumnDefinitions("*,Auto"),
-                                            [!Visual.IsVisibleProperty] = new Binding("HasSingleTeam"),
+                                            [!Visual.IsVisibleProperty] = new Binding("ShowTeamName"),
                                             Children =
                                             {
                                                 new TextBlock
@@ -197,7 +203,7 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                                     // to stay mutually exclusive; nothing here enforces
                                                     // it.
                                                     Classes = { "text" },
-                                                    [!TextBlock.TextProperty] = new Binding("TeamLabel"),
+                                                    [!TextBlock.TextProperty] = new Binding("TeamText"),
                                                 },
                                                 new TextBlock
                                                 {
@@ -211,13 +217,13 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                         new Grid
                                         {
                                             ColumnDefinitions = new ColumnDefinitions("*,Auto"),
-                                            [!Visual.IsVisibleProperty] = new Binding("HasRole"),
+                                            [!Visual.IsVisibleProperty] = new Binding("ShowChosen"),
                                             Children =
                                             {
                                                 new TextBlock
                                                 {
-                                                    // The role and server rows each hide on their own
-                                                    // flag, so an account without a role or server shows
+                                                    // The role and last-sync rows each hide on their own
+                                                    // flag, so an account without a team or sync time shows
                                                     // no empty label.
                                                     Classes = { "text" },
                                                     [!TextBlock.TextProperty] = new Binding("RoleLabel"),
@@ -234,19 +240,19 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                         new Grid
                                         {
                                             ColumnDefinitions = new ColumnDefinitions("*,Auto"),
-                                            [!Visual.IsVisibleProperty] = new Binding("HasServer"),
+                                            [!Visual.IsVisibleProperty] = new Binding("ShowLastSynced"),
                                             Children =
                                             {
                                                 new TextBlock
                                                 {
                                                     Classes = { "text" },
-                                                    [!TextBlock.TextProperty] = new Binding("ServerLabel"),
+                                                    [!TextBlock.TextProperty] = new Binding("LastSyncedLabel"),
                                                 },
                                                 new TextBlock
                                                 {
                                                     [Grid.ColumnProperty] = 1,
                                                     Classes = { "text" },
-                                                    [!TextBlock.TextProperty] = new Binding("ServerText"),
+                                                    [!TextBlock.TextProperty] = new Binding("LastSynced"),
                                                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("BramenexText2"),
                                                 },
                                             },
@@ -271,9 +277,9 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                         new Button
                                         {
                                             [Grid.ColumnProperty] = 1,
-                                            [!ContentControl.ContentProperty] = new Binding("RetryLabel"),
+                                            [!ContentControl.ContentProperty] = new Binding("SignInAgainText"),
                                             [!Button.CommandProperty] = new Binding("SignInCommand"),
-                                            [!Visual.IsVisibleProperty] = new Binding("CanRetry"),
+                                            [!Visual.IsVisibleProperty] = new Binding("ShowSignInAgain"),
                                             VerticalAlignment = VerticalAlignment.Center,
                                         },
                                     },
@@ -282,14 +288,14 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                 {
                                     Severity = InfoBarSeverity.Error,
                                     IsClosable = false,
-                                    [!InfoBar.IsOpenProperty] = new Binding("SignInError") { Converter = ObjectConverters.IsNotNull },
-                                    [!Visual.IsVisibleProperty] = new Binding("SignInError") { Converter = ObjectConverters.IsNotNull },
-                                    [!InfoBar.MessageProperty] = new Binding("SignInError"),
+                                    [!InfoBar.IsOpenProperty] = new Binding("LoginError") { Converter = ObjectConverters.IsNotNull },
+                                    [!Visual.IsVisibleProperty] = new Binding("LoginError") { Converter = ObjectConverters.IsNotNull },
+                                    [!InfoBar.MessageProperty] = new Binding("LoginError"),
                                 },
                                 new Grid
                                 {
                                     ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto"),
-                                    [!Visual.IsVisibleProperty] = new Binding("IsSignedIn"),
+                                    [!Visual.IsVisibleProperty] = new Binding("SignedIn"),
                                     Children =
                                     {
                                         new StackPanel
@@ -304,19 +310,19 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                             {
                                                 new Button
                                                 {
-                                                    // Manage Team and Open Account bind to the same
-                                                    // OpenWebCommand without a CommandParameter, so the
+                                                    // Manage and Create team bind to the same
+                                                    // OpenTeamServerCommand without a CommandParameter, so the
                                                     // command never learns which button was pressed.
                                                     // What opens depends only on view model state.
-                                                    [!ContentControl.ContentProperty] = new Binding("ManageTeamLabel"),
-                                                    [!Button.CommandProperty] = new Binding("OpenWebCommand"),
-                                                    [!Visual.IsVisibleProperty] = new Binding("CanManageTeam"),
+                                                    [!ContentControl.ContentProperty] = new Binding("ManageText"),
+                                                    [!Button.CommandProperty] = new Binding("OpenTeamServerCommand"),
+                                                    [!Visual.IsVisibleProperty] = new Binding("ShowManage"),
                                                 },
                                                 new Button
                                                 {
-                                                    [!ContentControl.ContentProperty] = new Binding("OpenAccountLabel"),
-                                                    [!Button.CommandProperty] = new Binding("OpenWebCommand"),
-                                                    [!Visual.IsVisibleProperty] = new Binding("CanOpenAccount"),
+                                                    [!ContentControl.ContentProperty] = new Binding("CreateText"),
+                                                    [!Button.CommandProperty] = new Binding("OpenTeamServerCommand"),
+                                                    [!Visual.IsVisibleProperty] = new Binding("ShowCreate"),
                                                 },
                                             },
                                         },
@@ -329,26 +335,25 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                             {
                                                 new Button
                                                 {
-                                                    // Switch Account, Try Again in the waiting row and
-                                                    // Retry beside the team error all reuse
-                                                    // SignInCommand with no parameter. Each one starts
-                                                    // the same sign-in; they differ only in label and in
+                                                    // Check again (no team yet) and Sync now both ask
+                                                    // the server for the team again through
+                                                    // SyncCommand; they differ only in label and in
                                                     // the flag that shows them.
-                                                    [!ContentControl.ContentProperty] = new Binding("SwitchAccountLabel"),
-                                                    [!Button.CommandProperty] = new Binding("SignInCommand"),
-                                                    [!Visual.IsVisibleProperty] = new Binding("CanSwitchAccount"),
+                                                    [!ContentControl.ContentProperty] = new Binding("CheckAgainText"),
+                                                    [!Button.CommandProperty] = new Binding("SyncCommand"),
+                                                    [!Visual.IsVisibleProperty] = new Binding("ShowCheckAgain"),
                                                 },
                                                 Register(new Button
                                                 {
                                                     Name = "Sync",
-                                                    [!ContentControl.ContentProperty] = new Binding("SyncLabel"),
+                                                    [!ContentControl.ContentProperty] = new Binding("SyncText"),
                                                     [!Button.CommandProperty] = new Binding("SyncCommand"),
-                                                    [!Visual.IsVisibleProperty] = new Binding("CanSync"),
+                                                    [!Visual.IsVisibleProperty] = new Binding("ShowSync"),
                                                 }),
                                                 Register(new Button
                                                 {
                                                     Name = "SignOut",
-                                                    [!ContentControl.ContentProperty] = new Binding("SignOutLabel"),
+                                                    [!ContentControl.ContentProperty] = new Binding("SignOutText"),
                                                     [!Button.CommandProperty] = new Binding("SignOutCommand"),
                                                 }),
                                             },
@@ -362,9 +367,9 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                     {
                         Name = "SignIn",
                         Classes = { "accent" },
-                        [!ContentControl.ContentProperty] = new Binding("SignInLabel"),
+                        [!ContentControl.ContentProperty] = new Binding("SignInText"),
                         [!Button.CommandProperty] = new Binding("SignInCommand"),
-                        [!Visual.IsVisibleProperty] = new Binding("IsSignedOut"),
+                        [!Visual.IsVisibleProperty] = new Binding("SignedOut"),
                         HorizontalAlignment = HorizontalAlignment.Right,
                         Margin = new Thickness(0, 4, 0, 18),
                     }),
@@ -373,7 +378,7 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                         Name = "SkillSync",
                         Spacing = 8,
                         [!StyledElement.DataContextProperty] = new Binding("SkillSync"),
-                        [!Visual.IsVisibleProperty] = new Binding("ShowSkillSync"),
+                        [!Visual.IsVisibleProperty] = new Binding("Shown"),
                         Margin = new Thickness(0, 10, 0, 0),
                         Children =
                         {
@@ -381,11 +386,11 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                             {
                                 // This panel's DataContext is bound to SkillSync, so every binding
                                 // under it resolves against that object rather than the team view
-                                // model, and that includes its own ShowSkillSync visibility
-                                // binding. Moving a control into or out of this panel changes
+                                // model, and that includes its own visibility
+                                // binding (Shown). Moving a control into or out of this panel changes
                                 // which object its binding path is looked up on.
                                 Classes = { "section" },
-                                [!TextBlock.TextProperty] = new Binding("Title"),
+                                [!TextBlock.TextProperty] = new Binding("Header"),
                             },
                             new Border
                             {
@@ -406,13 +411,13 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                                 new TextBlock
                                                 {
                                                     Classes = { "text" },
-                                                    [!TextBlock.TextProperty] = new Binding("StatusLabel"),
+                                                    [!TextBlock.TextProperty] = new Binding("SyncLabel"),
                                                 },
                                                 new TextBlock
                                                 {
                                                     [Grid.ColumnProperty] = 1,
                                                     Classes = { "text" },
-                                                    [!TextBlock.TextProperty] = new Binding("StatusText"),
+                                                    [!TextBlock.TextProperty] = new Binding("OnText"),
                                                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("BramenexText2"),
                                                 },
                                             },
@@ -420,21 +425,21 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                         new Grid
                                         {
                                             ColumnDefinitions = new ColumnDefinitions("*,Auto"),
-                                            [!Visual.IsVisibleProperty] = new Binding("HasLastSync"),
+                                            [!Visual.IsVisibleProperty] = new Binding("ShowLastSynced"),
                                             Children =
                                             {
                                                 new TextBlock
                                                 {
-                                                    // The last-sync row depends only on HasLastSync, not
-                                                    // on IsOn, so it can show while sync is off.
+                                                    // ShowLastSynced already includes IsOn, so the
+                                                    // row hides while sync is off.
                                                     Classes = { "text" },
-                                                    [!TextBlock.TextProperty] = new Binding("LastSyncLabel"),
+                                                    [!TextBlock.TextProperty] = new Binding("LastSyncedLabel"),
                                                 },
                                                 new TextBlock
                                                 {
                                                     [Grid.ColumnProperty] = 1,
                                                     Classes = { "text" },
-                                                    [!TextBlock.TextProperty] = new Binding("LastSyncText"),
+                                                    [!TextBlock.TextProperty] = new Binding("LastSynced"),
                                                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("BramenexText2"),
                                                 },
                                             },
@@ -444,14 +449,14 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                             Name = "KeyChanged",
                                             Severity = InfoBarSeverity.Warning,
                                             IsClosable = false,
-                                            [!InfoBar.IsOpenProperty] = new Binding("IsKeyChanged"),
-                                            [!Visual.IsVisibleProperty] = new Binding("IsKeyChanged"),
-                                            [!InfoBar.MessageProperty] = new Binding("KeyChangedMessage"),
+                                            [!InfoBar.IsOpenProperty] = new Binding("KeyChanged"),
+                                            [!Visual.IsVisibleProperty] = new Binding("KeyChanged"),
+                                            [!InfoBar.MessageProperty] = new Binding("KeyChangedText"),
                                         }),
                                         new TextBlock
                                         {
                                             Classes = { "text" },
-                                            [!TextBlock.TextProperty] = new Binding("OffText"),
+                                            [!TextBlock.TextProperty] = new Binding("IntroText"),
                                             [!Visual.IsVisibleProperty] = new Binding("IsOff"),
                                             [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("BramenexText2"),
                                             TextWrapping = TextWrapping.Wrap,
@@ -460,57 +465,57 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                                         {
                                             Severity = InfoBarSeverity.Error,
                                             IsClosable = false,
-                                            [!InfoBar.IsOpenProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull },
-                                            [!Visual.IsVisibleProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull },
-                                            [!InfoBar.MessageProperty] = new Binding("Error"),
+                                            [!InfoBar.IsOpenProperty] = new Binding("SyncError") { Converter = ObjectConverters.IsNotNull },
+                                            [!Visual.IsVisibleProperty] = new Binding("SyncError") { Converter = ObjectConverters.IsNotNull },
+                                            [!InfoBar.MessageProperty] = new Binding("SyncError"),
                                         },
                                         new InfoBar
                                         {
                                             Severity = InfoBarSeverity.Error,
                                             IsClosable = false,
-                                            [!InfoBar.IsOpenProperty] = new Binding("KeyError") { Converter = ObjectConverters.IsNotNull },
-                                            [!Visual.IsVisibleProperty] = new Binding("KeyError") { Converter = ObjectConverters.IsNotNull },
-                                            [!InfoBar.MessageProperty] = new Binding("KeyError"),
+                                            [!InfoBar.IsOpenProperty] = new Binding("ActionError") { Converter = ObjectConverters.IsNotNull },
+                                            [!Visual.IsVisibleProperty] = new Binding("ActionError") { Converter = ObjectConverters.IsNotNull },
+                                            [!InfoBar.MessageProperty] = new Binding("ActionError"),
                                         },
                                         new StackPanel
                                         {
                                             Orientation = Orientation.Horizontal,
                                             Spacing = 8,
                                             HorizontalAlignment = HorizontalAlignment.Right,
-                                            [!Visual.IsVisibleProperty] = new Binding("!IsEditing"),
+                                            [!Visual.IsVisibleProperty] = new Binding("!EditorOpen"),
                                             Children =
                                             {
                                                 new Button
                                                 {
-                                                    // Trust Key (accepting a changed key) and turning
-                                                    // sync on both go through TurnOnCommand. This whole
-                                                    // row is hidden while IsEditing, and the Editor
+                                                    // Entering a changed code and turning sync on both
+                                                    // go through TurnOnCommand. This whole row is
+                                                    // hidden while EditorOpen, and the Editor
                                                     // content below takes its place. That content's
                                                     // template builds a new editor only when Editor is a
                                                     // SkillSyncEditorViewModel, and it ignores both
                                                     // template arguments.
-                                                    [!ContentControl.ContentProperty] = new Binding("EditLabel"),
-                                                    [!Button.CommandProperty] = new Binding("EditCommand"),
+                                                    [!ContentControl.ContentProperty] = new Binding("NewCodeText"),
+                                                    [!Button.CommandProperty] = new Binding("NewCodeCommand"),
                                                     [!Visual.IsVisibleProperty] = new Binding("IsOn"),
                                                 },
                                                 Register(new Button
                                                 {
                                                     Name = "SyncOff",
-                                                    [!ContentControl.ContentProperty] = new Binding("TurnOffLabel"),
+                                                    [!ContentControl.ContentProperty] = new Binding("OffText"),
                                                     [!Button.CommandProperty] = new Binding("TurnOffCommand"),
-                                                    [!Visual.IsVisibleProperty] = new Binding("CanTurnOff"),
+                                                    [!Visual.IsVisibleProperty] = new Binding("ShowOff"),
                                                 }),
                                                 new Button
                                                 {
                                                     Classes = { "accent" },
-                                                    [!ContentControl.ContentProperty] = new Binding("TrustKeyLabel"),
+                                                    [!ContentControl.ContentProperty] = new Binding("EnterNewCodeText"),
                                                     [!Button.CommandProperty] = new Binding("TurnOnCommand"),
-                                                    [!Visual.IsVisibleProperty] = new Binding("IsKeyChanged"),
+                                                    [!Visual.IsVisibleProperty] = new Binding("KeyChanged"),
                                                 },
                                                 Register(new Button
                                                 {
                                                     Name = "SyncOn",
-                                                    [!ContentControl.ContentProperty] = new Binding("TurnOnLabel"),
+                                                    [!ContentControl.ContentProperty] = new Binding("TurnOnText"),
                                                     [!Button.CommandProperty] = new Binding("TurnOnCommand"),
                                                     [!Visual.IsVisibleProperty] = new Binding("IsOff"),
                                                 }),
@@ -522,7 +527,7 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                             new ContentControl
                             {
                                 [!ContentControl.ContentProperty] = new Binding("Editor"),
-                                [!Visual.IsVisibleProperty] = new Binding("IsEditing"),
+                                [!Visual.IsVisibleProperty] = new Binding("EditorOpen"),
                                 ContentTemplate = new FuncDataTemplate<SkillSyncEditorViewModel>((_, _) => CreateSkillSyncEditor()),
                             },
                         },
@@ -530,37 +535,37 @@ public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePic
                     new StackPanel
                     {
                         Spacing = 8,
-                        [!Visual.IsVisibleProperty] = new Binding("IsSignedOut"),
+                        [!Visual.IsVisibleProperty] = new Binding("SignedOut"),
                         Children =
                         {
                             new Border
                             {
                                 // This section shows only when signed out. The Expander is
                                 // transparent and has no border, so the card is its only frame.
-                                // TextBox.Text binds two-way, so typed text reaches ServerUrl as
+                                // TextBox.Text binds two-way, so typed text reaches TeamServer as
                                 // it changes.
                                 Classes = { "card" },
                                 Padding = new Thickness(4),
                                 Child = Register(new Expander
                                 {
                                     Name = "OtherServer",
-                                    [!HeaderedContentControl.HeaderProperty] = new Binding("OtherServerLabel"),
-                                    [!Expander.IsExpandedProperty] = new Binding("IsOtherServerExpanded"),
+                                    [!HeaderedContentControl.HeaderProperty] = new Binding("OtherServerText"),
+                                    [!Expander.IsExpandedProperty] = new Binding("OtherServerOpen"),
                                     HorizontalAlignment = HorizontalAlignment.Stretch,
                                     Background = Brushes.Transparent,
                                     BorderThickness = new Thickness(0),
                                     Content = new TextBox
                                     {
-                                        [!TextBox.TextProperty] = new Binding("ServerUrl"),
-                                        [!TextBox.WatermarkProperty] = new Binding("ServerUrlPlaceholder"),
-                                        [!AutomationProperties.NameProperty] = new Binding("ServerUrlLabel"),
+                                        [!TextBox.TextProperty] = new Binding("TeamServer"),
+                                        [!TextBox.WatermarkProperty] = new Binding("ServerPlaceholder"),
+                                        [!AutomationProperties.NameProperty] = new Binding("ServerAddressText"),
                                     },
                                 }),
                             },
                             new TextBlock
                             {
                                 Classes = { "explaining" },
-                                [!TextBlock.TextProperty] = new Binding("OtherServerHint"),
+                                [!TextBlock.TextProperty] = new Binding("OtherServerFooter"),
                                 Margin = new Thickness(2, 0, 0, 18),
                             },
                         },

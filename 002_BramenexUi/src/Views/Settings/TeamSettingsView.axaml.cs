@@ -3,14 +3,14 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using CommunityToolkit.Mvvm.Input;
-using Bramenex.Ui.ViewModels.Settings;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Bramenex.Ui.Views.Settings;
 
-public sealed partial class TeamSettingsView : UserControl
+/// <summary>The skill-sync code step (turn on, new code, reset), from TeamSettingsView.axaml.</summary>
+public sealed partial class SkillSyncEditorView : UserControl
 {
-    public TeamSettingsView()
+    public SkillSyncEditorView()
     {
         // Loads the paired markup; skipping it leaves the view with no controls.
         AvaloniaXamlLoader.Load(this);

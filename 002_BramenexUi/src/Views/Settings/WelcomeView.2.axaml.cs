@@ -15,10 +15,12 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Bramenex.Client.ViewModels.Settings;
 using FA = FluentAvalonia.UI.Controls;
-using CwOwner = Bramenex.Client.Wire.OwnerKind;
 
 namespace Bramenex.Ui.Views.Settings;
 
+/// <summary>
+/// First-run welcome: team sign-in or an own key, then a model choice.
+/// </summary>
 public sealed partial class WelcomeView : UserControl
 {
     public WelcomeView() => InitializeComponent();
@@ -45,13 +47,13 @@ public sealed partial class WelcomeView : UserControl
             Width = 72,
             Height = 72,
             HorizontalAlignment = HorizontalAlignment.Center,
-            [RenderOptions.BitmapInterpolationModeProperty] = BitmapInterpolationMode.HighQuality,
         });
+        RenderOptions.SetBitmapInterpolationMode(logo, BitmapInterpolationMode.HighQuality);
 
         var question = Named("Question", new StackPanel
         {
             Spacing = 28,
-            [!Visual.IsVisibleProperty] = new Binding("IsQuestionStep"),
+            [!Visual.IsVisibleProperty] = new Binding("IsQuestion"),
             Children =
             {
                 new StackPanel
@@ -64,8 +66,8 @@ public sealed partial class WelcomeView : UserControl
                     Spacing = 12,
                     Children =
                     {
-                        Named("TeamChoice", ChoiceButton("ChooseTeamCommand", FA.Symbol.People, "TeamChoiceTitle", "TeamChoiceDetail")),
-                        Named("OwnChoice", ChoiceButton("ChooseOwnCommand", FA.Symbol.Contact, "OwnChoiceTitle", "OwnChoiceDetail")),
+                        Named("TeamChoice", ChoiceButton("ChooseTeamCommand", FA.FASymbol.People, "TeamChoice", "TeamChoiceDetail")),
+                        Named("OwnChoice", ChoiceButton("ChooseOwnCommand", FA.FASymbol.Contact, "OwnChoice", "OwnChoiceDetail")),
                     },
                 },
             },
@@ -75,23 +77,35 @@ public sealed partial class WelcomeView : UserControl
         waitingText[Grid.ColumnProperty] = 1;
         waitingText.VerticalAlignment = VerticalAlignment.Center;
 
-        var loadingText = Text("text", "LoadingTeamsText");
+        var loadingText = Text("text", "SettingUpText");
         loadingText.VerticalAlignment = VerticalAlignment.Center;
 
-        var noTeamsText = Text("text", "NoTeamsText");
+        var noTeamsText = Text("text", "NoTeamText");
         noTeamsText.TextAlignment = TextAlignment.Center;
 
-        var pickTeamText = Text("heading", "PickTeamText");
+        var pickTeamText = Text("heading", "WhichTeamText");
         pickTeamText.HorizontalAlignment = HorizontalAlignment.Center;
 
-        var signInHint = Text("text", "SignInHint");
-        signInHint.TextAlignment = TextAlignment.Center;
-        signInHint[!Visual.IsVisibleProperty] = new Binding("ShowSignInHint");
+        var signInHint = new StackPanel
+        {
+            Spacing = 8,
+            [!Visual.IsVisibleProperty] = new Binding("ShowNoConnection"),
+            Children =
+            {
+                new TextBlock { Classes = { "text" }, TextAlignment = TextAlignment.Center, [!TextBlock.TextProperty] = new Binding("NoConnectionText") },
+                new Button
+                {
+                    HorizontalAlignment = HorizontalAlignment.Center,
+                    [!ContentControl.ContentProperty] = new Binding("SignOutText"),
+                    [!Button.CommandProperty] = new Binding("SignOutCommand"),
+                },
+            },
+        };
 
         var team = Named("Team", new StackPanel
         {
             Spacing = 24,
-            [!Visual.IsVisibleProperty] = new Binding("IsTeamStep"),
+            [!Visual.IsVisibleProperty] = new Binding("IsTeam"),
             Children =
             {
                 new StackPanel
@@ -108,7 +122,7 @@ public sealed partial class WelcomeView : UserControl
                         {
                             ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto,Auto"),
                             ColumnSpacing = 8,
-                            [!Visual.IsVisibleProperty] = new Binding("IsWaitingForBrowser"),
+                            [!Visual.IsVisibleProperty] = new Binding("Waiting"),
                             Children =
                             {
                                 Spinner(),
@@ -117,7 +131,7 @@ public sealed partial class WelcomeView : UserControl
                                 {
                                     [Grid.ColumnProperty] = 2,
                                     [!ContentControl.ContentProperty] = new Binding("CancelText"),
-                                    [!Button.CommandProperty] = new Binding("CancelCommand"),
+                                    [!Button.CommandProperty] = new Binding("CancelSignInCommand"),
                                 },
                                 new Button
                                 {
@@ -131,7 +145,7 @@ public sealed partial class WelcomeView : UserControl
                         new StackPanel
                         {
                             Spacing = 12,
-                            [!Visual.IsVisibleProperty] = new Binding("ShowNoTeams"),
+                            [!Visual.IsVisibleProperty] = new Binding("ShowNoTeam"),
                             Children =
                             {
                                 noTeamsText,
@@ -144,19 +158,19 @@ public sealed partial class WelcomeView : UserControl
                                     {
                                         new Button
                                         {
-                                            [!ContentControl.ContentProperty] = new Binding("SwitchAccountText"),
-                                            [!Button.CommandProperty] = new Binding("SwitchAccountCommand"),
+                                            [!ContentControl.ContentProperty] = new Binding("SignOutText"),
+                                            [!Button.CommandProperty] = new Binding("SignOutCommand"),
                                         },
                                         new Button
                                         {
-                                            [!ContentControl.ContentProperty] = new Binding("RefreshText"),
-                                            [!Button.CommandProperty] = new Binding("RefreshTeamsCommand"),
+                                            [!ContentControl.ContentProperty] = new Binding("CheckAgainText"),
+                                            [!Button.CommandProperty] = new Binding("SyncCommand"),
                                         },
                                         new Button
                                         {
                                             Classes = { "accent" },
-                                            [!ContentControl.ContentProperty] = new Binding("TryAgainText"),
-                                            [!Button.CommandProperty] = new Binding("SignInCommand"),
+                                            [!ContentControl.ContentProperty] = new Binding("CreateTeamText"),
+                                            [!Button.CommandProperty] = new Binding("OpenTeamServerCommand"),
                                         },
                                     },
                                 },
@@ -165,7 +179,7 @@ public sealed partial class WelcomeView : UserControl
                         new StackPanel
                         {
                             Spacing = 8,
-                            [!Visual.IsVisibleProperty] = new Binding("ShowTeams"),
+                            [!Visual.IsVisibleProperty] = new Binding("ShowChoice"),
                             Children =
                             {
                                 pickTeamText,
@@ -181,7 +195,7 @@ public sealed partial class WelcomeView : UserControl
                             Orientation = Orientation.Horizontal,
                             Spacing = 8,
                             HorizontalAlignment = HorizontalAlignment.Center,
-                            [!Visual.IsVisibleProperty] = new Binding("IsLoadingTeams"),
+                            [!Visual.IsVisibleProperty] = new Binding("ShowSettingUp"),
                             Children = { Spinner(), loadingText },
                         },
                         signInHint,
@@ -199,14 +213,14 @@ public sealed partial class WelcomeView : UserControl
                 },
                 new Expander
                 {
-                    [!HeaderedContentControl.HeaderProperty] = new Binding("ServerHeader"),
-                    [!Visual.IsVisibleProperty] = new Binding("ShowServer"),
+                    [!HeaderedContentControl.HeaderProperty] = new Binding("OtherServerText"),
+                    [!Visual.IsVisibleProperty] = new Binding("ShowOtherServer"),
                     HorizontalAlignment = HorizontalAlignment.Stretch,
                     Content = new TextBox
                     {
-                        [!TextBox.TextProperty] = new Binding("ServerUrl"),
-                        [!TextBox.WatermarkProperty] = new Binding("ServerUrlHint"),
-                        [!AutomationProperties.NameProperty] = new Binding("ServerUrlLabel"),
+                        [!TextBox.TextProperty] = new Binding("TeamServer"),
+                        [!TextBox.WatermarkProperty] = new Binding("ServerPlaceholder"),
+                        [!AutomationProperties.NameProperty] = new Binding("ServerAddressText"),
                     },
                 },
                 new Grid
@@ -220,15 +234,15 @@ public sealed partial class WelcomeView : UserControl
         var getKey = new HyperlinkButton
         {
             Classes = { "link" },
-            [!ContentControl.ContentProperty] = new Binding("GetKeyText"),
-            [!Button.CommandProperty] = new Binding("GetKeyCommand"),
+            [!ContentControl.ContentProperty] = new Binding("ConsoleText"),
+            [!Button.CommandProperty] = new Binding("OpenConsoleCommand"),
             HorizontalAlignment = HorizontalAlignment.Center,
         };
 
         var own = Named("Own", new StackPanel
         {
             Spacing = 16,
-            [!Visual.IsVisibleProperty] = new Binding("IsOwnStep"),
+            [!Visual.IsVisibleProperty] = new Binding("IsOwn"),
             Children =
             {
                 new StackPanel
@@ -240,17 +254,17 @@ public sealed partial class WelcomeView : UserControl
                 Named("Key", new TextBox
                 {
                     Classes = { "big" },
-                    [!TextBox.TextProperty] = new Binding("ApiKey"),
+                    [!TextBox.TextProperty] = new Binding("Key"),
                     PasswordChar = '●',
-                    [!TextBox.WatermarkProperty] = new Binding("ApiKeyHint"),
-                    [!AutomationProperties.NameProperty] = new Binding("ApiKeyHint"),
+                    [!TextBox.WatermarkProperty] = new Binding("KeyPlaceholder"),
+                    [!AutomationProperties.NameProperty] = new Binding("KeyPlaceholder"),
                 }),
                 new HyperlinkButton
                 {
                     Classes = { "link" },
                     [!ContentControl.ContentProperty] = new Binding("OtherProviderText"),
-                    [!Button.CommandProperty] = new Binding("OtherProviderCommand"),
-                    [!InputElement.IsEnabledProperty] = new Binding("IsIdle"),
+                    [!Button.CommandProperty] = new Binding("ChooseOtherCommand"),
+                    [!InputElement.IsEnabledProperty] = new Binding("CanGoBack"),
                 },
                 ErrorBar("Error"),
                 new Grid
@@ -264,9 +278,9 @@ public sealed partial class WelcomeView : UserControl
                         {
                             [Grid.ColumnProperty] = 2,
                             Classes = { "accent" },
-                            [!ContentControl.ContentProperty] = new Binding("ContinueText"),
-                            [!Button.CommandProperty] = new Binding("ContinueCommand"),
-                            [!InputElement.IsEnabledProperty] = new Binding("CanContinue"),
+                            [!ContentControl.ContentProperty] = new Binding("GoText"),
+                            [!Button.CommandProperty] = new Binding("ConnectCommand"),
+                            [!InputElement.IsEnabledProperty] = new Binding("CanConnect"),
                             IsDefault = true,
                         }),
                     },
@@ -277,7 +291,7 @@ public sealed partial class WelcomeView : UserControl
         var other = Named("Other", new StackPanel
         {
             Spacing = 16,
-            [!Visual.IsVisibleProperty] = new Binding("IsOtherStep"),
+            [!Visual.IsVisibleProperty] = new Binding("IsOther"),
             Children =
             {
                 new StackPanel
@@ -293,22 +307,22 @@ public sealed partial class WelcomeView : UserControl
                     {
                         new TextBox
                         {
-                            [!TextBox.TextProperty] = new Binding("BaseUrl"),
-                            [!TextBox.WatermarkProperty] = new Binding("BaseUrlHint"),
-                            [!AutomationProperties.NameProperty] = new Binding("BaseUrlHint"),
+                            [!TextBox.TextProperty] = new Binding("ServerName"),
+                            [!TextBox.WatermarkProperty] = new Binding("NamePlaceholder"),
+                            [!AutomationProperties.NameProperty] = new Binding("NamePlaceholder"),
                         },
                         new TextBox
                         {
-                            [!TextBox.TextProperty] = new Binding("ModelId"),
-                            [!TextBox.WatermarkProperty] = new Binding("ModelIdHint"),
-                            [!AutomationProperties.NameProperty] = new Binding("ModelIdHint"),
+                            [!TextBox.TextProperty] = new Binding("ServerAddress"),
+                            [!TextBox.WatermarkProperty] = new Binding("AddressPlaceholder"),
+                            [!AutomationProperties.NameProperty] = new Binding("AddressPlaceholder"),
                         },
                         Named("ServerKey", new TextBox
                         {
-                            [!TextBox.TextProperty] = new Binding("OtherKey"),
+                            [!TextBox.TextProperty] = new Binding("ServerKey"),
                             PasswordChar = '●',
-                            [!TextBox.WatermarkProperty] = new Binding("OtherKeyHint"),
-                            [!AutomationProperties.NameProperty] = new Binding("OtherKeyHint"),
+                            [!TextBox.WatermarkProperty] = new Binding("ServerKeyPlaceholder"),
+                            [!AutomationProperties.NameProperty] = new Binding("ServerKeyPlaceholder"),
                         }),
                     },
                 },
@@ -325,8 +339,8 @@ public sealed partial class WelcomeView : UserControl
                             [Grid.ColumnProperty] = 2,
                             Classes = { "accent" },
                             [!ContentControl.ContentProperty] = new Binding("ConnectText"),
-                            [!Button.CommandProperty] = new Binding("ContinueCommand"),
-                            [!InputElement.IsEnabledProperty] = new Binding("CanContinue"),
+                            [!Button.CommandProperty] = new Binding("ConnectCommand"),
+                            [!InputElement.IsEnabledProperty] = new Binding("CanConnect"),
                             IsDefault = true,
                         },
                     },
@@ -337,7 +351,7 @@ public sealed partial class WelcomeView : UserControl
         var model = Named("Model", new StackPanel
         {
             Spacing = 20,
-            [!Visual.IsVisibleProperty] = new Binding("IsModelStep"),
+            [!Visual.IsVisibleProperty] = new Binding("IsModel"),
             Children =
             {
                 Text("wizard", "ModelTitle"),
@@ -348,15 +362,15 @@ public sealed partial class WelcomeView : UserControl
                     ClipToBounds = true,
                     Child = Named("Models", new ListBox
                     {
-                        [!ItemsControl.ItemsSourceProperty] = new Binding("Models"),
-                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedModel"),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("Offered"),
+                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("Chosen"),
                         MaxHeight = 340,
                         Background = Brushes.Transparent,
                         [!AutomationProperties.NameProperty] = new Binding("ModelTitle"),
                         ItemTemplate = new FuncDataTemplate<ModelRow>((_, _) => BuildModelItem()),
                     }),
                 },
-                Text("explaining", "ModelNote"),
+                Text("explaining", "ModelLater"),
                 ErrorBar("Error"),
                 new Grid
                 {
@@ -367,7 +381,7 @@ public sealed partial class WelcomeView : UserControl
                         {
                             [Grid.ColumnProperty] = 1,
                             Classes = { "accent" },
-                            [!ContentControl.ContentProperty] = new Binding("FinishText"),
+                            [!ContentControl.ContentProperty] = new Binding("NextText"),
                             [!Button.CommandProperty] = new Binding("FinishCommand"),
                             [!InputElement.IsEnabledProperty] = new Binding("CanFinish"),
                             IsDefault = true,
@@ -400,20 +414,20 @@ public sealed partial class WelcomeView : UserControl
         [!TextBlock.TextProperty] = new Binding(path),
     };
 
-    private static FA.SymbolIcon Icon(FA.Symbol symbol, double size, string brushKey)
+    private static FA.FASymbolIcon Icon(FA.FASymbol symbol, double size, string brushKey)
     {
-        var icon = new FA.SymbolIcon { Symbol = symbol, FontSize = size };
+        var icon = new FA.FASymbolIcon { Symbol = symbol, FontSize = size };
         // The brush follows the resource, so the icon recolours when the theme's resource changes.
         icon.Bind(FA.FAIconElement.ForegroundProperty, icon.GetResourceObservable(brushKey));
         return icon;
     }
 
-    private static Button ChoiceButton(string command, FA.Symbol symbol, string title, string detail)
+    private static Button ChoiceButton(string command, FA.FASymbol symbol, string title, string detail)
     {
         var icon = Icon(symbol, 22, "BramenexAccent");
         // A fixed width keeps both choice titles lined up whatever the glyph's width.
         icon.Width = 32;
-        var chevron = Icon(FA.Symbol.ChevronRight, 14, "BramenexText2");
+        var chevron = Icon(FA.FASymbol.ChevronRight, 14, "BramenexText2");
         chevron[Grid.ColumnProperty] = 2;
 
         return new Button
@@ -444,13 +458,13 @@ public sealed partial class WelcomeView : UserControl
     /// A null value at path both closes and hides the bar, so the bar appears only while that value
     /// is non-null, and the same value is shown as its message.
     /// </summary>
-    private static FA.InfoBar ErrorBar(string path) => new FA.InfoBar
+    private static FA.FAInfoBar ErrorBar(string path) => new FA.FAInfoBar
     {
-        Severity = FA.InfoBarSeverity.Error,
+        Severity = FA.FAInfoBarSeverity.Error,
         IsClosable = false,
-        [!FA.InfoBar.IsOpenProperty] = new Binding(path) { Converter = ObjectConverters.IsNotNull },
+        [!FA.FAInfoBar.IsOpenProperty] = new Binding(path) { Converter = ObjectConverters.IsNotNull },
         [!Visual.IsVisibleProperty] = new Binding(path) { Converter = ObjectConverters.IsNotNull },
-        [!FA.InfoBar.MessageProperty] = new Binding(path),
+        [!FA.FAInfoBar.MessageProperty] = new Binding(path),
     };
 
     /// <summary>
@@ -460,13 +474,66 @@ public sealed partial class WelcomeView : UserControl
     {
         [!ContentControl.ContentProperty] = new Binding("BackText"),
         [!Button.CommandProperty] = new Binding("BackCommand"),
-        [!InputElement.IsEnabledProperty] = new Binding("IsIdle"),
+        [!InputElement.IsEnabledProperty] = new Binding("CanGoBack"),
     };
 
-    private static FA.ProgressRing Spinner() => new FA.ProgressRing
+    private static FA.FAProgressRing Spinner() => new FA.FAProgressRing
     {
         IsIndeterminate = true,
         Width = 16,
         Height = 16,
     };
+
+    /// <summary>
+    /// Template items get the item as DataContext, so this climbs to the view to reach its view model.
+    /// </summary>
+    private static Binding ViewModelBinding(string path) => new Binding("DataContext." + path)
+    {
+        RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(WelcomeView) },
+    };
+
+    /// <summary>One membership to work in; the press hands the item to ChooseMembership.</summary>
+    private static Control BuildTeamItem() => new Button
+    {
+        Classes = { "choice" },
+        Margin = new Thickness(0, 0, 0, 8),
+        HorizontalAlignment = HorizontalAlignment.Stretch,
+        [!Button.CommandProperty] = ViewModelBinding("ChooseMembershipCommand"),
+        [!Button.CommandParameterProperty] = new Binding(),
+        [!AutomationProperties.NameProperty] = new Binding("Name"),
+        Content = new StackPanel
+        {
+            Spacing = 3,
+            Children = { Text("heading", "Name"), Text("explaining", "Role") },
+        },
+    };
+
+    /// <summary>One offered model: its name and extras, and the description below when there is one.</summary>
+    private static Control BuildModelItem()
+    {
+        var extras = Text("explaining", "Extras");
+        extras[Grid.ColumnProperty] = 1;
+        extras.VerticalAlignment = VerticalAlignment.Center;
+        extras[!Visual.IsVisibleProperty] = new Binding("HasExtras");
+
+        var description = Text("explaining", "Description");
+        description.TextWrapping = TextWrapping.Wrap;
+        description[!Visual.IsVisibleProperty] = new Binding("HasDescription");
+
+        return new StackPanel
+        {
+            Spacing = 3,
+            Margin = new Thickness(4, 6, 4, 6),
+            Children =
+            {
+                new Grid
+                {
+                    ColumnDefinitions = new ColumnDefinitions("*,Auto"),
+                    ColumnSpacing = 8,
+                    Children = { Text("heading", "Name"), extras },
+                },
+                description,
+            },
+        };
+    }
 }

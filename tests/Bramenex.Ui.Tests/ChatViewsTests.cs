@@ -1,0 +1,265 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
+using Bramenex.App;
+using Bramenex.Client.Chats;
+using Bramenex.Client.Navigation;
+using Bramenex.Client.State;
+using Bramenex.Client.ViewModels;
+using Bramenex.Client.ViewModels.Chats;
+using Bramenex.Ui.Views.Chats;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Bramenex.Ui.Tests;
+
+/// <summary>The chat jobs through the program's own composition and views, against the stand-in core.</summary>
+public sealed class ChatViewsTests : IDisposable
+{
+    private static readonly string Coworkd = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd");
+    private readonly string dataDir = Directory.CreateTempSubdirectory("bramenex-chats-").FullName;
+    private ServiceProvider? services;
+    private Window? window;
+
+    public void Dispose()
+    {
+        if (services is not null)
+        {
+            services.GetRequiredService<CoreSession>().StopAsync(TimeSpan.FromSeconds(3)).GetAwaiter().GetResult();
+            services.Dispose();
+        }
+        Directory.Delete(dataDir, true);
+    }
+
+    [AvaloniaFact]
+    public async Task A_new_chat_opens_its_page_with_the_starters()
+    {
+        var page = await OpenChat();
+
+        var starters = page.FindControl<ItemsControl>("Starters")!;
+        Assert.True(starters.IsEffectivelyVisible);
+        // The first starter writes the letter opener into the composer.
+        Click(Buttons(starters).First());
+        Assert.Equal(ChatTexts.Starter_LetterText, Vm(page).Chat.Composer.Text);
+    }
+
+    [AvaloniaFact]
+    public async Task Enter_sends_the_message_as_a_bubble_and_the_reply_settles_as_markdown()
+    {
+        var page = await OpenChat();
+        var box = page.GetVisualDescendants().OfType<TextBox>().First(b => b.Name == "Box");
+        box.Text = "Hallo Bramenex";
+        box.Focus();
+        window!.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
+
+        await Until(() => Texts(page).Any(t => t.Contains("Du hast geschrieben: „Hallo Bramenex“.")) && !Vm(page).Chat.Running);
+        Assert.Contains(page.GetVisualDescendants().OfType<Border>(), b => b.Classes.Contains("you") && Texts(b).Contains("Hallo Bramenex"));
+        Assert.Contains(page.GetVisualDescendants().OfType<MarkdownView>(), m => m.IsEffectivelyVisible && Texts(m).Any(t => t.Contains("Du hast geschrieben")));
+        Assert.Equal("", Vm(page).Chat.Composer.Text);
+    }
+
+    [AvaloniaFact]
+    public void Markdown_shows_headings_lists_tables_and_links()
+    {
+        var view = new MarkdownView { Blocks = Markdown.Blocks("# Titel\n\n- eins\n- zwei\n\n| a | b |\n|---|---|\n| 1 | 2 |\n\n[Seite](https://example.org)") };
+        window = new Window { Content = view };
+        window.Show();
+        window.UpdateLayout();
+
+        var texts = view.GetVisualDescendants().OfType<SelectableTextBlock>().ToList();
+        Assert.True(texts.First(t => Text(t) == "Titel").FontSize > texts.First(t => Text(t) == "eins").FontSize);
+        Assert.Equal(2, view.GetVisualDescendants().OfType<TextBlock>().Count(t => t.Text == "•"));
+        Assert.Contains(view.GetVisualDescendants().OfType<Grid>(), g => g.ColumnDefinitions.Count == 2 && g.RowDefinitions.Count == 2);
+        Assert.Contains(view.GetVisualDescendants().OfType<HyperlinkButton>(), l => l.NavigateUri == new Uri("https://example.org"));
+    }
+
+    [AvaloniaFact]
+    public async Task The_steps_row_opens_on_its_thought_and_closes_again()
+    {
+        var page = await OpenChat();
+        await Send(page, "Wie geht es dir heute");
+        var steps = page.GetVisualDescendants().OfType<ExpandButton>().First(b => b.Classes.Contains("steps"));
+
+        Click(steps);
+        await Until(() => Texts(page).Any(t => t.Contains("Die Nachricht hat 4 Wörter.")));
+        Assert.True(steps.IsExpanded);
+        Click(steps);
+        await Until(() => !steps.IsExpanded && !Texts(page).Any(t => t.Contains("Die Nachricht hat 4 Wörter.")));
+    }
+
+    [AvaloniaFact]
+    public async Task An_allowed_write_shows_as_a_file_card_that_opens_the_preview()
+    {
+        var page = await OpenChat();
+        var folder = Directory.CreateDirectory(Path.Combine(dataDir, "work")).FullName;
+        Assert.True(await services!.GetRequiredService<ChatContext>().SetFolderAsync(Vm(page).Id, folder));
+        await Send(page, "Schreibe notiz.txt: Milch und Brot", settle: false);
+
+        var allow = await Find<Button>(page, b => b.Content as string == ChatTexts.Approval_Allow);
+        Click(allow);
+        var card = await Find<Border>(page, b => b.Classes.Contains("fileCard") && Texts(b).Contains("notiz.txt"));
+        Assert.Equal("Milch und Brot", File.ReadAllText(Path.Combine(folder, "notiz.txt")));
+
+        Click(card.GetVisualDescendants().OfType<Button>().First(b => b.Classes.Contains("fileCardBody")));
+        var preview = page.FindControl<PreviewPanelView>("PreviewPanel")!;
+        await Until(() => preview.IsEffectivelyVisible && Texts(preview).Contains("Milch und Brot"));
+    }
+
+    [AvaloniaFact]
+    public async Task A_denied_write_writes_nothing()
+    {
+        var page = await OpenChat();
+        var folder = Directory.CreateDirectory(Path.Combine(dataDir, "work")).FullName;
+        await services!.GetRequiredService<ChatContext>().SetFolderAsync(Vm(page).Id, folder);
+        await Send(page, "Schreibe notiz.txt: Milch", settle: false);
+
+        Click(await Find<Button>(page, b => b.Content as string == ChatTexts.Approval_Deny));
+        await Until(() => !Vm(page).Chat.Running && Texts(page).Any(t => t.Contains("Gut, ich schreibe notiz.txt nicht.")));
+        Assert.False(File.Exists(Path.Combine(folder, "notiz.txt")));
+    }
+
+    [AvaloniaFact]
+    public async Task A_remembered_note_shows_in_the_chat_and_its_undo_takes_it_back()
+    {
+        var page = await OpenChat();
+        var state = services!.GetRequiredService<AppState>();
+        await state.Api!.SetMemoryEnabledAsync(true, default);
+        await Send(page, "Merk dir Milch kaufen");
+
+        Click(await Find<HyperlinkButton>(page, b => b.Content as string == ChatTexts.Memory_Undo && b.IsEffectivelyVisible));
+        await Until(() => state.Memory.Entries.Count == 0);
+    }
+
+    [AvaloniaFact]
+    public async Task The_stop_button_ends_a_turn_that_waits()
+    {
+        var page = await OpenChat();
+        var folder = Directory.CreateDirectory(Path.Combine(dataDir, "work")).FullName;
+        await services!.GetRequiredService<ChatContext>().SetFolderAsync(Vm(page).Id, folder);
+        await Send(page, "Schreibe notiz.txt: Milch", settle: false);
+        var stop = page.GetVisualDescendants().OfType<Button>().First(b => b.Name == "StopButton");
+        await Until(() => stop.IsEffectivelyVisible);
+
+        Click(stop);
+        await Until(() => !Vm(page).Chat.Running && !stop.IsVisible);
+    }
+
+    [AvaloniaFact]
+    public async Task An_attached_file_shows_as_a_chip_and_its_remove_drops_it()
+    {
+        var page = await OpenChat();
+        var file = Path.Combine(dataDir, "brief.txt");
+        File.WriteAllText(file, "Hallo");
+        Assert.True(await Vm(page).Chat.Composer.AddFiles([file]));
+
+        var chips = page.GetVisualDescendants().OfType<ItemsControl>().First(c => c.Name == "Chips");
+        await Until(() => chips.IsEffectivelyVisible && Texts(chips).Contains("brief.txt"));
+        Click(Buttons(chips).First(b => b.Classes.Contains("chipRemove")));
+        await Until(() => !chips.IsVisible);
+        Assert.Empty(Vm(page).Chat.Composer.Attachments);
+    }
+
+    [AvaloniaFact]
+    public async Task A_send_that_fails_keeps_the_draft_and_says_why()
+    {
+        var page = await OpenChat();
+        var file = Path.Combine(dataDir, "weg.txt");
+        File.WriteAllText(file, "bald weg");
+        await Vm(page).Chat.Composer.AddFiles([file]);
+        File.Delete(file);
+        await Send(page, "Lies das", settle: false);
+
+        var error = await Find<FluentAvalonia.UI.Controls.FAInfoBar>(page, b => b.Name == "TurnError" && b.IsEffectivelyVisible);
+        Assert.False(string.IsNullOrEmpty(error.Message));
+        Assert.Equal("Lies das", Vm(page).Chat.Composer.Text);
+        Assert.Single(Vm(page).Chat.Composer.Attachments);
+    }
+
+    [AvaloniaFact]
+    public async Task The_mode_menu_switches_the_chat_to_auto()
+    {
+        var page = await OpenChat();
+        var menus = Vm(page).Chat.Composer.Menus;
+        var mode = page.GetVisualDescendants().OfType<ExpandButton>().First(b => b.Tag as string == "Mode");
+        Assert.True(mode.IsEffectivelyVisible);
+
+        var auto = menus.Mode.Rows.First(r => r.Title == ChatTexts.Mode_Auto);
+        auto.Command!.Execute(auto.Parameter);
+        await Until(() => Vm(page).Chat.Chat.Auto && menus.Mode.Title == ChatTexts.Mode_Auto);
+    }
+
+    [AvaloniaFact]
+    public async Task Archive_and_restore_from_the_page_menu()
+    {
+        var page = await OpenChat();
+        await Send(page, "Etwas für später");
+        var vm = Vm(page);
+
+        vm.ArchiveCommand.Execute(null);
+        await Until(() => vm.IsArchived);
+        vm.RestoreCommand.Execute(null);
+        await Until(() => !vm.IsArchived);
+    }
+
+    // ---- helpers ----
+
+    private async Task<ChatPageView> OpenChat()
+    {
+        var environment = new Dictionary<string, string>(BramenexHost.EnvironmentNow()) { ["COWORKD_PATH"] = Coworkd };
+        services = new ServiceCollection().AddPortable(environment, dataDir).AddBramenex().BuildServiceProvider();
+        window = services.GetRequiredService<MainWindow>();
+        window.Show();
+        services.GetRequiredService<CoreSession>().Start();
+        await Until(() => ((ShellViewModel)window.DataContext!).IsReady);
+        services.GetRequiredService<INavigator>().Navigate(new Route.NewChat());
+        return await Find<ChatPageView>(window, p => p.DataContext is ChatPageViewModel { Chat.IsLoading: false });
+    }
+
+    private async Task Send(ChatPageView page, string text, bool settle = true)
+    {
+        var composer = Vm(page).Chat.Composer;
+        composer.Text = text;
+        Click(page.GetVisualDescendants().OfType<Button>().First(b => b.Name == "SendButton"));
+        if (settle) await Until(() => Vm(page).Chat.Rows.OfType<AnswerRowViewModel>().Any(a => a.Settled && a.Text.Length > 0) && !Vm(page).Chat.Running);
+        else await Until(() => Vm(page).Chat.Running);
+    }
+
+    private static ChatPageViewModel Vm(ChatPageView page) => (ChatPageViewModel)page.DataContext!;
+
+    // Runs a button the way a click does: only when it is shown and enabled.
+    private static void Click(Button button)
+    {
+        Assert.True(button.IsEffectivelyVisible && button.IsEffectivelyEnabled, "button can't be clicked");
+        Assert.True(button.Command?.CanExecute(button.CommandParameter) ?? false, "button does nothing");
+        button.Command!.Execute(button.CommandParameter);
+    }
+
+    private static IEnumerable<Button> Buttons(Visual root) => root.GetVisualDescendants().OfType<Button>();
+
+    private static string Text(TextBlock t) => t.Inlines is { Count: > 0 } inlines ? string.Concat(inlines.OfType<Avalonia.Controls.Documents.Run>().Select(r => r.Text)) : t.Text ?? "";
+
+    private static List<string> Texts(Visual root) =>
+        root.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(Text).ToList();
+
+    private async Task<T> Find<T>(Visual root, Func<T, bool> match) where T : Visual
+    {
+        T? found = null;
+        await Until(() => (found = root.GetVisualDescendants().OfType<T>().FirstOrDefault(match)) is not null);
+        return found!;
+    }
+
+    private async Task Until(Func<bool> done)
+    {
+        var end = DateTime.UtcNow.AddSeconds(30);
+        while (true)
+        {
+            window?.UpdateLayout();
+            if (done()) return;
+            Assert.True(DateTime.UtcNow < end, "timed out");
+            await Task.Delay(50);
+        }
+    }
+}
