@@ -177,6 +177,8 @@ public static class Routes
             if (!Regex.IsMatch(b.Mail.Address, @"^[^@\s]+@[^@\s]+\.[^@\s]+$")) throw Invalid($"{b.Mail.Address} ist keine E-Mail-Adresse.");
             if (b.ApiKey.Length == 0) throw new Fail(400, "bad_key", "Ohne Passwort geht es nicht.");
             string domain = b.Mail.Address.Split('@')[1];
+            // A reserved never-resolving domain (RFC 2606) stands for a mail server that can't be reached.
+            if (b.Mail.Imap.Length == 0 && domain.EndsWith(".invalid")) throw new Fail(502, "unreachable", $"{domain} ist nicht erreichbar.");
             return Json(core.Do(s =>
             {
                 var c = new Connector
@@ -203,7 +205,7 @@ public static class Routes
         app.MapPut("/connectors/{id}/tools/{tool}", async (string id, string tool, HttpRequest r) =>
         {
             var b = await Body<ToolPermission>(r);
-            if (b.Permission is not ("allow" or "ask" or "deny" or "")) throw Invalid($"{b.Permission} gibt es nicht.");
+            if (b.Permission is not ("allow" or "ask" or "block" or "")) throw Invalid($"{b.Permission} gibt es nicht.");
             Connector(core, id, c => c.Tools.Any(t => t.Name == tool)
                 ? c with { Permissions = new Dictionary<string, string>(c.Permissions) { [tool] = b.Permission } }
                 : throw NotFound($"Das Werkzeug {tool}"));
@@ -245,11 +247,14 @@ public static class Routes
             {
                 var team = SignedIn(s);
                 s.Team = team.Teams.Any(t => t.Id == b.TeamId) ? team with { TeamId = b.TeamId, SyncedAt = Core.Now() } : throw NotFound($"Das Team {b.TeamId}");
+                // The chosen team hands down its own connection, managed by the team.
+                s.Connections.RemoveAll(c => c.Managed);
+                s.Connections.Add(new Connection { Id = "team-" + b.TeamId, Name = b.TeamId, Kind = "team", BaseURL = team.ServerURL, HasKey = true, Managed = true });
             });
             return Results.NoContent();
         });
         app.MapPost("/team/sync", () => { core.Do(s => s.Team = SignedIn(s) with { SyncedAt = Core.Now() }); return Results.NoContent(); });
-        app.MapDelete("/team", () => { core.Do(s => s.Team = null); return Results.NoContent(); });
+        app.MapDelete("/team", () => { core.Do(s => { s.Team = null; s.Connections.RemoveAll(c => c.Managed); }); return Results.NoContent(); });
         app.MapPut("/skill-sync", async (HttpRequest r) =>
         {
             var b = await Body<SettingsBodies.SkillSyncChange>(r);

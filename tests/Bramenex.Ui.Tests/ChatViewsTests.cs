@@ -6,6 +6,7 @@ using Avalonia.Input;
 using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
 using Bramenex.App;
+using Bramenex.Client;
 using Bramenex.Client.Chats;
 using Bramenex.Client.Navigation;
 using Bramenex.Client.State;

@@ -16,7 +16,7 @@ namespace Bramenex.Ui.Tests;
 /// against the stand-in core built beside the tests.</summary>
 public sealed class ShellTests : IDisposable
 {
-    public static AppBuilder BuildAvaloniaApp() => Program.BuildAvaloniaApp().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    public static AppBuilder BuildAvaloniaApp() => Bramenex.App.Program.BuildAvaloniaApp().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 
     private static readonly string Coworkd = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd");
     private readonly string dataDir = Directory.CreateTempSubdirectory("bramenex-ui-").FullName;

@@ -22,8 +22,8 @@ public sealed partial class AgentsPageView : UserControl
         // Gives the card the agent's name for screen readers.
         card.Bind(AutomationProperties.NameProperty, ItemBinding("Name"));
 
-        var menu = new ContextMenu();
-        card.ContextMenu = menu;
+        var menu = new MenuFlyout();
+        card.ContextFlyout = menu;
 
         var createItem = new MenuItem();
         createItem.Bind(MenuItem.HeaderProperty, PageBinding("EditMoreText"));

@@ -244,6 +244,7 @@ public sealed partial class MeetingPageView : UserControl
                 {
                     Classes = { "explaining" },
                     TextAlignment = TextAlignment.Center,
+                    TextWrapping = TextWrapping.Wrap,
                     [!TextBlock.TextProperty] = new Binding("ProcessHint"),
                     [!Visual.IsVisibleProperty] = new Binding("CanProcess"),
                 },
@@ -388,6 +389,7 @@ public sealed partial class MeetingPageView : UserControl
                         {
                             Classes = { "explaining" },
                             TextAlignment = TextAlignment.Center,
+                            TextWrapping = TextWrapping.Wrap,
                             [!TextBlock.TextProperty] = new Binding("ReplacesText"),
                             [!Visual.IsVisibleProperty] = new Binding("HasTake"),
                         },
@@ -395,6 +397,7 @@ public sealed partial class MeetingPageView : UserControl
                         {
                             Classes = { "explaining" },
                             TextAlignment = TextAlignment.Center,
+                            TextWrapping = TextWrapping.Wrap,
                             [!TextBlock.TextProperty] = new Binding("ElsewhereText"),
                             [!Visual.IsVisibleProperty] = new Binding("RecordingElsewhere"),
                         },
@@ -402,6 +405,7 @@ public sealed partial class MeetingPageView : UserControl
                         {
                             Classes = { "explaining" },
                             TextAlignment = TextAlignment.Center,
+                            TextWrapping = TextWrapping.Wrap,
                             [!TextBlock.TextProperty] = new Binding("NeedsNewText"),
                             [!Visual.IsVisibleProperty] = new Binding("NeedsNewRecording"),
                         },

@@ -97,6 +97,7 @@ public sealed partial class ConnectorsSettingsView : UserControl
                         // The empty message shows only while IsEmpty is true.
                         Classes = { "explaining" },
                         Margin = new Thickness(16, 14),
+                        TextWrapping = TextWrapping.Wrap,
                         [!TextBlock.TextProperty] = new Binding("EmptyText"),
                         [!Visual.IsVisibleProperty] = new Binding("IsEmpty"),
                     },
@@ -116,6 +117,7 @@ public sealed partial class ConnectorsSettingsView : UserControl
                                 // panel are never visible together.
                                 Classes = { "explaining" },
                                 VerticalAlignment = VerticalAlignment.Center,
+                                TextWrapping = TextWrapping.Wrap,
                                 [!TextBlock.TextProperty] = new Binding("FooterText"),
                             },
                             addConnector,

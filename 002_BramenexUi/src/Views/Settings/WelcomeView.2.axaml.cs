@@ -411,6 +411,7 @@ public sealed partial class WelcomeView : UserControl
     private static TextBlock Text(string style, string path) => new TextBlock
     {
         Classes = { style },
+        TextWrapping = TextWrapping.Wrap,
         [!TextBlock.TextProperty] = new Binding(path),
     };
 
@@ -517,7 +518,6 @@ public sealed partial class WelcomeView : UserControl
         extras[!Visual.IsVisibleProperty] = new Binding("HasExtras");
 
         var description = Text("explaining", "Description");
-        description.TextWrapping = TextWrapping.Wrap;
         description[!Visual.IsVisibleProperty] = new Binding("HasDescription");
 
         return new StackPanel

@@ -95,7 +95,8 @@ public sealed record ConnectorRow(
     public string CancelText => SettingsTexts.Common_Cancel;
     public bool ShowReopen => Kind == ConnectorKind.Waiting;
     public string ReopenText => SettingsTexts.Connectors_Reopen;
-    public bool ShowSignIn => Kind is ConnectorKind.Connected or ConnectorKind.Expired or ConnectorKind.Error;
+    public bool ShowSignIn => Kind is ConnectorKind.Connected or ConnectorKind.Expired or ConnectorKind.Error
+        or ConnectorKind.SignInNeeded or ConnectorKind.SignInFailed;
     public string SignInText => Kind == ConnectorKind.Expired
         ? SettingsTexts.Connectors_SignInAgain : SettingsTexts.Connectors_SignIn;
     public bool ShowRetry => Kind == ConnectorKind.Error;
