@@ -1,6 +1,5 @@
 using System.Collections;
 using Avalonia;
-using Bramenex.Client;
 using Bramenex.Client.Agents;
 using Bramenex.Client.Audio;
 using Bramenex.Client.Chats;
@@ -13,7 +12,6 @@ using Bramenex.Client.Settings;
 using Bramenex.Client.State;
 using Bramenex.Client.Updates;
 using Bramenex.Client.ViewModels;
-using Bramenex.Client.ViewModels.Agents;
 using Bramenex.Client.ViewModels.Chats;
 using Bramenex.Client.ViewModels.Meetings;
 using Bramenex.Client.ViewModels.Routines;
@@ -156,6 +154,7 @@ public static class BramenexHost
             services.GetRequiredService<IAppearance>().Apply(
                 services.GetRequiredService<IAppSettings>().Get(SetupModel.AppearanceKey));
             var window = services.GetRequiredService<MainWindow>();
+            // Meeting progress is spoken from here on; nothing else asks for the announcer.
             services.GetRequiredService<MeetingAnnouncer>();
             background = BackgroundHost.Start(services, out _);
             prompt = services.GetService<UpdatePrompt>();

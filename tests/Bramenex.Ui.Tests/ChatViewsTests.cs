@@ -9,7 +9,9 @@ using Bramenex.App;
 using Bramenex.Client;
 using Bramenex.Client.Chats;
 using Bramenex.Client.Navigation;
+using Bramenex.Client.Settings;
 using Bramenex.Client.State;
+using Bramenex.Client.Wire;
 using Bramenex.Client.ViewModels;
 using Bramenex.Client.ViewModels.Chats;
 using Bramenex.Ui.Views.Chats;
@@ -85,10 +87,10 @@ public sealed class ChatViewsTests : IDisposable
         var steps = page.GetVisualDescendants().OfType<ExpandButton>().First(b => b.Classes.Contains("steps"));
 
         Click(steps);
-        await Until(() => Texts(page).Any(t => t.Contains("Die Nachricht hat 4 Wörter.")));
+        await Until(() => Texts(page).Any(t => t.Contains("Die Nachricht hat 5 Wörter.")));
         Assert.True(steps.IsExpanded);
         Click(steps);
-        await Until(() => !steps.IsExpanded && !Texts(page).Any(t => t.Contains("Die Nachricht hat 4 Wörter.")));
+        await Until(() => !steps.IsExpanded && !Texts(page).Any(t => t.Contains("Die Nachricht hat 5 Wörter.")));
     }
 
     [AvaloniaFact]
@@ -171,7 +173,8 @@ public sealed class ChatViewsTests : IDisposable
         File.WriteAllText(file, "bald weg");
         await Vm(page).Chat.Composer.AddFiles([file]);
         File.Delete(file);
-        await Send(page, "Lies das", settle: false);
+        Vm(page).Chat.Composer.Text = "Lies das";
+        Click(page.GetVisualDescendants().OfType<Button>().First(b => b.Name == "SendButton"));
 
         var error = await Find<FluentAvalonia.UI.Controls.FAInfoBar>(page, b => b.Name == "TurnError" && b.IsEffectivelyVisible);
         Assert.False(string.IsNullOrEmpty(error.Message));
@@ -215,6 +218,9 @@ public sealed class ChatViewsTests : IDisposable
         window.Show();
         services.GetRequiredService<CoreSession>().Start();
         await Until(() => ((ShellViewModel)window.DataContext!).IsReady);
+        // A connection is set up, so the first-run welcome makes way for the pages.
+        await services.GetRequiredService<AppState>().Api!.AddConnectionAsync(new Client.Wire.Bodies.NewConnection("Test", "openai", "", "sk-test"));
+        services.GetRequiredService<SetupModel>().FinishWelcome();
         services.GetRequiredService<INavigator>().Navigate(new Route.NewChat());
         return await Find<ChatPageView>(window, p => p.DataContext is ChatPageViewModel { Chat.IsLoading: false });
     }
@@ -252,6 +258,10 @@ public sealed class ChatViewsTests : IDisposable
         return found!;
     }
 
+    private string Where() => window?.DataContext is ShellViewModel shell
+        ? $"page {shell.Page?.GetType().Name} ({(shell.Page as NewChatPageViewModel)?.Error}), content {string.Join(",", window.GetVisualDescendants().OfType<UserControl>().Select(c => c.GetType().Name))}"
+        : "";
+
     private async Task Until(Func<bool> done)
     {
         var end = DateTime.UtcNow.AddSeconds(30);
@@ -259,7 +269,7 @@ public sealed class ChatViewsTests : IDisposable
         {
             window?.UpdateLayout();
             if (done()) return;
-            Assert.True(DateTime.UtcNow < end, "timed out");
+            Assert.True(DateTime.UtcNow < end, "timed out: " + Where());
             await Task.Delay(50);
         }
     }

@@ -252,6 +252,7 @@ public sealed partial class ConnectorsSettingsView : UserControl
                 new TextBlock
                 {
                     Classes = { "explaining" },
+                    TextWrapping = TextWrapping.Wrap,
                     [!TextBlock.TextProperty] = new Binding("KeyHint"),
                 },
             },
@@ -268,6 +269,7 @@ public sealed partial class ConnectorsSettingsView : UserControl
         var mailStatus = new TextBlock
         {
             Classes = { "explaining" },
+            TextWrapping = TextWrapping.Wrap,
             [!TextBlock.TextProperty] = new Binding("MailHint"),
         };
         // Polite live setting makes screen readers announce MailHint changes after current

@@ -1,0 +1,109 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Shapes;
+using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
+using Bramenex.App;
+using Bramenex.Client.Background;
+using Bramenex.Client.Navigation;
+using Bramenex.Client.Settings;
+using Bramenex.Client.State;
+using Bramenex.Client.ViewModels;
+using Bramenex.Ui.Views.Meetings;
+using Bramenex.Ui.Views.Settings;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Bramenex.Ui.Tests;
+
+/// <summary>The settings page and its panes through the program's own composition and views, against the stand-in core.</summary>
+public sealed class SettingsViewsTests : IDisposable
+{
+    private static readonly string Coworkd = System.IO.Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd");
+    private readonly string dataDir = Directory.CreateTempSubdirectory("bramenex-settings-").FullName;
+    private ServiceProvider? services;
+    private Window? window;
+
+    public void Dispose()
+    {
+        if (services is not null)
+        {
+            services.GetRequiredService<CoreSession>().StopAsync(TimeSpan.FromSeconds(3)).GetAwaiter().GetResult();
+            services.Dispose();
+        }
+        Directory.Delete(dataDir, true);
+    }
+
+    [AvaloniaFact]
+    public async Task The_sidebar_opens_settings_each_pane_shows_its_view_and_connectors_get_their_dot()
+    {
+        var shell = await Start();
+        await shell.OpenAsync(shell.SettingsEntry.Route);
+        var page = await Find<SettingsPageView>(p => p.DataContext is SettingsPageViewModel);
+        await Find<GeneralSettingsView>(v => v.IsEffectivelyVisible);
+        await Find<UpdatesView>(v => v.IsEffectivelyVisible);
+
+        // Picking a pane in the list opens its page with that pane's view.
+        var views = new Dictionary<SettingsPane, Type>
+        {
+            [SettingsPane.Meetings] = typeof(MeetingsSettingsView), [SettingsPane.Memory] = typeof(MemorySettingsView),
+            [SettingsPane.Models] = typeof(ModelsSettingsView), [SettingsPane.Connectors] = typeof(ConnectorsSettingsView),
+            [SettingsPane.Team] = typeof(TeamSettingsView),
+        };
+        foreach (var (pane, view) in views)
+        {
+            var vm = (SettingsPageViewModel)(await Find<SettingsPageView>(p => p.DataContext is SettingsPageViewModel)).DataContext!;
+            vm.Selected = vm.Panes.Single(p => p.Pane == pane);
+            await Find<Control>(c => c.GetType() == view && c.IsEffectivelyVisible);
+        }
+
+        // A connector that still needs its sign-in puts the dot on the Connectors entry.
+        await services!.GetRequiredService<AppState>().Api!.AddConnectorAsync("Wiki", "https://wiki.example.org/mcp", "");
+        page = await Find<SettingsPageView>(p => p.DataContext is SettingsPageViewModel);
+        var entry = ((SettingsPageViewModel)page.DataContext!).Panes.Single(p => p.Pane == SettingsPane.Connectors);
+        await Until(() => entry.Attention.Shown);
+        await Find<Ellipse>(e => e.Classes.Contains("attention") && e.IsEffectivelyVisible);
+    }
+
+    [AvaloniaFact]
+    public async Task The_tray_opens_settings_on_the_general_pane()
+    {
+        var shell = await Start();
+        await services!.GetRequiredService<TrayViewModel>().CheckUpdatesCommand.ExecuteAsync(null);
+        await Until(() => shell.Page is SettingsPageViewModel { Selected.Pane: SettingsPane.General });
+        await Find<GeneralSettingsView>(v => v.IsEffectivelyVisible);
+    }
+
+    private async Task<ShellViewModel> Start()
+    {
+        var environment = new Dictionary<string, string>(BramenexHost.EnvironmentNow()) { ["COWORKD_PATH"] = Coworkd };
+        services = new ServiceCollection().AddPortable(environment, dataDir).AddBramenex().AddBramenexUpdates(null, null).BuildServiceProvider();
+        window = services.GetRequiredService<MainWindow>();
+        window.Show();
+        services.GetRequiredService<CoreSession>().Start();
+        var shell = (ShellViewModel)window.DataContext!;
+        await Until(() => shell.IsReady);
+        // A connection is set up, so the first-run welcome makes way for the pages.
+        await services.GetRequiredService<AppState>().Api!.AddConnectionAsync(new Client.Wire.Bodies.NewConnection("Test", "openai", "", "sk-test"));
+        services.GetRequiredService<SetupModel>().FinishWelcome();
+        return shell;
+    }
+
+    private async Task<T> Find<T>(Func<T, bool> match) where T : Visual
+    {
+        T? found = null;
+        await Until(() => (found = window!.GetVisualDescendants().OfType<T>().FirstOrDefault(match)) is not null);
+        return found!;
+    }
+
+    private async Task Until(Func<bool> done)
+    {
+        var end = DateTime.UtcNow.AddSeconds(30);
+        while (true)
+        {
+            window?.UpdateLayout();
+            if (done()) return;
+            Assert.True(DateTime.UtcNow < end, "timed out: " + string.Join(",", window!.GetVisualDescendants().OfType<UserControl>().Select(c => c.GetType().Name)));
+            await Task.Delay(50);
+        }
+    }
+}
