@@ -155,10 +155,12 @@ public sealed class MeetingViewsTests : IDisposable
         await Until(() => clock.Text is not (null or "0:00"));
         Click(record.FindControl<Button>("StopButton")!);
 
-        // The speech models are set up from the recorder, then the take is processed.
-        var setUp = await Find<Button>(record, b => b.Name == "SetUpButton" && b.IsEffectivelyVisible);
-        Click(setUp);
-        var process = await Find<Button>(record, b => b.Name == "ProcessButton" && b.IsEffectivelyVisible);
+        // Speech models still missing are set up from the recorder, then the take is processed.
+        // (The page may build the step's view anew meanwhile, so the buttons are looked up afresh.)
+        await Until(() => Buttons(window!).Any(b => b.Name is "SetUpButton" or "ProcessButton" && b.IsEffectivelyVisible));
+        if (Buttons(window!).FirstOrDefault(b => b.Name == "SetUpButton" && b.IsEffectivelyVisible) is { } setUp)
+            Click(setUp);
+        var process = await Find<Button>(window!, b => b.Name == "ProcessButton" && b.IsEffectivelyVisible);
         Click(process);
         return await Find<ReviewView>(window!, v => v.DataContext is ReviewViewModel { Segments.Count: > 0 });
     }
@@ -182,6 +184,14 @@ public sealed class MeetingViewsTests : IDisposable
         return found!;
     }
 
+    private string Where()
+    {
+        var page = (window?.DataContext as ShellViewModel)?.Page;
+        if (page is not MeetingPageViewModel meeting) return page?.GetType().Name ?? "";
+        var take = meeting.Step is RecordStepViewModel r ? " take " + r.HasTake + ", setup " + r.NeedsSetup : "";
+        return meeting.StatusText + " " + meeting.Step.GetType().Name + take + " " + services!.GetRequiredService<AppState>().Speech.Status;
+    }
+
     private async Task Until(Func<bool> done)
     {
         var end = DateTime.UtcNow.AddSeconds(30);
@@ -189,7 +199,7 @@ public sealed class MeetingViewsTests : IDisposable
         {
             window?.UpdateLayout();
             if (done()) return;
-            Assert.True(DateTime.UtcNow < end, "timed out: " + (window?.DataContext as ShellViewModel)?.Page?.GetType().Name);
+            Assert.True(DateTime.UtcNow < end, "timed out: " + Where());
             await Task.Delay(50);
         }
     }

@@ -8,6 +8,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform.Storage;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Bramenex.Client.ViewModels.Chats;
 using System;
@@ -36,8 +37,9 @@ public sealed partial class ComposerView : UserControl
                 ?? throw new InvalidOperationException("ModelButton")).Flyout is Flyout flyout
             && flyout.Content is Control content)
         {
-            // Clicks from any button inside the menu bubble here and close it.
-            content.AddHandler(Button.ClickEvent, (_, _) => flyout.Hide(),
+            // Clicks from any button inside the menu bubble here and close it, once the click's
+            // command has run: hiding first would take the row's data, and its command, away.
+            content.AddHandler(Button.ClickEvent, (_, _) => Dispatcher.UIThread.Post(flyout.Hide),
                 RoutingStrategies.Bubble);
             modelMenu = flyout;
         }

@@ -20,11 +20,11 @@ public sealed partial class PreviewPanelView : UserControl
         // markup is loaded.
         AvaloniaXamlLoader.Load(this);
         // Clicking any button in the flyout, such as a file row, bubbles up here and closes the
-        // flyout.
+        // flyout once the row's command has run.
         if ((this.FindControl<Button>("FilesButton") ?? throw new InvalidOperationException("FilesButton")).Flyout is Flyout flyout
             && flyout.Content is Control content)
             content.AddHandler(Button.ClickEvent,
-                (_, _) => flyout.Hide(), RoutingStrategies.Bubble);
+                (_, _) => Avalonia.Threading.Dispatcher.UIThread.Post(flyout.Hide), RoutingStrategies.Bubble);
         (this.FindControl<LockedPageView>("PreviewPage") ?? throw new InvalidOperationException("PreviewPage")).Failed
             += () => (DataContext as PreviewViewModel)?.PageFailed();
     }
