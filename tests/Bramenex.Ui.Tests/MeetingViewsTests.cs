@@ -189,7 +189,9 @@ public sealed class MeetingViewsTests : IDisposable
         var page = (window?.DataContext as ShellViewModel)?.Page;
         if (page is not MeetingPageViewModel meeting) return page?.GetType().Name ?? "";
         var take = meeting.Step is RecordStepViewModel r ? " take " + r.HasTake + ", setup " + r.NeedsSetup : "";
-        return meeting.StatusText + " " + meeting.Step.GetType().Name + take + " " + services!.GetRequiredService<AppState>().Speech.Status;
+        var pb = Buttons(window!).FirstOrDefault(b => b.Name == "ProcessButton");
+        var chain = pb is null ? "none" : string.Join("/", pb.GetSelfAndVisualAncestors().Select(v => v.GetType().Name + (v.IsVisible ? "" : "!") + (v.DataContext?.GetType().Name ?? "")).Take(8));
+        return meeting.StatusText + " " + meeting.Step.GetType().Name + take + " " + services!.GetRequiredService<AppState>().Speech.Status + " " + chain;
     }
 
     private async Task Until(Func<bool> done)

@@ -57,7 +57,13 @@ public sealed partial class RecordStepViewModel : StepViewModel
     });
     watches.On(ctx.State, p =>
     {
-      if (p == nameof(AppState.Speech)) OnPropertyChanged(nameof(NeedsSetup));
+      // CanProcess and ShowSetup follow NeedsSetup, so a finished setup shows the Process button.
+      if (p == nameof(AppState.Speech))
+      {
+        OnPropertyChanged(nameof(NeedsSetup));
+        OnPropertyChanged(nameof(CanProcess));
+        OnPropertyChanged(nameof(ShowSetup));
+      }
       if (p == nameof(AppState.MeetingSettings)) OnPropertyChanged(nameof(ConsentText));
     });
     watches.On(Microphone, p => { if (p == nameof(MicrophonePickerViewModel.InputId)) UpdatePreview(); });
