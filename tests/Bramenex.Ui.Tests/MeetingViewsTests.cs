@@ -69,8 +69,9 @@ public sealed class MeetingViewsTests : IDisposable
         var line = review.GetVisualDescendants().OfType<SelectableTextBlock>().First(b => b.Classes.Contains("segmentText"));
         line.SelectionStart = 0;
         line.SelectionEnd = line.Text!.IndexOf(' ');
-        line.ContextMenu!.Open(line);
-        line.ContextMenu.Items.OfType<MenuItem>().ElementAt(1).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+        var menu = (MenuFlyout)line.ContextFlyout!;
+        menu.ShowAt(line);
+        menu.Items.OfType<MenuItem>().ElementAt(1).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
 
         var glossary = await Find<GlossaryTermView>(window!, v => v.IsEffectivelyVisible);
         var vm = (GlossaryTermViewModel)glossary.DataContext!;
@@ -155,11 +156,14 @@ public sealed class MeetingViewsTests : IDisposable
         await Until(() => clock.Text is not (null or "0:00"));
         Click(record.FindControl<Button>("StopButton")!);
 
-        // Speech models still missing are set up from the recorder, then the take is processed.
-        // (The page may build the step's view anew meanwhile, so the buttons are looked up afresh.)
+        // Speech models still missing are set up from the recorder (processing waits until they are
+        // ready), then the take is processed.
         await Until(() => Buttons(window!).Any(b => b.Name is "SetUpButton" or "ProcessButton" && b.IsEffectivelyVisible));
         if (Buttons(window!).FirstOrDefault(b => b.Name == "SetUpButton" && b.IsEffectivelyVisible) is { } setUp)
+        {
             Click(setUp);
+            await Until(() => services!.GetRequiredService<AppState>().Speech.Status == Client.Wire.SpeechStatus.Ready);
+        }
         var process = await Find<Button>(window!, b => b.Name == "ProcessButton" && b.IsEffectivelyVisible);
         Click(process);
         return await Find<ReviewView>(window!, v => v.DataContext is ReviewViewModel { Segments.Count: > 0 });
@@ -184,15 +188,10 @@ public sealed class MeetingViewsTests : IDisposable
         return found!;
     }
 
-    private string Where()
-    {
-        var page = (window?.DataContext as ShellViewModel)?.Page;
-        if (page is not MeetingPageViewModel meeting) return page?.GetType().Name ?? "";
-        var take = meeting.Step is RecordStepViewModel r ? " take " + r.HasTake + ", setup " + r.NeedsSetup : "";
-        var pb = Buttons(window!).FirstOrDefault(b => b.Name == "ProcessButton");
-        var chain = pb is null ? "none" : string.Join("/", pb.GetSelfAndVisualAncestors().Select(v => v.GetType().Name + (v.IsVisible ? "" : "!") + (v.DataContext?.GetType().Name ?? "")).Take(8));
-        return meeting.StatusText + " " + meeting.Step.GetType().Name + take + " " + services!.GetRequiredService<AppState>().Speech.Status + " " + chain;
-    }
+    // Where a timed-out wait stood: the meeting's status, step and notice.
+    private string Where() => (window?.DataContext as ShellViewModel)?.Page is MeetingPageViewModel meeting
+        ? meeting.StatusText + " " + meeting.Step.GetType().Name + " " + meeting.Notice
+        : (window?.DataContext as ShellViewModel)?.Page?.GetType().Name ?? "";
 
     private async Task Until(Func<bool> done)
     {

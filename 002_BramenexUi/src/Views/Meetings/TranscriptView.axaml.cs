@@ -20,21 +20,26 @@ public sealed partial class TranscriptView : UserControl
         this.segments = this.FindControl<ItemsControl>("Segments") ?? throw new InvalidOperationException("Segments");
     }
 
+    /// The selectable text block whose menu was opened last
+    private SelectableTextBlock? menuTarget;
+
     /// The selectable text block whose context menu holds the clicked item
-    private static SelectableTextBlock? Target(object? sender)
+    private SelectableTextBlock? Target(object? sender)
     {
-        return sender is MenuItem item ? item.FindLogicalAncestorOfType<SelectableTextBlock>() : null;
+        return sender is MenuItem ? this.menuTarget : null;
     }
 
-    private void OnMenuOpening(object? sender, CancelEventArgs e)
+    private void OnMenuOpening(object? sender, EventArgs e)
     {
         // The Copy item is found by position, so it must stay first in the XAML menu.
-        if (sender is not ContextMenu menu
-            || menu.PlacementTarget is not SelectableTextBlock block
+        if (sender is not MenuFlyout menu
+            || menu.Target is not SelectableTextBlock block
             || menu.Items is not { Count: >= 1 } items)
         {
             return;
         }
+
+        this.menuTarget = block;
 
         // Copy follows the selection -- grayed out with nothing selected
         if (items[0] is MenuItem copy)
