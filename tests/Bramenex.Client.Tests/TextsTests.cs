@@ -47,7 +47,7 @@ public class TextsTests
                                    + "Models_Unavailable Team_NoTeamYet Time_Days Time_Hours Time_Minutes"),
         (typeof(SettingsTexts), 2, "Connectors_ButtonName Memory_Count Memory_Length"),
         (typeof(FileTexts), 1, "Attach_RemoveNamed Attach_ShowNamed Card_More Fassung InFolder OpenIn "
-                               + "Open_Mismatch Preview_Older Preview_Saved Refused_Allowed Refused_CannotOpen "
+                               + "Open_Mismatch Preview_Older Preview_SaveFailed Preview_Saved Refused_Allowed Refused_CannotOpen "
                                + "Refused_NoText Refused_OfficeUnreadable Refused_OldOffice Refused_One "
                                + "Refused_PdfTooLong Refused_PdfUnreadable Refused_TooBig Refused_TooLarge "
                                + "Refused_TooMany Refused_TooSlow"),

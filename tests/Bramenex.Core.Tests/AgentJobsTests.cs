@@ -1,7 +1,4 @@
-using System.Collections;
 using System.IO.Compression;
-using System.Text.Json;
-using System.Text.Json.Nodes;
 using Bramenex.Client.Agents;
 using Bramenex.Client.Chats;
 using Bramenex.Client.Core;
@@ -25,7 +22,6 @@ public sealed class AgentJobsTests : IAsyncLifetime
     private readonly Navigator nav = new();
     private readonly Dialogs dialogs = new();
     private readonly Picker picker = new();
-    private CoreSupervisor supervisor = null!;
     private CoreSession session = null!;
     private AppState state = null!;
     private ChatsModel chats = null!;
@@ -34,17 +30,7 @@ public sealed class AgentJobsTests : IAsyncLifetime
     public async Task InitializeAsync()
     {
         Seed();
-        var environment = Environment.GetEnvironmentVariables().Cast<DictionaryEntry>()
-            .ToDictionary(e => (string)e.Key, e => (string)e.Value!);
-        environment.Remove("COWORKD_URL");
-        supervisor = new CoreSupervisor(new CoreOptions
-        {
-            Environment = environment,
-            DataDir = dataDir,
-            Binary = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd"),
-        }, new ProcessCoreHost(), keyStore: null);
-        state = new AppState(ui);
-        session = new CoreSession(supervisor, state, ui);
+        (state, session) = TestCore.Session(dataDir, ui);
         session.Start();
         await ui.Until(() => state.Phase == CorePhase.Ready && state.Skills.Count == 3);
         chats = new ChatsModel(state, nav);
@@ -75,13 +61,7 @@ public sealed class AgentJobsTests : IAsyncLifetime
             Connectors = [new Connector { Id = "k1", Name = "Kalender" }],
             Team = new Team { Email = "ich@praxis.de", TeamId = "p", Teams = [new TeamMembership { Id = "p", Name = "Praxis" }] },
         };
-        var root = new JsonObject
-        {
-            ["state"] = JsonSerializer.SerializeToNode(seeded, WireJson.Default.CoreState),
-            ["memory"] = JsonSerializer.SerializeToNode(new Memory { Max = 50, MaxLength = 500 }, WireJson.Default.Memory),
-            ["secrets"] = new JsonObject(),
-        };
-        File.WriteAllText(Path.Combine(dataDir, "coworkd.json"), root.ToJsonString());
+        TestCore.Seed(dataDir, seeded);
     }
 
     [Fact]
@@ -243,20 +223,6 @@ public sealed class AgentJobsTests : IAsyncLifetime
         Assert.Equal("eine Zeile", AgentRules.OneLine(" eine\n  Zeile "));
     }
 
-    private sealed class Dialogs : IDialogs
-    {
-        public readonly Queue<bool> Answers = new();
-        public readonly List<string> Asked = [];
-
-        public Task<bool> ConfirmAsync(Confirmation confirmation)
-        {
-            Asked.Add(confirmation.Title);
-            return Task.FromResult(Answers.Dequeue());
-        }
-
-        public Task<string?> PromptAsync(string title, string label, string text, string confirmText) => Task.FromResult<string?>(null);
-    }
-
     private sealed class Picker : IFilePicker
     {
         public string? Folder, Skill;
@@ -265,25 +231,5 @@ public sealed class AgentJobsTests : IAsyncLifetime
         public Task<string?> SaveDocxAsync(string title, string suggestedName) => Task.FromResult<string?>(null);
         public Task<string?> OpenSkillAsync(string title) => Task.FromResult(Skill);
         public Task<string?> PickFolderAsync(string title, string? startIn = null) => Task.FromResult(Folder);
-    }
-
-    /// <summary>Runs UI work at once, one piece at a time; the test reads the state under the same lock.</summary>
-    private sealed class InlineUi : IUiDispatcher
-    {
-        private readonly object gate = new();
-
-        public bool CheckAccess() => true;
-        public void Post(Action action) { lock (gate) action(); }
-        public Task InvokeAsync(Action action) { lock (gate) action(); return Task.CompletedTask; }
-
-        public async Task Until(Func<bool> done)
-        {
-            for (var left = TimeSpan.FromSeconds(20); left > TimeSpan.Zero; left -= TimeSpan.FromMilliseconds(50))
-            {
-                lock (gate) if (done()) return;
-                await Task.Delay(50);
-            }
-            lock (gate) Assert.True(done(), "timed out");
-        }
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections;
 using Bramenex.Client.Api;
 using Bramenex.Client.Chats;
 using Bramenex.Client.Core;
@@ -17,15 +16,7 @@ public sealed class CoworkdTests : IAsyncLifetime
 
     public Task InitializeAsync()
     {
-        var environment = Environment.GetEnvironmentVariables().Cast<DictionaryEntry>()
-            .ToDictionary(e => (string)e.Key, e => (string)e.Value!);
-        environment.Remove("COWORKD_URL");
-        supervisor = new CoreSupervisor(new CoreOptions
-        {
-            Environment = environment,
-            DataDir = dataDir,
-            Binary = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd"),
-        }, host, keyStore: null);
+        supervisor = TestCore.Supervisor(dataDir, host);
         return Task.CompletedTask;
     }
 
@@ -69,26 +60,6 @@ public sealed class CoworkdTests : IAsyncLifetime
         using var stranger = new CoreApi(new Uri($"http://127.0.0.1:{host.Port}/"), "falsch");
         var refused = await Assert.ThrowsAsync<CoreException>(() => stranger.ModelsAsync());
         Assert.Equal(("forbidden", 401), (refused.Code, refused.Status));
-    }
-
-    /// <summary>Runs UI work at once, one piece at a time; the test reads the state under the same lock.</summary>
-    private sealed class InlineUi : IUiDispatcher
-    {
-        private readonly object gate = new();
-
-        public bool CheckAccess() => true;
-        public void Post(Action action) { lock (gate) action(); }
-        public Task InvokeAsync(Action action) { lock (gate) action(); return Task.CompletedTask; }
-
-        public async Task Until(Func<bool> done)
-        {
-            for (var left = TimeSpan.FromSeconds(20); left > TimeSpan.Zero; left -= TimeSpan.FromMilliseconds(50))
-            {
-                lock (gate) if (done()) return;
-                await Task.Delay(50);
-            }
-            lock (gate) Assert.True(done(), "timed out");
-        }
     }
 
     /// <summary>Keeps the handshake line's port, so a second client can knock with another token.</summary>

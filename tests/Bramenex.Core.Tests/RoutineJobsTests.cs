@@ -1,6 +1,3 @@
-using System.Collections;
-using System.Text.Json;
-using System.Text.Json.Nodes;
 using Bramenex.Client.Background;
 using Bramenex.Client.Chats;
 using Bramenex.Client.Core;
@@ -23,7 +20,6 @@ public sealed class RoutineJobsTests : IAsyncLifetime
     private readonly InlineUi ui = new();
     private readonly Navigator nav = new();
     private readonly Dialogs dialogs = new();
-    private CoreSupervisor supervisor = null!;
     private CoreSession session = null!;
     private AppState state = null!;
     private RoutinesPageViewModel page = null!;
@@ -31,23 +27,8 @@ public sealed class RoutineJobsTests : IAsyncLifetime
     public async Task InitializeAsync()
     {
         var seeded = new CoreState { Routines = [new Routine { Id = "kaputt", Prompt = "Aufräumen", Enabled = false }] };
-        File.WriteAllText(Path.Combine(dataDir, "coworkd.json"), new JsonObject
-        {
-            ["state"] = JsonSerializer.SerializeToNode(seeded, WireJson.Default.CoreState),
-            ["memory"] = JsonSerializer.SerializeToNode(new Memory { Max = 50, MaxLength = 500 }, WireJson.Default.Memory),
-            ["secrets"] = new JsonObject(),
-        }.ToJsonString());
-        var environment = Environment.GetEnvironmentVariables().Cast<DictionaryEntry>()
-            .ToDictionary(e => (string)e.Key, e => (string)e.Value!);
-        environment.Remove("COWORKD_URL");
-        supervisor = new CoreSupervisor(new CoreOptions
-        {
-            Environment = environment,
-            DataDir = dataDir,
-            Binary = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd"),
-        }, new ProcessCoreHost(), keyStore: null);
-        state = new AppState(ui);
-        session = new CoreSession(supervisor, state, ui);
+        TestCore.Seed(dataDir, seeded);
+        (state, session) = TestCore.Session(dataDir, ui);
         session.Start();
         await ui.Until(() => state.Phase == CorePhase.Ready && state.Routines.Count == 1 && state.BuiltinAgent is not null);
         // Joined as the program joins it: the shell asks the context for the page of Route.Routines.
@@ -148,39 +129,5 @@ public sealed class RoutineJobsTests : IAsyncLifetime
         public readonly List<Notice> Shown = [];
 
         public void Show(Notice notice) => Shown.Add(notice);
-    }
-
-    private sealed class Dialogs : IDialogs
-    {
-        public readonly Queue<bool> Answers = new();
-        public readonly List<string> Asked = [];
-
-        public Task<bool> ConfirmAsync(Confirmation confirmation)
-        {
-            Asked.Add(confirmation.Title);
-            return Task.FromResult(Answers.Dequeue());
-        }
-
-        public Task<string?> PromptAsync(string title, string label, string text, string confirmText) => Task.FromResult<string?>(null);
-    }
-
-    /// <summary>Runs UI work at once, one piece at a time; the test reads the state under the same lock.</summary>
-    private sealed class InlineUi : IUiDispatcher
-    {
-        private readonly object gate = new();
-
-        public bool CheckAccess() => true;
-        public void Post(Action action) { lock (gate) action(); }
-        public Task InvokeAsync(Action action) { lock (gate) action(); return Task.CompletedTask; }
-
-        public async Task Until(Func<bool> done)
-        {
-            for (var left = TimeSpan.FromSeconds(20); left > TimeSpan.Zero; left -= TimeSpan.FromMilliseconds(50))
-            {
-                lock (gate) if (done()) return;
-                await Task.Delay(50);
-            }
-            lock (gate) Assert.True(done(), "timed out");
-        }
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections;
 using Bramenex.Client;
 using Bramenex.Client.Core;
 using Bramenex.Client.Navigation;
@@ -17,7 +16,7 @@ namespace Bramenex.Core.Tests;
 public sealed class SettingsJobsTests : IAsyncLifetime
 {
     private readonly string dataDir = Directory.CreateTempSubdirectory("settings-").FullName;
-    private readonly Ui ui = new();
+    private readonly InlineUi ui = new();
     private readonly Browser browser = new();
     private readonly Dialogs dialogs = new();
     private readonly Appearance appearance = new();
@@ -27,17 +26,7 @@ public sealed class SettingsJobsTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var environment = Environment.GetEnvironmentVariables().Cast<DictionaryEntry>()
-            .ToDictionary(e => (string)e.Key, e => (string)e.Value!);
-        environment.Remove("COWORKD_URL");
-        var supervisor = new CoreSupervisor(new CoreOptions
-        {
-            Environment = environment,
-            DataDir = dataDir,
-            Binary = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd"),
-        }, new ProcessCoreHost(), keyStore: null);
-        state = new AppState(ui);
-        session = new CoreSession(supervisor, state, ui);
+        (state, session) = TestCore.Session(dataDir, ui);
         var setup = new SetupModel(state, browser, new MemorySettings(), _ => null);
         ctx = new SettingsContext(setup, dialogs, appearance, new NoStartAtLogin()) { Delay = (_, _) => Task.CompletedTask };
         session.Start();
@@ -89,7 +78,7 @@ public sealed class SettingsJobsTests : IAsyncLifetime
         await ui.Until(() => models.Rows.Count == 1);
 
         await models.RetryCommand.ExecuteAsync(null);
-        await ui.Until(() => models.HasModels);
+        await ui.Until(() => models.HasModels && models.Options.Any(o => o.Value.Length > 0 && o.Value != state.DefaultModel));
         var pick = models.Options.First(o => o.Value.Length > 0 && o.Value != state.DefaultModel);
         models.Selected = pick;
         await models.Changing;
@@ -337,53 +326,5 @@ public sealed class SettingsJobsTests : IAsyncLifetime
     {
         public readonly List<string> Applied = [];
         public void Apply(string value) => Applied.Add(value);
-    }
-
-    private sealed class Dialogs : IDialogs
-    {
-        public readonly Queue<bool> Answers = new();
-        public readonly List<string> Asked = [];
-
-        public Task<bool> ConfirmAsync(Confirmation confirmation)
-        {
-            Asked.Add(confirmation.Title);
-            return Task.FromResult(Answers.Dequeue());
-        }
-
-        public Task<string?> PromptAsync(string title, string label, string text, string confirmText) => Task.FromResult<string?>(null);
-    }
-
-    /// <summary>Runs UI work at once on the calling thread.</summary>
-    private sealed class Ui : IUiDispatcher
-    {
-        private readonly object gate = new();
-
-        public bool CheckAccess() => true;
-        public void Post(Action action) { lock (gate) action(); }
-        public Task InvokeAsync(Action action) { lock (gate) action(); return Task.CompletedTask; }
-
-        public async Task Until(Func<bool> done)
-        {
-            for (var left = TimeSpan.FromSeconds(20); left > TimeSpan.Zero; left -= TimeSpan.FromMilliseconds(50))
-            {
-                lock (gate) if (done()) return;
-                await Task.Delay(50);
-            }
-            lock (gate) Assert.True(done(), "timed out");
-        }
-    }
-
-    /// <summary>Notes what it opens; once told to, it opens the page too, as the person in the browser would.</summary>
-    private sealed class Browser : IBrowser
-    {
-        public readonly List<Uri> Opened = [];
-        public bool Completes;
-
-        public bool Open(Uri url)
-        {
-            Opened.Add(url);
-            if (Completes) using (var http = new HttpClient()) http.GetStringAsync(url).GetAwaiter().GetResult();
-            return true;
-        }
     }
 }

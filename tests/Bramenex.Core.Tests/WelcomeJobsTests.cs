@@ -1,4 +1,3 @@
-using System.Collections;
 using Bramenex.Client;
 using Bramenex.Client.Core;
 using Bramenex.Client.Platform;
@@ -13,7 +12,7 @@ namespace Bramenex.Core.Tests;
 public sealed class WelcomeJobsTests : IAsyncLifetime
 {
     private readonly string dataDir = Directory.CreateTempSubdirectory("welcome-").FullName;
-    private readonly Ui ui = new();
+    private readonly InlineUi ui = new();
     private readonly Browser browser = new();
     private readonly List<CoreSession> sessions = [];
     private AppState state = null!;
@@ -32,17 +31,7 @@ public sealed class WelcomeJobsTests : IAsyncLifetime
     /// <summary>Starts the core on the data dir the way the program does, with a fresh state and setup.</summary>
     private async Task StartAsync()
     {
-        var environment = Environment.GetEnvironmentVariables().Cast<DictionaryEntry>()
-            .ToDictionary(e => (string)e.Key, e => (string)e.Value!);
-        environment.Remove("COWORKD_URL");
-        var supervisor = new CoreSupervisor(new CoreOptions
-        {
-            Environment = environment,
-            DataDir = dataDir,
-            Binary = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd"),
-        }, new ProcessCoreHost(), keyStore: null);
-        state = new AppState(ui);
-        var session = new CoreSession(supervisor, state, ui);
+        (state, var session) = TestCore.Session(dataDir, ui);
         sessions.Add(session);
         setup = new SetupModel(state, browser, new MemorySettings(), _ => null);
         session.Start();
@@ -137,39 +126,5 @@ public sealed class WelcomeJobsTests : IAsyncLifetime
         await StartAsync();
         Assert.False(setup.IsWelcoming);
         Assert.Single(state.Connections);
-    }
-
-    /// <summary>Runs UI work at once on the calling thread.</summary>
-    private sealed class Ui : IUiDispatcher
-    {
-        private readonly object gate = new();
-
-        public bool CheckAccess() => true;
-        public void Post(Action action) { lock (gate) action(); }
-        public Task InvokeAsync(Action action) { lock (gate) action(); return Task.CompletedTask; }
-
-        public async Task Until(Func<bool> done)
-        {
-            for (var left = TimeSpan.FromSeconds(20); left > TimeSpan.Zero; left -= TimeSpan.FromMilliseconds(50))
-            {
-                lock (gate) if (done()) return;
-                await Task.Delay(50);
-            }
-            lock (gate) Assert.True(done(), "timed out");
-        }
-    }
-
-    /// <summary>Notes what it opens; once told to, it opens the page too, as the person in the browser would.</summary>
-    private sealed class Browser : IBrowser
-    {
-        public readonly List<Uri> Opened = [];
-        public bool Completes;
-
-        public bool Open(Uri url)
-        {
-            Opened.Add(url);
-            if (Completes) using (var http = new HttpClient()) http.GetStringAsync(url).GetAwaiter().GetResult();
-            return true;
-        }
     }
 }

@@ -5,11 +5,9 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
-using Bramenex.App;
 using Bramenex.Client;
 using Bramenex.Client.Chats;
 using Bramenex.Client.Navigation;
-using Bramenex.Client.Settings;
 using Bramenex.Client.State;
 using Bramenex.Client.Wire;
 using Bramenex.Client.ViewModels;
@@ -20,23 +18,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Bramenex.Ui.Tests;
 
 /// <summary>The chat jobs through the program's own composition and views, against the stand-in core.</summary>
-public sealed class ChatViewsTests : IDisposable
+public sealed class ChatViewsTests() : AppTest("bramenex-chats-")
 {
-    private static readonly string Coworkd = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd");
-    private readonly string dataDir = Directory.CreateTempSubdirectory("bramenex-chats-").FullName;
-    private ServiceProvider? services;
-    private Window? window;
-
-    public void Dispose()
-    {
-        if (services is not null)
-        {
-            services.GetRequiredService<CoreSession>().StopAsync(TimeSpan.FromSeconds(3)).GetAwaiter().GetResult();
-            services.Dispose();
-        }
-        Directory.Delete(dataDir, true);
-    }
-
     [AvaloniaFact]
     public async Task A_new_chat_opens_its_page_with_the_starters()
     {
@@ -212,17 +195,9 @@ public sealed class ChatViewsTests : IDisposable
 
     private async Task<ChatPageView> OpenChat()
     {
-        var environment = new Dictionary<string, string>(BramenexHost.EnvironmentNow()) { ["COWORKD_PATH"] = Coworkd };
-        services = new ServiceCollection().AddPortable(environment, dataDir).AddBramenex().BuildServiceProvider();
-        window = services.GetRequiredService<MainWindow>();
-        window.Show();
-        services.GetRequiredService<CoreSession>().Start();
-        await Until(() => ((ShellViewModel)window.DataContext!).IsReady);
-        // A connection is set up, so the first-run welcome makes way for the pages.
-        await services.GetRequiredService<AppState>().Api!.AddConnectionAsync(new Client.Wire.Bodies.NewConnection("Test", "openai", "", "sk-test"));
-        services.GetRequiredService<SetupModel>().FinishWelcome();
-        services.GetRequiredService<INavigator>().Navigate(new Route.NewChat());
-        return await Find<ChatPageView>(window, p => p.DataContext is ChatPageViewModel { Chat.IsLoading: false });
+        await Start();
+        services!.GetRequiredService<INavigator>().Navigate(new Route.NewChat());
+        return await Find<ChatPageView>(window!, p => p.DataContext is ChatPageViewModel { Chat.IsLoading: false });
     }
 
     private async Task Send(ChatPageView page, string text, bool settle = true)
@@ -236,41 +211,12 @@ public sealed class ChatViewsTests : IDisposable
 
     private static ChatPageViewModel Vm(ChatPageView page) => (ChatPageViewModel)page.DataContext!;
 
-    // Runs a button the way a click does: only when it is shown and enabled.
-    private static void Click(Button button)
-    {
-        Assert.True(button.IsEffectivelyVisible && button.IsEffectivelyEnabled, "button can't be clicked");
-        Assert.True(button.Command?.CanExecute(button.CommandParameter) ?? false, "button does nothing");
-        button.Command!.Execute(button.CommandParameter);
-    }
-
-    private static IEnumerable<Button> Buttons(Visual root) => root.GetVisualDescendants().OfType<Button>();
-
     private static string Text(TextBlock t) => t.Inlines is { Count: > 0 } inlines ? string.Concat(inlines.OfType<Avalonia.Controls.Documents.Run>().Select(r => r.Text)) : t.Text ?? "";
 
     private static List<string> Texts(Visual root) =>
         root.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(Text).ToList();
 
-    private async Task<T> Find<T>(Visual root, Func<T, bool> match) where T : Visual
-    {
-        T? found = null;
-        await Until(() => (found = root.GetVisualDescendants().OfType<T>().FirstOrDefault(match)) is not null);
-        return found!;
-    }
-
-    private string Where() => window?.DataContext is ShellViewModel shell
+    protected override string Where() => window?.DataContext is ShellViewModel shell
         ? $"page {shell.Page?.GetType().Name} ({(shell.Page as NewChatPageViewModel)?.Error}), content {string.Join(",", window.GetVisualDescendants().OfType<UserControl>().Select(c => c.GetType().Name))}"
         : "";
-
-    private async Task Until(Func<bool> done)
-    {
-        var end = DateTime.UtcNow.AddSeconds(30);
-        while (true)
-        {
-            window?.UpdateLayout();
-            if (done()) return;
-            Assert.True(DateTime.UtcNow < end, "timed out: " + Where());
-            await Task.Delay(50);
-        }
-    }
 }

@@ -4,10 +4,8 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.VisualTree;
-using Bramenex.App;
 using Bramenex.Client.Meetings;
 using Bramenex.Client.Navigation;
-using Bramenex.Client.Settings;
 using Bramenex.Client.State;
 using Bramenex.Client.ViewModels;
 using Bramenex.Client.ViewModels.Meetings;
@@ -18,23 +16,8 @@ namespace Bramenex.Ui.Tests;
 
 /// <summary>The meeting jobs through the program's own composition and views, against the stand-in
 /// core, with the project's FakeRecorder as the microphone.</summary>
-public sealed class MeetingViewsTests : IDisposable
+public sealed class MeetingViewsTests() : AppTest("bramenex-meetings-")
 {
-    private static readonly string Coworkd = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd");
-    private readonly string dataDir = Directory.CreateTempSubdirectory("bramenex-meetings-").FullName;
-    private ServiceProvider? services;
-    private Window? window;
-
-    public void Dispose()
-    {
-        if (services is not null)
-        {
-            services.GetRequiredService<CoreSession>().StopAsync(TimeSpan.FromSeconds(3)).GetAwaiter().GetResult();
-            services.Dispose();
-        }
-        Directory.Delete(dataDir, true);
-    }
-
     [AvaloniaFact]
     public async Task A_new_meeting_is_recorded_with_consent_transcribed_and_reviewed()
     {
@@ -122,18 +105,6 @@ public sealed class MeetingViewsTests : IDisposable
 
     // ---- helpers ----
 
-    private async Task Start()
-    {
-        var environment = new Dictionary<string, string>(BramenexHost.EnvironmentNow()) { ["COWORKD_PATH"] = Coworkd };
-        services = new ServiceCollection().AddPortable(environment, dataDir).AddBramenex().BuildServiceProvider();
-        window = services.GetRequiredService<MainWindow>();
-        window.Show();
-        services.GetRequiredService<CoreSession>().Start();
-        await Until(() => ((ShellViewModel)window.DataContext!).IsReady);
-        await services.GetRequiredService<AppState>().Api!.AddConnectionAsync(new Client.Wire.Bodies.NewConnection("Test", "openai", "", "sk-test"));
-        services.GetRequiredService<SetupModel>().FinishWelcome();
-    }
-
     /// <summary>New meeting, consent, a few seconds of the fake microphone, the speech setup, and the
     /// transcription: the way to the review, through the views.</summary>
     private async Task<ReviewView> ToReview()
@@ -171,37 +142,8 @@ public sealed class MeetingViewsTests : IDisposable
 
     private static ReviewViewModel Vm(ReviewView view) => (ReviewViewModel)view.DataContext!;
 
-    // Runs a button the way a click does: only when it is shown and enabled.
-    private static void Click(Button button)
-    {
-        Assert.True(button.IsEffectivelyVisible && button.IsEffectivelyEnabled, "button can't be clicked");
-        Assert.True(button.Command?.CanExecute(button.CommandParameter) ?? false, "button does nothing");
-        button.Command!.Execute(button.CommandParameter);
-    }
-
-    private static IEnumerable<Button> Buttons(Visual root) => root.GetVisualDescendants().OfType<Button>();
-
-    private async Task<T> Find<T>(Visual root, Func<T, bool> match) where T : Visual
-    {
-        T? found = null;
-        await Until(() => (found = root.GetVisualDescendants().OfType<T>().FirstOrDefault(match)) is not null);
-        return found!;
-    }
-
     // Where a timed-out wait stood: the meeting's status, step and notice.
-    private string Where() => (window?.DataContext as ShellViewModel)?.Page is MeetingPageViewModel meeting
+    protected override string Where() => (window?.DataContext as ShellViewModel)?.Page is MeetingPageViewModel meeting
         ? meeting.StatusText + " " + meeting.Step.GetType().Name + " " + meeting.Notice
         : (window?.DataContext as ShellViewModel)?.Page?.GetType().Name ?? "";
-
-    private async Task Until(Func<bool> done)
-    {
-        var end = DateTime.UtcNow.AddSeconds(30);
-        while (true)
-        {
-            window?.UpdateLayout();
-            if (done()) return;
-            Assert.True(DateTime.UtcNow < end, "timed out: " + Where());
-            await Task.Delay(50);
-        }
-    }
 }

@@ -16,23 +16,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Bramenex.Ui.Tests;
 
 /// <summary>The settings page and its panes through the program's own composition and views, against the stand-in core.</summary>
-public sealed class SettingsViewsTests : IDisposable
+public sealed class SettingsViewsTests() : AppTest("bramenex-settings-")
 {
-    private static readonly string Coworkd = System.IO.Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "coworkd.exe" : "coworkd");
-    private readonly string dataDir = Directory.CreateTempSubdirectory("bramenex-settings-").FullName;
-    private ServiceProvider? services;
-    private Window? window;
-
-    public void Dispose()
-    {
-        if (services is not null)
-        {
-            services.GetRequiredService<CoreSession>().StopAsync(TimeSpan.FromSeconds(3)).GetAwaiter().GetResult();
-            services.Dispose();
-        }
-        Directory.Delete(dataDir, true);
-    }
-
     [AvaloniaFact]
     public async Task The_sidebar_opens_settings_each_pane_shows_its_view_and_connectors_get_their_dot()
     {
@@ -73,37 +58,7 @@ public sealed class SettingsViewsTests : IDisposable
         await Find<GeneralSettingsView>(v => v.IsEffectivelyVisible);
     }
 
-    private async Task<ShellViewModel> Start()
-    {
-        var environment = new Dictionary<string, string>(BramenexHost.EnvironmentNow()) { ["COWORKD_PATH"] = Coworkd };
-        services = new ServiceCollection().AddPortable(environment, dataDir).AddBramenex().AddBramenexUpdates(null, null).BuildServiceProvider();
-        window = services.GetRequiredService<MainWindow>();
-        window.Show();
-        services.GetRequiredService<CoreSession>().Start();
-        var shell = (ShellViewModel)window.DataContext!;
-        await Until(() => shell.IsReady);
-        // A connection is set up, so the first-run welcome makes way for the pages.
-        await services.GetRequiredService<AppState>().Api!.AddConnectionAsync(new Client.Wire.Bodies.NewConnection("Test", "openai", "", "sk-test"));
-        services.GetRequiredService<SetupModel>().FinishWelcome();
-        return shell;
-    }
+    private Task<ShellViewModel> Start() => Start(s => s.AddBramenexUpdates(null, null));
 
-    private async Task<T> Find<T>(Func<T, bool> match) where T : Visual
-    {
-        T? found = null;
-        await Until(() => (found = window!.GetVisualDescendants().OfType<T>().FirstOrDefault(match)) is not null);
-        return found!;
-    }
-
-    private async Task Until(Func<bool> done)
-    {
-        var end = DateTime.UtcNow.AddSeconds(30);
-        while (true)
-        {
-            window?.UpdateLayout();
-            if (done()) return;
-            Assert.True(DateTime.UtcNow < end, "timed out: " + string.Join(",", window!.GetVisualDescendants().OfType<UserControl>().Select(c => c.GetType().Name)));
-            await Task.Delay(50);
-        }
-    }
+    private Task<T> Find<T>(Func<T, bool> match) where T : Visual => Find(window!, match);
 }
