@@ -74,9 +74,12 @@ public sealed class RoutineJobsTests : IAsyncLifetime
         using var chats = new ChatsModel(state, nav);
         await page.RunNowCommand.ExecuteAsync(await Morgenpost());
         var id = ((Route.Chat)nav.Current).Id;
-        var transcript = chats.Open(id);
+        // The run's chat comes in running; once its turn is over, opening it shows the answer.
+        await ui.Until(() => state.Chats.Any(c => c.Id == id && !c.Running));
+        ChatTranscript transcript = null!;
+        await ui.InvokeAsync(() => transcript = chats.Open(id));
         await ui.Until(() => transcript.Messages.Any(m => m.Role == MessageRole.Assistant
-            && m.Text?.Contains("Was steht heute an?") == true) && !state.Chats.Single(c => c.Id == id).Running);
+            && m.Text?.Contains("Was steht heute an?") == true));
         await ui.Until(() => page.Rows.Single(r => r.Name == "Morgenpost").HasResult);
     }
 

@@ -75,15 +75,14 @@ public sealed class WelcomeJobsTests : IAsyncLifetime
         await welcome.ChooseMembershipCommand.ExecuteAsync(welcome.Teams[1]);
         await ui.Until(() => state.Team?.TeamId == "team.example.org-projekte" && !welcome.ShowChoice);
 
-        await welcome.SignOutCommand.ExecuteAsync(null);
-        await ui.Until(() => state.Team is null && welcome.ShowSignIn);
-        Assert.Null(welcome.SignInError);
-
-        // The team's connection arriving from elsewhere is offered with its models.
-        await setup.Api().AddConnectionAsync(new Client.Wire.Bodies.NewConnection("Team", "openai", "https://team.example.org", "team-key"));
+        // The chosen team's connection arrives and is offered with its models.
         await ui.Until(() => welcome.IsModel);
         await welcome.Working;
         Assert.Equal(2, welcome.Offered.Count);
+
+        await welcome.SignOutCommand.ExecuteAsync(null);
+        await ui.Until(() => state.Team is null && welcome.ShowSignIn);
+        Assert.Null(welcome.SignInError);
     }
 
     [Fact]
