@@ -78,6 +78,7 @@ public sealed class AgentJobsTests : IAsyncLifetime
     [Fact]
     public async Task A_new_agent_is_saved_with_at_most_three_skills_then_edited_and_deleted_after_asking()
     {
+        await ui.Enter();
         await page.NewSkillCommand.ExecuteAsync(null);
         page.SkillEditor!.Title = "Rechnungen";
         (page.SkillEditor.Description, page.SkillEditor.Body) = ("Für Rechnungen", "Immer mit Nummer.");
@@ -123,6 +124,7 @@ public sealed class AgentJobsTests : IAsyncLifetime
     [Fact]
     public async Task A_team_agent_keeps_its_locked_parts()
     {
+        await ui.Enter();
         await page.EditAgentCommand.ExecuteAsync(page.Agents[1]);
         var editor = page.AgentEditor!;
         Assert.True(editor.Locked && editor.Skills.All(s => !s.IsEnabled));
@@ -136,6 +138,7 @@ public sealed class AgentJobsTests : IAsyncLifetime
     [Fact]
     public async Task A_chat_starts_as_the_chosen_agent()
     {
+        await ui.Enter();
         await page.StartChatCommand.ExecuteAsync(page.Agents[1]);
         var id = ((Route.Chat)nav.Current).Id;
         await ui.Until(() => state.Chats.Any(c => c.Id == id));
@@ -145,6 +148,7 @@ public sealed class AgentJobsTests : IAsyncLifetime
     [Fact]
     public async Task Skills_are_edited_over_a_conflict_proposed_switched_and_deleted()
     {
+        await ui.Enter();
         var own = page.Skills[1];
         await page.EditSkillCommand.ExecuteAsync(own);
         var editor = page.SkillEditor!;
@@ -177,6 +181,7 @@ public sealed class AgentJobsTests : IAsyncLifetime
     [Fact]
     public async Task A_skill_is_imported_replaced_exported_and_shared()
     {
+        await ui.Enter();
         var md = Path.Combine(files, "SKILL.md");
         File.WriteAllText(md, "---\nname: kunden\ndescription: Kundenpost\n---\n\nPost an info@kunde.de beantworten.\n");
         picker.Skill = md;

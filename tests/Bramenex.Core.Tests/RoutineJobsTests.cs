@@ -52,6 +52,7 @@ public sealed class RoutineJobsTests : IAsyncLifetime
     [Fact]
     public async Task A_new_routine_without_a_name_shows_the_error_and_saves_once_named()
     {
+        await ui.Enter();
         page.NewCommand.Execute(null);
         var editor = page.Editor!;
         (editor.Name, editor.Prompt, editor.IsWeekly) = (" ", "Fasse meine Mails zusammen.", true);
@@ -71,6 +72,7 @@ public sealed class RoutineJobsTests : IAsyncLifetime
     [Fact]
     public async Task Run_now_opens_the_runs_chat_and_it_is_answered()
     {
+        await ui.Enter();
         using var chats = new ChatsModel(state, nav);
         await page.RunNowCommand.ExecuteAsync(await Morgenpost());
         var id = ((Route.Chat)nav.Current).Id;
@@ -86,6 +88,7 @@ public sealed class RoutineJobsTests : IAsyncLifetime
     [Fact]
     public async Task The_switch_pauses_and_resumes_and_a_refused_save_puts_it_back()
     {
+        await ui.Enter();
         (await Morgenpost()).Enabled = false;
         await ui.Until(() => !state.Routines.Single(r => r.Name == "Morgenpost").Enabled);
         page.Rows.Single(r => r.Name == "Morgenpost").Enabled = true;
@@ -100,6 +103,7 @@ public sealed class RoutineJobsTests : IAsyncLifetime
     [Fact]
     public async Task Deleting_asks_first_from_the_list_and_from_the_editor()
     {
+        await ui.Enter();
         var row = await Morgenpost();
         dialogs.Answers.Enqueue(false);
         await page.DeleteCommand.ExecuteAsync(row);
@@ -116,6 +120,7 @@ public sealed class RoutineJobsTests : IAsyncLifetime
     [Fact]
     public async Task A_finished_run_raises_a_notice_while_the_window_is_not_in_front_and_it_opens_the_chat()
     {
+        await ui.Enter();
         var notes = new Recording();
         var opened = new List<Route>();
         using var notifier = new RoutineNotifier(state, notes, opened.Add, inFront: () => false);

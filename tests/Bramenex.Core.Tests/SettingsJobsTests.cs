@@ -42,6 +42,7 @@ public sealed class SettingsJobsTests : IAsyncLifetime
     [Fact]
     public async Task General_sets_the_look_the_agents_mode_and_expert_mode_and_says_start_at_login_is_not_offered()
     {
+        await ui.Enter();
         await ui.Until(() => state.BuiltinAgent is not null);
         using var general = new GeneralSettingsViewModel(ctx);
         general.Appearance = general.Appearances.Single(a => a.Value == "dark");
@@ -66,6 +67,7 @@ public sealed class SettingsJobsTests : IAsyncLifetime
     [Fact]
     public async Task Models_are_listed_the_default_changes_or_rolls_back_and_a_connection_is_added_and_removed()
     {
+        await ui.Enter();
         using var models = new ModelsSettingsViewModel(ctx);
         models.StartAddingCommand.Execute(null);
         models.NewName = "Zuhause";
@@ -104,6 +106,7 @@ public sealed class SettingsJobsTests : IAsyncLifetime
     [Fact]
     public async Task Memory_switches_adds_edits_deletes_and_forgets_all_after_asking()
     {
+        await ui.Enter();
         await ui.Until(() => state.Memory is not null);
         using var memory = new MemorySettingsViewModel(ctx);
         if (!memory.Enabled)
@@ -142,6 +145,7 @@ public sealed class SettingsJobsTests : IAsyncLifetime
     [Fact]
     public async Task Connectors_are_added_from_suggestions_the_directory_an_address_and_a_mailbox_then_managed()
     {
+        await ui.Enter();
         using var connectors = new ConnectorsSettingsViewModel(ctx);
         connectors.AddSuggestedCommand.Execute(connectors.Suggestions[0]);
         await connectors.Adding;
@@ -200,6 +204,7 @@ public sealed class SettingsJobsTests : IAsyncLifetime
     [Fact]
     public async Task Team_signs_in_with_cancel_takes_another_server_chooses_syncs_opens_and_signs_out()
     {
+        await ui.Enter();
         using var team = new TeamSettingsViewModel(ctx);
         team.OtherServerOpen = true;
         team.TeamServer = "kein server";
@@ -233,6 +238,7 @@ public sealed class SettingsJobsTests : IAsyncLifetime
     [Fact]
     public async Task Skill_sync_turns_on_takes_a_new_code_refuses_a_wrong_one_resets_and_turns_off()
     {
+        await ui.Enter();
         browser.Completes = true;
         await ctx.Setup.StartTeamSignInAsync();
         await ui.Until(() => state.Team?.SignedIn == true);
@@ -273,6 +279,7 @@ public sealed class SettingsJobsTests : IAsyncLifetime
     [Fact]
     public async Task Updates_check_on_demand_remember_the_automatic_switch_and_say_when_the_app_is_not_installed()
     {
+        await ui.Enter();
         var settings = new MemorySettings();
         var feed = UpdateFeed.Parse("https://updates.example.org/");
         using var updates = new UpdatesViewModel(new UpdateService(feed, new Backend(installed: true), "1.0.0", settings: settings), ui);

@@ -50,6 +50,25 @@ internal sealed class InlineUi : IUiDispatcher
     public void Post(Action action) { lock (gate) action(); }
     public Task InvokeAsync(Action action) { lock (gate) action(); return Task.CompletedTask; }
 
+    /// <summary>From here on the test's own steps and the view models' continuations take turns with the
+    /// core's events, one at a time, as they do on the UI thread.</summary>
+    public async Task Enter()
+    {
+        SynchronizationContext.SetSynchronizationContext(new Serial(gate));
+        await Task.Yield();
+    }
+
+    private sealed class Serial(object gate) : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object? state) => ThreadPool.QueueUserWorkItem(_ =>
+        {
+            var before = Current;
+            SetSynchronizationContext(this);
+            try { lock (gate) d(state); }
+            finally { SetSynchronizationContext(before); }
+        });
+    }
+
     public async Task Until(Func<bool> done)
     {
         for (var left = TimeSpan.FromSeconds(20); left > TimeSpan.Zero; left -= TimeSpan.FromMilliseconds(50))

@@ -41,6 +41,7 @@ public sealed class WelcomeJobsTests : IAsyncLifetime
     [Fact]
     public async Task The_question_leads_to_the_team_or_the_own_key_and_back()
     {
+        await ui.Enter();
         await ui.Until(() => setup.IsWelcoming);
         Assert.True(Welcome.IsQuestion);
         Welcome.ChooseTeamCommand.Execute(null);
@@ -57,6 +58,7 @@ public sealed class WelcomeJobsTests : IAsyncLifetime
     [Fact]
     public async Task Team_sign_in_can_be_cancelled_then_completes_a_membership_is_chosen_and_signed_out()
     {
+        await ui.Enter();
         await ui.Until(() => setup.IsWelcoming);
         var welcome = Welcome;
         welcome.ChooseTeamCommand.Execute(null);
@@ -88,6 +90,7 @@ public sealed class WelcomeJobsTests : IAsyncLifetime
     [Fact]
     public async Task An_own_key_connects_and_a_provider_without_its_key_is_refused()
     {
+        await ui.Enter();
         await ui.Until(() => setup.IsWelcoming);
         var welcome = Welcome;
         welcome.ChooseOwnCommand.Execute(null);
@@ -111,6 +114,7 @@ public sealed class WelcomeJobsTests : IAsyncLifetime
     [Fact]
     public async Task Finishing_the_model_step_ends_the_welcome_and_a_restart_does_not_show_it_again()
     {
+        await ui.Enter();
         await ui.Until(() => setup.IsWelcoming);
         var welcome = Welcome;
         welcome.ChooseOwnCommand.Execute(null);
