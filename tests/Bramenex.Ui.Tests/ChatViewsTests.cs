@@ -48,16 +48,22 @@ public sealed class ChatViewsTests() : AppTest("bramenex-chats-")
     }
 
     [AvaloniaFact]
-    public void Markdown_shows_headings_lists_tables_and_links()
+    public void Markdown_shows_headings_lists_code_tables_and_links()
     {
-        var view = new MarkdownView { Blocks = Markdown.Blocks("# Titel\n\n- eins\n- zwei\n\n| a | b |\n|---|---|\n| 1 | 2 |\n\n[Seite](https://example.org)") };
+        var view = new MarkdownView { Blocks = Markdown.Blocks("# Titel\n\n- eins\n  - zwei\n\n```\nx = 1\n```\n\n| a | b |\n|---|---|\n| 1 | 2 |\n\n[Seite](https://example.org)") };
         window = new Window { Content = view };
         window.Show();
         window.UpdateLayout();
 
         var texts = view.GetVisualDescendants().OfType<SelectableTextBlock>().ToList();
         Assert.True(texts.First(t => Text(t) == "Titel").FontSize > texts.First(t => Text(t) == "eins").FontSize);
-        Assert.Equal(2, view.GetVisualDescendants().OfType<TextBlock>().Count(t => t.Text == "•"));
+        // A top-level item starts at the left edge; each level below indents by 18.
+        var bullets = view.GetVisualDescendants().OfType<TextBlock>().Where(t => t.Text == "•").ToList();
+        Assert.Equal([0d, 18d], bullets.Select(b => b.TranslatePoint(default, view)!.Value.X));
+        // A fenced block is monospaced, in a box of its own.
+        var code = texts.First(t => t.Text == "x = 1");
+        Assert.Contains("monospace", code.FontFamily.ToString());
+        Assert.NotNull(Assert.IsType<Border>(code.Parent).Background);
         Assert.Contains(view.GetVisualDescendants().OfType<Grid>(), g => g.ColumnDefinitions.Count == 2 && g.RowDefinitions.Count == 2);
         Assert.Contains(view.GetVisualDescendants().OfType<HyperlinkButton>(), l => l.NavigateUri == new Uri("https://example.org"));
     }

@@ -9,6 +9,7 @@ using Bramenex.Client.Navigation;
 using Bramenex.Client.Settings;
 using Bramenex.Client.State;
 using Bramenex.Client.ViewModels;
+using Bramenex.Client.ViewModels.Settings;
 using Bramenex.Ui.Views.Meetings;
 using Bramenex.Ui.Views.Settings;
 using Microsoft.Extensions.DependencyInjection;
@@ -56,6 +57,29 @@ public sealed class SettingsViewsTests() : AppTest("bramenex-settings-")
         await services!.GetRequiredService<TrayViewModel>().CheckUpdatesCommand.ExecuteAsync(null);
         await Until(() => shell.Page is SettingsPageViewModel { Selected.Pane: SettingsPane.General });
         await Find<GeneralSettingsView>(v => v.IsEffectivelyVisible);
+    }
+
+    [AvaloniaFact]
+    public async Task Each_pick_in_the_default_model_box_is_kept()
+    {
+        var shell = await Start();
+        await shell.OpenAsync(shell.SettingsEntry.Route);
+        var page = (SettingsPageViewModel)(await Find<SettingsPageView>(p => p.DataContext is SettingsPageViewModel)).DataContext!;
+        page.Selected = page.Panes.Single(p => p.Pane == SettingsPane.Models);
+        var box = await Find<ComboBox>(c => c.Name == "DefaultModel" && c.IsEffectivelyVisible && c.ItemCount > 2);
+        var vm = (ModelsSettingsViewModel)box.DataContext!;
+        var state = services!.GetRequiredService<AppState>();
+
+        // From the empty default, then from one model to the other and back: each pick is sent once and stays.
+        foreach (var index in new[] { 1, 1, 0 })
+        {
+            var id = ((Client.ViewModels.Meetings.Choice)box.Items[index]!).Value;
+            box.SelectedIndex = index;
+            await vm.Changing;
+            await Task.Delay(300);
+            await Until(() => state.DefaultModel == id && vm.Selected?.Value == id && box.SelectedIndex >= 0);
+            Assert.Equal(id, state.DefaultModel);
+        }
     }
 
     private Task<ShellViewModel> Start() => Start(s => s.AddBramenexUpdates(null, null));

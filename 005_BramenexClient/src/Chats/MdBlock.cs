@@ -17,7 +17,7 @@ public abstract record MdBlock
     /// <summary>A run of prose: consecutive text lines coalesced into one flow of inlines.</summary>
     public sealed record Paragraph(IReadOnlyList<MdInline> Inlines) : MdBlock;
 
-    /// <summary>One bulleted/numbered list entry; <paramref name="Depth"/> is the 1-based indent level.</summary>
+    /// <summary>One bulleted/numbered list entry; <paramref name="Depth"/> is the indent level, 0 at the top.</summary>
     public sealed record ListItem(int Depth, string? Marker, IReadOnlyList<MdInline> Inlines) : MdBlock;
 
     /// <summary>One blockquote line (<c>&gt; ...</c>).</summary>

@@ -86,7 +86,10 @@ public sealed partial class ModelsSettingsViewModel : ObservableObject, IDisposa
 
     private void RegardModels()
     {
-        Options = OptionsNow();
+        // New options make the view write its old item back into Selected; that is no choice either.
+        syncing = true;
+        try { Options = OptionsNow(); }
+        finally { syncing = false; }
         SyncSelection();
         OnPropertyChanged(nameof(ShowDefault));
         OnPropertyChanged(nameof(NoModels));
