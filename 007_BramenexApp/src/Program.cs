@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using Avalonia;
 using Bramenex.Client;
 using Bramenex.Client.Audio;
 using Bramenex.Client.Background;
+using Bramenex.Client.Chats;
 using Bramenex.Client.Core;
 using Bramenex.Client.Fakes;
 using Bramenex.Client.Logging;
@@ -190,7 +192,9 @@ public static class Program
     /// </summary>
     private static int RunPortable(IReadOnlyDictionary<string, string> environment, string[] args)
     {
-        using var singleInstance = SingleInstance.TryAcquire("Local\\eu.calrefen.bramenex", System.Environment.UserName);
+        // One per user across sessions: a `Local\` name would be one per terminal session here.
+        using var singleInstance = SingleInstance.TryAcquire("eu.calrefen.bramenex", System.Environment.UserName,
+            scope: new NamedWaitHandleOptions { CurrentUserOnly = true, CurrentSessionOnly = false });
         if (singleInstance is null)
         {
             return 0;
@@ -213,15 +217,15 @@ public static class Program
 
     /// <summary>The project's portable classes where Windows has its own; the tests compose the same.</summary>
     public static IServiceCollection AddPortable(this IServiceCollection services, IReadOnlyDictionary<string, string> environment, string dataDir) => services
-        .AddSingleton(new CoreOptions { Environment = environment, DataDir = dataDir, Binary = Path.Combine(AppContext.BaseDirectory, "coworkd") })
+        .AddSingleton(new CoreOptions { Environment = environment, DataDir = dataDir, Binary = Path.Combine(AppContext.BaseDirectory, "coworkd"), PdfTool = Path.Combine(AppContext.BaseDirectory, "bramenex-pdf") })
         .AddSingleton<ICoreProcessHost>(sp => new ProcessCoreHost(BramenexHost.Logger(sp, "coworkd")))
         .AddSingleton<ISecretsKeyStore>(new FileSecretsKeyStore(FileSecretsKeyStore.PathIn(dataDir), new FileKeyProtector()))
         .AddSingleton<IAudioDevices>(new FakeAudioDevices())
         .AddSingleton<IRecorder>(new FakeRecorder())
         .AddSingleton<System.Func<IAudioPlayer>>(() => new FakeAudioPlayer())
-        .AddSingleton(new WindowsShell())
-        .AddSingleton<IShell>(sp => sp.GetRequiredService<WindowsShell>())
-        .AddSingleton<IFileShell>(sp => sp.GetRequiredService<WindowsShell>())
+        .AddSingleton(new XdgShell())
+        .AddSingleton<IShell>(sp => sp.GetRequiredService<XdgShell>())
+        .AddSingleton<IFileShell>(sp => sp.GetRequiredService<XdgShell>())
         .AddSingleton<IBrowser, WindowsBrowser>()
         .AddSingleton<ISleepGuard, NoSleepGuard>()
         .AddSingleton<IStartAtLogin, NoStartAtLogin>()
@@ -239,6 +243,45 @@ public static class Program
     private sealed class SessionBusTray(IReadOnlyDictionary<string, string> environment) : ITraySupport
     {
         public bool Available => environment.ContainsKey("DBUS_SESSION_BUS_ADDRESS");
+    }
+
+    /// <summary>
+    /// Linux: <c>xdg-open</c> opens a file the way the desktop would, after the checks WindowsShell
+    /// makes, on this system's path rules; a file is shown by opening its folder. No handler names here.
+    /// </summary>
+    internal sealed class XdgShell(Action<ProcessStartInfo>? start = null, Func<string, bool>? exists = null) : IShell, IFileShell
+    {
+        private readonly Action<ProcessStartInfo> start = start ?? (info => { using var _ = Process.Start(info); });
+        private readonly Func<string, bool> exists = exists ?? File.Exists;
+
+        public string? AppName(string path) => null;
+
+        bool IFileShell.Open(string path) =>
+            FileRules.Opens(path) && FileRules.IsPlain(path) && exists(path) && XdgOpen(path);
+
+        public void ShowInFolder(string path)
+        {
+            // Exists-gated, as Open is.
+            if (!FileRules.IsPlain(path) || !exists(path)) return;
+            XdgOpen(Path.GetDirectoryName(path)!);
+        }
+
+        public void Open(string path) => XdgOpen(path);
+
+        // A path that isn't a file is opened itself, as a folder.
+        public void ShowInExplorer(string path) => XdgOpen(File.Exists(path) ? Path.GetDirectoryName(path)! : path);
+
+        // Only Windows has ms-settings: pages.
+        public void OpenSettings(string uri) { }
+
+        private bool XdgOpen(string path)
+        {
+            // ArgumentList hands the path over as one argument; failures to start are false.
+            var info = new ProcessStartInfo("xdg-open") { UseShellExecute = false };
+            info.ArgumentList.Add(path);
+            try { start(info); return true; }
+            catch (System.Exception e) when (e is System.ComponentModel.Win32Exception or InvalidOperationException) { return false; }
+        }
     }
 
     /// <summary>No inhibitor here: the system's own idle rule stands.</summary>
