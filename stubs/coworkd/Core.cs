@@ -1,10 +1,14 @@
 // A stand-in for the core (coworkd): the event stream, chat turns (a reply that quotes the message, write_file
-// with approval, "Merk dir" into memory, cited transcript lines in a meeting's chat) and routines on their schedule.
+// with approval, "Merk dir" into memory, "Frag <Konnektor>:" as a call of its tool, PDF attachments read with the
+// PDF tool, cited transcript lines in a meeting's chat) and routines on their schedule.
+using System.Diagnostics;
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading.Channels;
+using Bramenex.Client.Chats;
 using Bramenex.Client.Routines;
 using Bramenex.Client.Wire;
 
@@ -128,6 +132,7 @@ public sealed partial class Core(Store store)
     // ---- turns ----
 
     private static readonly Regex WriteRequest = new(@"^\s*Schreibe\s+(?<name>[^\s:/\\]+)\s*:\s*(?<content>.*)$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+    private static readonly Regex ConnectorRequest = new(@"^\s*Frag\s+(?<name>[^:]+?)\s*:\s*(?<ask>.*)$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
     private static readonly Regex RememberRequest = new(@"^\s*Merk dir:?\s+(?<note>.+?)\s*$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 
     /// <summary>A sent message: stored, sent back as a message event, then answered in a turn of its own.</summary>
@@ -137,6 +142,11 @@ public sealed partial class Core(Store store)
         {
             var chat = ChatOf(chatId);
             if (chat.Running) throw new Fail(409, "busy", "Der Chat arbeitet noch.");
+            // A model named for the chat (its own, its agent's or the default) whose connection is gone.
+            var agent = store.Agents.FirstOrDefault(a => a.Id == chat.AgentId);
+            if (new[] { chat.Model, agent?.Model ?? "", store.DefaultModel }.Any(m => m.Length > 0)
+                && ChatRules.ModelInUse(chat.Model, agent, store.DefaultModel, store.Connections).Length == 0)
+                throw new Fail(409, "no_connection", "Das Modell dieses Chats gehört zu keiner Verbindung mehr.");
             foreach (var a in attachments.Where(a => !File.Exists(a)))
                 throw new Fail(404, "not_found", $"{Path.GetFileName(a)} gibt es nicht.");
             var user = new Message
@@ -192,6 +202,7 @@ public sealed partial class Core(Store store)
                 Emit("thinking", new EventData.TextData(chatId, turn.Reply.Id, thinking));
             }
             string answer = WriteRequest.Match(text) is { Success: true } w ? await WriteFile(chatId, w, turn, ct)
+                : ConnectorRequest.Match(text) is { Success: true } c ? await CallConnector(chatId, c, turn, ct) ?? Answer(chatId, text, attachments)
                 : RememberRequest.Match(text) is { Success: true } r && Read(s => s.Memory.Enabled) ? Remember(chatId, r.Groups["note"].Value, turn)
                 : Answer(chatId, text, attachments);
             foreach (Match piece in Regex.Matches(answer, @"(\S+\s*){1,3}"))
@@ -284,6 +295,63 @@ public sealed partial class Core(Store store)
         return $"Ich habe {name} in {folder} geschrieben ({size} Bytes).";
     }
 
+    /// <summary>
+    /// "Frag Kalender: …" with that connector on in the chat: a call of its tool named in the message (else its
+    /// first), as the tool's permission says: allow runs, block is refused, ask waits for approval ("always"
+    /// saves allow), none asks unless the chat runs on its own. Null when no connector has that name.
+    /// </summary>
+    private async Task<string?> CallConnector(string chatId, Match request, Turn turn, CancellationToken ct)
+    {
+        string name = request.Groups["name"].Value, ask = request.Groups["ask"].Value.Trim();
+        var (connector, on, auto) = Read(s =>
+        {
+            var chat = ChatOf(chatId);
+            var named = s.Connectors.FirstOrDefault(c => c.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            return (named, named is not null && chat.Connectors.Contains(named.Id), chat.Auto);
+        });
+        if (connector is null) return null;
+        if (!on) return $"{connector.Name} ist in diesem Chat nicht eingeschaltet.";
+        if (connector.Tools.Count == 0) return $"{connector.Name} hat keine Werkzeuge.";
+        var tool = connector.Tools.FirstOrDefault(t => ask.Contains(t.Name, StringComparison.OrdinalIgnoreCase)) ?? connector.Tools[0];
+        string permission = connector.Blocked ? "block" : connector.Permissions.GetValueOrDefault(tool.Name, tool.DefaultPermission);
+        string what = $"{connector.Name}: {tool.Name}";
+        var call = new ToolCall
+        {
+            Id = NewId(), Name = tool.Name, ConnectorId = connector.Id, Status = ToolCallStatus.Running,
+            Arguments = JsonSerializer.Serialize(new Dictionary<string, string> { ["anfrage"] = ask }),
+        };
+        if (permission == "block")
+        {
+            Step(chatId, turn, call with { Status = ToolCallStatus.Denied }, waiting: false);
+            return $"{what} ist gesperrt, ich habe es nicht benutzt.";
+        }
+        if (connector.Error is { } error)
+        {
+            Step(chatId, turn, call with { Status = ToolCallStatus.Failed, Result = "Error: " + error.Message }, waiting: false);
+            return $"{what} hat nicht geklappt: {error.Message}";
+        }
+        bool always = false;
+        if (permission == "ask" || (permission != "allow" && !auto))
+        {
+            lock (Gate) { turn.CallId = call.Id; turn.Approval = new(TaskCreationOptions.RunContinuationsAsynchronously); }
+            Step(chatId, turn, call with { Status = ToolCallStatus.Pending }, waiting: true);
+            (bool allow, always) = await turn.Approval!.Task.WaitAsync(ct);
+            if (always)
+                Do(s =>
+                {
+                    int i = s.Connectors.FindIndex(c => c.Id == connector.Id);
+                    if (i >= 0) s.Connectors[i] = s.Connectors[i] with { Permissions = new Dictionary<string, string>(s.Connectors[i].Permissions) { [tool.Name] = "allow" } };
+                });
+            if (!allow)
+            {
+                Step(chatId, turn, call with { Status = ToolCallStatus.Denied }, waiting: false);
+                return $"Gut, ich benutze {what} nicht.";
+            }
+        }
+        Step(chatId, turn, call with { Status = ToolCallStatus.Done, Result = $"{connector.Name} hat auf „{ask}“ geantwortet." }, waiting: false);
+        return $"Ich habe {what} mit „{ask}“ benutzt." + (always ? $" {tool.Name} läuft ab jetzt ohne Nachfrage." : "");
+    }
+
     /// <summary>"Merk dir …" with memory on: a note, shown as the turn's remember step.</summary>
     private string Remember(string chatId, string note, Turn turn)
     {
@@ -311,8 +379,11 @@ public sealed partial class Core(Store store)
     private string Answer(string chatId, string text, IReadOnlyList<string> attachments)
     {
         var sb = new StringBuilder($"Du hast geschrieben: „{text.Trim()}“.");
+        string? pdfTool = Environment.GetEnvironmentVariable("COWORKD_PDF_TOOL") is { Length: > 0 } t ? t : null;
         foreach (var a in attachments)
-            sb.Append(File.Exists(a) ? $" Anhang {Path.GetFileName(a)}: {new FileInfo(a).Length} Bytes." : $" Anhang {Path.GetFileName(a)} ist nicht mehr da.");
+            sb.Append(!File.Exists(a) ? $" Anhang {Path.GetFileName(a)} ist nicht mehr da."
+                : pdfTool is not null && a.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) ? ReadPdf(pdfTool, a)
+                : $" Anhang {Path.GetFileName(a)}: {new FileInfo(a).Length} Bytes.");
         var meeting = Read(s => s.Meetings.FirstOrDefault(m => m.Id == ChatOf(chatId).MeetingId));
         if (meeting is not null)
         {
@@ -322,6 +393,56 @@ public sealed partial class Core(Store store)
             sb.Append(hits.Count == 0 ? " Das Transkript ist noch leer." : " Im Transkript: " + string.Join(" ", hits.Select(h => $"„{h.Text}“ [{h.N}]")));
         }
         return sb.ToString();
+    }
+
+    /// <summary>
+    /// A PDF read with the PDF tool as it is made to be used: the document on stdin, {"pages":N} and then one
+    /// {"text":…} line per page on stdout; exit 1 unreadable, 2 password needed. Named with its page count and the
+    /// start of its text, or with why it can't be read.
+    /// </summary>
+    private static string ReadPdf(string tool, string path)
+    {
+        string name = Path.GetFileName(path);
+        // Built outside Windows the tool may be handed over as its .dll, which dotnet runs.
+        var start = tool.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) ? new ProcessStartInfo("dotnet") { ArgumentList = { tool } } : new ProcessStartInfo(tool);
+        start.RedirectStandardInput = start.RedirectStandardOutput = true;
+        try
+        {
+            using var p = System.Diagnostics.Process.Start(start)!;
+            var output = p.StandardOutput.ReadToEndAsync();
+            try
+            {
+                using (var pdf = File.OpenRead(path)) pdf.CopyTo(p.StandardInput.BaseStream);
+                p.StandardInput.Close();
+            }
+            catch (IOException)
+            {
+                // The tool stopped reading (too large): its exit code says why.
+            }
+            if (!p.WaitForExit(60_000))
+            {
+                p.Kill(entireProcessTree: true);
+                return $" Anhang {name}: Das Lesen hat zu lange gedauert.";
+            }
+            var lines = output.Result.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => JsonNode.Parse(l)!).ToList();
+            if (p.ExitCode == 2) return $" Anhang {name} ist mit einem Passwort geschützt, ich kann ihn nicht lesen.";
+            if (p.ExitCode != 0 || lines.Count == 0)
+            {
+                var head = new byte[8];
+                using (var pdf = File.OpenRead(path)) head = head[..pdf.ReadAtLeast(head, head.Length, throwOnEndOfStream: false)];
+                return FileRules.FitsKind(path, head)
+                    ? $" Anhang {name} lässt sich nicht lesen: Das PDF ist beschädigt, zu groß oder hat keine Seiten."
+                    : $" Anhang {name} lässt sich nicht lesen: Das ist kein PDF.";
+            }
+            int pages = (int?)lines[0]["pages"] ?? 0;
+            string text = Regex.Replace(string.Join(" ", lines.Skip(1).Select(l => (string?)l["text"] ?? "")), @"\s+", " ").Trim();
+            string beginning = text.Length == 0 ? "ohne Text" : $"der Text beginnt mit „{(text.Length > 120 ? text[..120] + " …" : text)}“";
+            return $" Anhang {name}: {pages} {(pages == 1 ? "Seite" : "Seiten")}, {beginning}.";
+        }
+        catch (Exception e) when (e is System.ComponentModel.Win32Exception or JsonException or InvalidOperationException)
+        {
+            return $" Anhang {name}: Das PDF-Werkzeug " + (e is System.ComponentModel.Win32Exception ? "lässt sich nicht starten." : "hat unverständlich geantwortet.");
+        }
     }
 
     // ---- routines ----

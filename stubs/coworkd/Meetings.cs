@@ -1,14 +1,19 @@
 // A stand-in for the core (coworkd): meeting work. There is no speech recognition here: the transcript is cut
 // from the WAV's length (segments of a few seconds, speakers taking turns), the live preview reads the growing WAV,
-// fields are filled from the transcript, and the export is a minimal .docx.
+// fields (a template .docx's paragraphs) are filled from the transcript, and the export is a minimal .docx.
 using System.IO.Compression;
 using System.Security;
+using System.Xml;
+using System.Xml.Linq;
 using Bramenex.Client.Wire;
 
 namespace Coworkd;
 
 public static class MeetingWork
 {
+    /// <summary>The speech models' size, as the client names it for the download and on disk.</summary>
+    public const long SpeechSize = 75_000_000;
+
     public static readonly string[] StandardFields = ["Titel", "Datum", "Teilnehmende", "Themen", "Nächste Schritte"];
     public const double SegmentSeconds = 4;
 
@@ -56,16 +61,46 @@ public static class MeetingWork
             double start = (n - 1) * SegmentSeconds, end = Math.Min(n * SegmentSeconds, seconds);
             var speaker = speakers[(n - 1) / 2 % speakers.Count];
             string text = $"{speaker.Name} spricht von Sekunde {start:0} bis {end:0}.";
-            segments.Add(new Segment { N = n, Start = start, End = end, Speaker = speaker.Id, Text = text, Original = text, Unsure = end - start < 1 });
+            segments.Add(new Segment { N = n, Start = start, End = end, Speaker = speaker.Id, Text = text, Unsure = end - start < 1 });
         }
         return (segments, speakers);
     }
 
-    /// <summary>The template's fields: the headings (##) of its file, or the standard ones.</summary>
-    public static string[] FieldsOf(MeetingTemplate? t) =>
-        t is { Path.Length: > 0 } && File.Exists(t.Path)
-            ? [.. File.ReadLines(t.Path).Where(l => l.StartsWith("## ")).Select(l => l[3..].Trim())]
-            : StandardFields;
+    /// <summary>A template's id (its path) from a route: Kestrel leaves an encoded "/" encoded.</summary>
+    public static string TemplateId(string id) => id.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>The template a meeting is given: a saved one by its path (its id), else the picked file itself; none for "".</summary>
+    public static MeetingTemplate? TemplateOf(List<MeetingTemplate> templates, string path) =>
+        path.Length == 0 ? null
+        : templates.FirstOrDefault(t => t.Id == path) ?? (File.Exists(path)
+            ? new MeetingTemplate { Id = path, Name = Path.GetFileNameWithoutExtension(path), Path = path }
+            : throw Wire.NotFound($"Die Vorlage {path}"));
+
+    /// <summary>A template's fields: the paragraphs of a .docx (each up to a colon), the headings (##) of a .md;
+    /// none without a template, the standard ones when its file is gone.</summary>
+    public static string[] FieldsOf(string path) =>
+        path.Length == 0 ? []
+        : !File.Exists(path) ? StandardFields
+        : path.EndsWith(".docx", StringComparison.OrdinalIgnoreCase)
+            ? [.. DocxParagraphs(path).Select(p => p.Split(':')[0].Trim()).Where(p => p.Length > 0).Distinct()]
+            : [.. File.ReadLines(path).Where(l => l.StartsWith("## ")).Select(l => l[3..].Trim())];
+
+    /// <summary>The text of each paragraph of a .docx.</summary>
+    public static List<string> DocxParagraphs(string path)
+    {
+        try
+        {
+            using var zip = ZipFile.OpenRead(path);
+            using var xml = (zip.GetEntry("word/document.xml") ?? throw new InvalidDataException()).Open();
+            XNamespace w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+            return [.. XDocument.Load(xml).Descendants(w + "p").Select(p => string.Concat(p.Descendants(w + "t").Select(t => t.Value)))];
+        }
+        catch (Exception e) when (e is InvalidDataException or XmlException)
+        {
+            // The client gives its own sentence for this on the core's words ("invalid", "template").
+            throw new Fail(400, "invalid", "The template cannot be read.");
+        }
+    }
 
     /// <summary>Fields filled from the transcript, each citing the line it came from.</summary>
     public static List<MeetingField> Fill(Meeting m, string[] labels) => [.. labels.Select((label, i) =>
@@ -162,20 +197,20 @@ public sealed partial class Core
             m = SetMeeting(id, x => x with
             {
                 Status = MeetingStatus.Extracting, Transcript = segments, Speakers = speakers, Audio = x.Audio with { Seconds = seconds },
-                Usage = [.. x.Usage, new UsageEntry { Step = "transcribe", Model = "sprache", Ms = (long)(DateTime.UtcNow - started).TotalMilliseconds, At = Now() }],
+                Usage = [.. x.Usage, new UsageEntry { Step = "transcription", Model = "sprache", Ms = (long)(DateTime.UtcNow - started).TotalMilliseconds, At = Now() }],
             });
         }
         await Task.Delay(100);
-        var template = Read(s => s.Templates.FirstOrDefault(t => t.Id == m.Template) ?? s.Templates.FirstOrDefault(t => t.IsDefault));
+        var labels = MeetingWork.FieldsOf(m.Template);
         SetMeeting(id, x => x with
         {
-            Status = MeetingStatus.Review, Fields = MeetingWork.Fill(x, MeetingWork.FieldsOf(template)),
+            Status = MeetingStatus.Review, Fields = MeetingWork.Fill(x, labels),
             Summary = new MeetingSummary
             {
                 Text = $"{x.Transcript.Count} Abschnitte in {x.Transcript.LastOrDefault()?.End ?? 0:0} Sekunden, {x.Speakers.Count} Sprecher.",
                 Evidence = [.. x.Transcript.Take(3).Select(t => t.N)],
             },
-            Usage = [.. x.Usage, new UsageEntry { Step = "extract", Model = model, InputTokens = x.Transcript.Sum(t => t.Text.Length) / 4, OutputTokens = 40, Ms = 100, At = Now() }],
+            Usage = [.. x.Usage, new UsageEntry { Step = "extraction", Model = model, InputTokens = x.Transcript.Sum(t => t.Text.Length) / 4, OutputTokens = 40, Ms = 100, At = Now() }],
         });
     }
 
@@ -223,7 +258,7 @@ public sealed partial class Core
 
     public void DownloadSpeech()
     {
-        Do(s => { s.Speech = new Speech { Status = SpeechStatus.Downloading }; });
+        Do(s => { s.Speech = new Speech { Status = SpeechStatus.Downloading, Size = MeetingWork.SpeechSize }; });
         _ = Task.Run(async () =>
         {
             for (int i = 1; i <= 10; i++)
@@ -231,7 +266,7 @@ public sealed partial class Core
                 await Task.Delay(150);
                 Emit("speech", new EventData.SpeechProgressData(i / 10.0));
             }
-            Do(s => { s.Speech = new Speech { Status = SpeechStatus.Ready, Progress = 1, Size = 75_000_000 }; });
+            Do(s => { s.Speech = new Speech { Status = SpeechStatus.Ready, Progress = 1, Size = MeetingWork.SpeechSize }; });
         });
     }
 

@@ -25,8 +25,8 @@ var core = new Core(Store.Load(dataDir));
 
 app.Use(async (http, next) =>
 {
-    // The sign-in pages are opened in the person's browser, which has no token.
-    bool open = http.Request.Path.StartsWithSegments("/signin");
+    // The sign-in pages and the own team server's page are opened in the person's browser, which has no token.
+    bool open = http.Request.Path.StartsWithSegments("/signin") || http.Request.Path.StartsWithSegments("/team-server");
     if (!open && http.Request.Headers.Authorization.ToString() != "Bearer " + token)
     {
         await Wire.Error(http, new Fail(401, "forbidden", "Falscher oder fehlender Zugangsschlüssel."));
@@ -50,6 +50,8 @@ Routes.Map(app, core);
 
 await app.StartAsync();
 var port = new Uri(app.Urls.First()).Port;
+// The own team server's page moves to this run's port.
+core.Do(s => s.Team = Routes.OwnServer(s.Team) is { } host ? s.Team! with { ServerURL = $"http://127.0.0.1:{port}/team-server/{host}" } : s.Team);
 Console.Out.WriteLine(JsonSerializer.Serialize(new Handshake { Port = port }, WireJson.Default.Handshake));
 Console.Out.Flush();
 core.StartSchedule(app.Lifetime.ApplicationStopping);

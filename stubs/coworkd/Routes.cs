@@ -23,6 +23,9 @@ public static class Routes
         new() { Name = "Dateiablage", Description = "Dokumente der Firma", Url = "https://ablage.example.org/mcp" },
     ];
 
+    /// <summary>What a connector carries while its sign-in is needed or was cancelled; signing in clears it.</summary>
+    private static readonly WireError SignedOutError = new() { Code = "signed_out", Message = "Anmeldung nötig." };
+
     private static readonly Regex PersonalData = new(@"[\w.+-]+@[\w-]+\.[\w.]+|\+?\d[\d /-]{7,}\d");
 
     /// <summary>Sign-ins waiting for their page to be opened: ticket → what it completes.</summary>
@@ -143,7 +146,6 @@ public static class Routes
             {
                 s.Connections.RemoveAt(Core.Find(s.Connections, c => c.Id == id, "Die Verbindung"));
                 s.Secrets.Remove("connection:" + id);
-                if (s.DefaultModel.StartsWith(id + "/")) s.DefaultModel = "";
             });
             return Results.NoContent();
         });
@@ -164,7 +166,7 @@ public static class Routes
                 var c = new Connector
                 {
                     Id = Core.NewId(), Name = b.Name.Length > 0 ? b.Name : new Uri(b.Url).Host, Url = b.Url, HasKey = b.ApiKey.Length > 0,
-                    SignIn = b.ApiKey.Length > 0 ? "" : "needed", Tools = ToolsOf(b.Url),
+                    SignIn = b.ApiKey.Length > 0 ? "" : "needed", Error = b.ApiKey.Length > 0 ? null : SignedOutError, Tools = ToolsOf(b.Url),
                 };
                 if (b.ApiKey.Length > 0) s.Secrets["connector:" + c.Id] = b.ApiKey;
                 s.Connectors.Add(c);
@@ -199,7 +201,8 @@ public static class Routes
         });
         app.MapPost("/connectors/{id}/refresh", (string id) =>
         {
-            Connector(core, id, c => c with { Error = null, Tools = c.Mail is null ? ToolsOf(c.Url) : c.Tools });
+            // A sign-in still needed stays an error.
+            Connector(core, id, c => c with { Error = c.SignIn == "needed" ? c.Error : null, Tools = c.Mail is null ? ToolsOf(c.Url) : c.Tools });
             return Results.NoContent();
         });
         app.MapPut("/connectors/{id}/tools/{tool}", async (string id, string tool, HttpRequest r) =>
@@ -222,7 +225,7 @@ public static class Routes
         });
         app.MapDelete("/connectors/{id}/login", (string id) =>
         {
-            Connector(core, id, c => c.SignIn == "waiting" ? c with { SignIn = "needed" } : c);
+            Connector(core, id, c => c.SignIn == "waiting" ? c with { SignIn = "needed", Error = SignedOutError } : c);
             return Results.NoContent();
         });
         app.MapGet("/directory", (string? q) => Json(new DirectoryList([.. Directory_.Where(d => (q ?? "").Trim().Length == 0
@@ -234,11 +237,26 @@ public static class Routes
             var b = await Body<TeamLogin>(r);
             if (!IsWebAddress(b.ServerURL)) throw Invalid($"{b.ServerURL} ist keine Adresse.");
             string host = new Uri(b.ServerURL).Host;
-            return Json(new AuthUrl(SignIn(core, r, s => s.Team = new Team
+            // A server of one's own (not the Team service's address) has no team yet; its ServerURL is a page of the stand-in.
+            bool own = !b.ServerURL.TrimEnd('/').Equals(TeamService.TrimEnd('/'), StringComparison.OrdinalIgnoreCase);
+            string page = $"{r.Scheme}://{r.Host}/team-server/{host}";
+            return Json(new AuthUrl(SignIn(core, r, s =>
             {
-                ServerURL = b.ServerURL, Email = "du@" + host, Name = "Du",
-                Teams = [new() { Id = host, Name = host, Role = "member" }, new() { Id = host + "-projekte", Name = host + " Projekte", Role = "member" }],
+                s.Team = new Team
+                {
+                    ServerURL = own ? page : b.ServerURL, Email = "du@" + host, Name = "Du",
+                    Teams = own ? [] : [new() { Id = host, Name = host, Role = "member" }, new() { Id = host + "-projekte", Name = host + " Projekte", Role = "member" }],
+                };
+                if (own) FindOwnTeam(s, s.Team, host);
             })));
+        });
+        app.MapGet("/team-server/{host}", (string host) =>
+        {
+            // The own server's page: opening it makes the team there, with the signed-in account as its admin.
+            bool made = core.Do(s => OwnServer(s.Team) == host && s.Secrets.TryAdd("team-server:" + host, "admin"));
+            return Results.Content(core.Read(s => OwnServer(s.Team) == host)
+                ? $"<p>{(made ? "Angelegt" : "Schon da")}: das Team {host}, du bist sein Admin. Klick in Bramenex auf „Noch einmal prüfen“.</p>"
+                : "<p>Dieser Team-Server gehört zu keiner Anmeldung.</p>", "text/html; charset=utf-8");
         });
         app.MapPut("/team/choice", async (HttpRequest r) =>
         {
@@ -246,14 +264,19 @@ public static class Routes
             core.Do(s =>
             {
                 var team = SignedIn(s);
-                s.Team = team.Teams.Any(t => t.Id == b.TeamId) ? team with { TeamId = b.TeamId, SyncedAt = Core.Now() } : throw NotFound($"Das Team {b.TeamId}");
-                // The chosen team hands down its own connection, managed by the team.
-                s.Connections.RemoveAll(c => c.Managed);
-                s.Connections.Add(new Connection { Id = "team-" + b.TeamId, Name = b.TeamId, Kind = "team", BaseURL = team.ServerURL, HasKey = true, Managed = true });
+                Choose(s, team.Teams.Any(t => t.Id == b.TeamId) ? team : throw NotFound($"Das Team {b.TeamId}"), b.TeamId);
             });
             return Results.NoContent();
         });
-        app.MapPost("/team/sync", () => { core.Do(s => s.Team = SignedIn(s) with { SyncedAt = Core.Now() }); return Results.NoContent(); });
+        app.MapPost("/team/sync", () =>
+        {
+            core.Do(s =>
+            {
+                s.Team = SignedIn(s) with { SyncedAt = Core.Now() };
+                if (OwnServer(s.Team) is { } host) FindOwnTeam(s, s.Team, host);
+            });
+            return Results.NoContent();
+        });
         app.MapDelete("/team", () => { core.Do(s => { s.Team = null; s.Connections.RemoveAll(c => c.Managed); }); return Results.NoContent(); });
         app.MapPut("/skill-sync", async (HttpRequest r) =>
         {
@@ -307,7 +330,8 @@ public static class Routes
                 int i = Core.Find(s.Skills, k => k.Id == id, "Den Skill");
                 if (b.BaseSha256 is { } sha && sha != s.Skills[i].Sha256)
                     throw new Fail(409, "conflict", "Der Skill wurde inzwischen geändert.");
-                if (s.Skills.Any(k => k.Id != id && k.Name == b.Name)) throw new Fail(409, "conflict", $"Einen Skill {b.Name} gibt es schon.");
+                // A taken Kurzname is refused as invalid; conflict is for a version that moved.
+                if (s.Skills.Any(k => k.Id != id && k.Name == b.Name)) throw Invalid($"Einen Skill {b.Name} gibt es schon.");
                 return s.Skills[i] = s.Skills[i] with { Name = b.Name, Title = b.Title, Description = b.Description, Body = b.Body, Sha256 = Sha(b.Body), UpdatedAt = Core.Now() };
             }));
         });
@@ -410,11 +434,12 @@ public static class Routes
             var b = await Body<NewMeeting>(r);
             return Json(core.Do(s =>
             {
-                var template = b.Template is { Length: > 0 } t ? s.Templates[Core.Find(s.Templates, x => x.Id == t, "Die Vorlage")] : s.Templates.First(x => x.IsDefault);
+                // The client sends a template's path ("" for none); a body without one gets the default.
+                var template = b.Template is { } t ? MeetingWork.TemplateOf(s.Templates, t) : s.Templates.FirstOrDefault(x => x.IsDefault);
                 var m = new Meeting
                 {
                     Id = Guid.NewGuid().ToString(), Title = b.Title ?? $"Besprechung am {DateTime.Now:dd.MM.yyyy HH:mm}", CreatedAt = Core.Now(), UpdatedAt = Core.Now(),
-                    Template = template.Id, TemplateName = template.Name, Model = b.Model ?? s.DefaultModel, Status = MeetingStatus.New,
+                    Template = template?.Path ?? "", TemplateName = template?.Name ?? "", Model = b.Model ?? s.DefaultModel, Status = MeetingStatus.New,
                 };
                 // The recorder writes into the meeting's folder, so it is there at once.
                 Directory.CreateDirectory(Path.Combine(core.MeetingsDir, m.Id));
@@ -449,15 +474,19 @@ public static class Routes
         app.MapPatch("/meetings/{id}", async (string id, HttpRequest r) =>
         {
             var b = await Body<MeetingUpdate>(r);
-            var template = b.Template is { Length: > 0 } t ? core.Read(s => s.Templates[Core.Find(s.Templates, x => x.Id == t, "Die Vorlage")]) : null;
-            return Json(core.SetMeeting(id, m => m with
+            // A template's path, or "" for none; left out, the template stays.
+            var template = b.Template is { } t ? core.Read(s => MeetingWork.TemplateOf(s.Templates, t)) : null;
+            var changed = core.SetMeeting(id, m => m with
             {
                 Title = b.Title ?? m.Title, Model = b.Model ?? m.Model,
-                Template = template?.Id ?? m.Template, TemplateName = template?.Name ?? m.TemplateName,
+                Template = b.Template is null ? m.Template : template?.Path ?? "", TemplateName = b.Template is null ? m.TemplateName : template?.Name ?? "",
                 // A new template asks for its fields again.
-                Fields = template is not null && template.Id != m.Template ? [] : m.Fields,
+                Fields = b.Template is not null && b.Template != m.Template ? [] : m.Fields,
                 Speakers = [.. m.Speakers.Select(sp => b.Speakers?.FirstOrDefault(n => n.Id == sp.Id) is { } n ? sp with { Name = n.Name } : sp)],
-            }));
+            });
+            // A template picked (or picked again) on a transcribed meeting fills its fields anew, as the client says.
+            if (template is not null && changed is { Fields.Count: 0, Transcript.Count: > 0, Working: false }) core.Process(id, true, "transcript", null);
+            return Json(core.Read(_ => core.MeetingOf(id)));
         });
         app.MapPost("/meetings/{id}/speakers/merge", async (string id, HttpRequest r) =>
         {
@@ -483,7 +512,8 @@ public static class Routes
             core.SetMeeting(id, m =>
             {
                 if (m.Audio.Path.Length > 0) File.Delete(m.Audio.Path);
-                return m with { Audio = m.Audio with { DeletedAt = Core.Now() } };
+                // An empty path is "no recording" to the client; deletedAt stays as its tombstone.
+                return m with { Audio = m.Audio with { Path = "", DeletedAt = Core.Now() } };
             });
             return Results.NoContent();
         });
@@ -508,22 +538,27 @@ public static class Routes
             return Results.NoContent();
         });
         app.MapPost("/speech/models", () => { core.DownloadSpeech(); return Results.NoContent(); });
-        app.MapDelete("/speech/models", () => { core.Do(s => s.Speech = new Speech { Status = SpeechStatus.Missing }); return Results.NoContent(); });
+        app.MapDelete("/speech/models", () => { core.Do(s => s.Speech = new Speech { Status = SpeechStatus.Missing, Size = MeetingWork.SpeechSize }); return Results.NoContent(); });
         app.MapPost("/meeting-templates", async (HttpRequest r) =>
         {
             var b = await Body<NewMeetingTemplate>(r);
             if (!File.Exists(b.Path)) throw NotFound($"Die Datei {b.Path}");
-            if (!b.Path.EndsWith(".md", StringComparison.OrdinalIgnoreCase)) throw new Fail(415, "file_unsupported", "Vorlagen sind Markdown-Dateien (.md).");
+            if (!b.Path.EndsWith(".docx", StringComparison.OrdinalIgnoreCase) && !b.Path.EndsWith(".md", StringComparison.OrdinalIgnoreCase))
+                throw new Fail(415, "file_unsupported", "Vorlagen sind Word-Dokumente (.docx) oder Markdown-Dateien (.md).");
+            int fields = MeetingWork.FieldsOf(b.Path).Length;
             core.Do(s =>
             {
-                var t = new MeetingTemplate { Id = Core.NewId(), Name = b.Name ?? Path.GetFileNameWithoutExtension(b.Path), Path = b.Path };
-                s.Templates.Add(t with { Fields = MeetingWork.FieldsOf(t).Length });
+                // The path is the template's id: the same file added again is updated in place.
+                var t = new MeetingTemplate { Id = b.Path, Name = b.Name ?? Path.GetFileNameWithoutExtension(b.Path), Path = b.Path, Fields = fields };
+                int i = s.Templates.FindIndex(x => x.Id == b.Path);
+                if (i < 0) s.Templates.Add(t); else s.Templates[i] = t with { IsDefault = s.Templates[i].IsDefault };
             });
             return Results.NoContent();
         });
         app.MapPatch("/meeting-templates/{id}", async (string id, HttpRequest r) =>
         {
             var b = await Body<MeetingTemplatePatch>(r);
+            id = MeetingWork.TemplateId(id);
             core.Do(s =>
             {
                 int i = Core.Find(s.Templates, t => t.Id == id, "Die Vorlage");
@@ -536,9 +571,8 @@ public static class Routes
         {
             core.Do(s =>
             {
-                int i = Core.Find(s.Templates, t => t.Id == id, "Die Vorlage");
-                if (s.Templates[i].IsDefault) throw new Fail(409, "conflict", "Die Standardvorlage bleibt.");
-                s.Templates.RemoveAt(i);
+                // The default may go too: then no template is default.
+                s.Templates.RemoveAt(Core.Find(s.Templates, t => t.Id == MeetingWork.TemplateId(id), "Die Vorlage"));
             });
             return Results.NoContent();
         });
@@ -591,6 +625,28 @@ public static class Routes
         return $"{r.Scheme}://{r.Host}/signin/{ticket}";
     }
 
+    /// <summary>The Team service's address, as the client's SetupModel.TeamServer falls back to it.</summary>
+    private static string TeamService => (Environment.GetEnvironmentVariable("BRAMENEX_TEAMS_URL") ?? "").Trim() is { Length: > 0 } url ? url : "https://teams.example";
+
+    /// <summary>The host of the server of one's own a team is signed in on, from its page's address; null for the Team service.</summary>
+    public static string? OwnServer(Team? team) =>
+        Uri.TryCreate(team?.ServerURL, UriKind.Absolute, out var u) && u.Segments is [_, "team-server/", var host] ? host : null;
+
+    /// <summary>A server of one's own with a team made on its page: the account is that team's admin and works in it.</summary>
+    private static void FindOwnTeam(Store s, Team team, string host)
+    {
+        if (team.Teams.Count == 0 && s.Secrets.ContainsKey("team-server:" + host))
+            Choose(s, team with { Teams = [new() { Id = host, Name = host, Role = "admin" }] }, host);
+    }
+
+    /// <summary>Works in one of the account's teams; the chosen team hands down its own connection, managed by the team.</summary>
+    private static void Choose(Store s, Team team, string teamId)
+    {
+        s.Team = team with { TeamId = teamId, SyncedAt = Core.Now() };
+        s.Connections.RemoveAll(c => c.Managed);
+        s.Connections.Add(new Connection { Id = "team-" + teamId, Name = teamId, Kind = "team", BaseURL = team.ServerURL, HasKey = true, Managed = true });
+    }
+
     private static Team SignedIn(Store s) => s.Team is { SignedIn: true } t ? t : throw new Fail(401, "signed_out", "Du bist nicht beim Team angemeldet.");
 
     private static bool IsWebAddress(string url) => Uri.TryCreate(url, UriKind.Absolute, out var u) && u.Scheme is "http" or "https" && u.Host.Length > 0;
@@ -600,7 +656,7 @@ public static class Routes
     private static Skill AddSkill(Store s, string name, string title, string description, string body)
     {
         if (!Regex.IsMatch(name, "^[a-z0-9][a-z0-9-]*$")) throw Invalid($"„{name}“ taugt nicht als Name: nur Kleinbuchstaben, Ziffern und Bindestriche.");
-        if (s.Skills.Any(k => k.Name == name)) throw new Fail(409, "conflict", $"Einen Skill {name} gibt es schon.");
+        if (s.Skills.Any(k => k.Name == name)) throw Invalid($"Einen Skill {name} gibt es schon.");
         var skill = new Skill
         {
             Id = Core.NewId(), Source = "local", Name = name, Title = title.Length > 0 ? title : name, Description = description,

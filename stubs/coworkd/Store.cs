@@ -52,7 +52,7 @@ public sealed class Store
     public List<Meeting> Meetings = [];
     public List<MeetingTemplate> Templates = [];
     public MeetingSettings MeetingSettings = new();
-    public Speech Speech = new() { Status = SpeechStatus.Missing };
+    public Speech Speech = new() { Status = SpeechStatus.Missing, Size = MeetingWork.SpeechSize };
     public string DefaultModel = "";
     public Team? Team;
     public Memory Memory = new() { Max = 50, MaxLength = 500 };
@@ -84,11 +84,17 @@ public sealed class Store
             store.Memory = root["memory"].Deserialize(WireJson.Default.Memory)!;
             store.Secrets = root["secrets"]!.AsObject().ToDictionary(kv => kv.Key, kv => (string)kv.Value!);
         }
-        // The built-in agent and template exist from the start.
+        // The built-in agent and template exist from the start. The template is a .docx in the data dir, its path its id;
+        // it replaces one without a path (as earlier stand-ins kept it), and once deleted it stays deleted.
         if (!store.Agents.Any(a => a.Builtin))
             store.Agents.Insert(0, new Agent { Id = "builtin", Name = "Bramenex", Description = "Dein Assistent", Builtin = true });
-        if (store.Templates.Count == 0)
-            store.Templates.Add(new MeetingTemplate { Id = "standard", Name = "Standard", Path = "", Fields = MeetingWork.StandardFields.Length, IsDefault = true });
+        if (!File.Exists(store.FilePath) || store.Templates.RemoveAll(t => t.Path.Length == 0) > 0)
+        {
+            string standard = Path.Combine(dataDir, "vorlagen", "Standard.docx");
+            if (!File.Exists(standard)) MeetingWork.WriteDocx(standard, MeetingWork.StandardFields);
+            store.Templates.Insert(0, new MeetingTemplate { Id = standard, Name = "Standard", Path = standard, Fields = MeetingWork.StandardFields.Length,
+                IsDefault = !store.Templates.Any(t => t.IsDefault) });
+        }
         // A turn or a pass that a restart cut off is not running any more.
         store.Chats = [.. store.Chats.Select(c => c with { Running = false, Waiting = false })];
         return store;

@@ -211,7 +211,7 @@ public sealed class SettingsJobsTests : IAsyncLifetime
         await team.SignInCommand.ExecuteAsync(null);
         Assert.Equal(SettingsTexts.Team_BadAddress, team.LoginError);
 
-        team.TeamServer = "https://team.example.org";
+        team.TeamServer = "https://teams.example";
         await team.SignInCommand.ExecuteAsync(null);
         Assert.True(team.Waiting);
         team.CancelSignInCommand.Execute(null);
@@ -220,14 +220,14 @@ public sealed class SettingsJobsTests : IAsyncLifetime
         browser.Completes = true;
         await team.SignInCommand.ExecuteAsync(null);
         await ui.Until(() => team.SignedIn && team.ShowPicker);
-        team.SelectedTeam = team.TeamOptions.Single(o => o.Value == "team.example.org-projekte");
+        team.SelectedTeam = team.TeamOptions.Single(o => o.Value == "teams.example-projekte");
         await team.Choosing;
-        await ui.Until(() => state.Team?.TeamId == "team.example.org-projekte" && team.ShowLastSynced);
+        await ui.Until(() => state.Team?.TeamId == "teams.example-projekte" && team.ShowLastSynced);
         Assert.Null(team.LoginError);
         await team.SyncCommand.ExecuteAsync(null);
         browser.Completes = false;
         team.OpenTeamServerCommand.Execute(null);
-        Assert.Equal("https://team.example.org/", browser.Opened[^1].ToString());
+        Assert.Equal("https://teams.example/", browser.Opened[^1].ToString());
 
         dialogs.Answers.Enqueue(true);
         await team.SignOutCommand.ExecuteAsync(null);

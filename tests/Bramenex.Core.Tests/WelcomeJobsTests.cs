@@ -62,7 +62,7 @@ public sealed class WelcomeJobsTests : IAsyncLifetime
         await ui.Until(() => setup.IsWelcoming);
         var welcome = Welcome;
         welcome.ChooseTeamCommand.Execute(null);
-        welcome.TeamServer = "https://team.example.org";
+        welcome.TeamServer = "https://teams.example";
 
         await welcome.SignInCommand.ExecuteAsync(null);
         Assert.True(welcome.Waiting);
@@ -72,10 +72,10 @@ public sealed class WelcomeJobsTests : IAsyncLifetime
         browser.Completes = true;
         await welcome.SignInCommand.ExecuteAsync(null);
         await ui.Until(() => welcome.ShowChoice);
-        Assert.Equal(["team.example.org", "team.example.org-projekte"], welcome.Teams.Select(t => t.Id));
+        Assert.Equal(["teams.example", "teams.example-projekte"], welcome.Teams.Select(t => t.Id));
 
         await welcome.ChooseMembershipCommand.ExecuteAsync(welcome.Teams[1]);
-        await ui.Until(() => state.Team?.TeamId == "team.example.org-projekte" && !welcome.ShowChoice);
+        await ui.Until(() => state.Team?.TeamId == "teams.example-projekte" && !welcome.ShowChoice);
 
         // The chosen team's connection arrives and is offered with its models.
         await ui.Until(() => welcome.IsModel);
