@@ -88,6 +88,25 @@ public sealed class WelcomeJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task A_team_server_of_ones_own_has_no_team_until_one_is_made_there_and_checked_again()
+    {
+        await ui.Enter();
+        await ui.Until(() => setup.IsWelcoming);
+        var welcome = Welcome;
+        welcome.ChooseTeamCommand.Execute(null);
+        welcome.TeamServer = "https://team.meinefirma.de";
+        browser.Completes = true;
+        await welcome.SignInCommand.ExecuteAsync(null);
+        await ui.Until(() => welcome.ShowNoTeam);
+
+        // "Team erstellen" opens the server's page, which makes the team; "Noch einmal prüfen" finds it.
+        welcome.OpenTeamServerCommand.Execute(null);
+        await welcome.SyncCommand.ExecuteAsync(null);
+        await ui.Until(() => state.Team?.TeamId == "team.meinefirma.de" && !welcome.ShowNoTeam);
+        Assert.Equal("admin", state.Team!.Teams.Single().Role);
+    }
+
+    [Fact]
     public async Task An_own_key_connects_and_a_provider_without_its_key_is_refused()
     {
         await ui.Enter();

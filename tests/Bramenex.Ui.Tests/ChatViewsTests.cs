@@ -114,6 +114,39 @@ public sealed class ChatViewsTests() : AppTest("bramenex-chats-")
     }
 
     [AvaloniaFact]
+    public async Task A_connector_call_allowed_always_runs_and_keeps_the_tool_allowed()
+    {
+        var page = await OpenChat();
+        var state = services!.GetRequiredService<AppState>();
+        await state.Api!.AddConnectorAsync("Kalender", "https://kalender.example.org/mcp", "geheim");
+        var menu = Vm(page).Chat.Composer.Menus.Connectors;
+        await Until(() => menu.Rows.Count == 1);
+        menu.Rows[0].Command!.Execute(menu.Rows[0].Parameter);
+        await Until(() => menu.Active);
+        await Send(page, "Frag Kalender: kalender_schreiben Termin morgen", settle: false);
+
+        Click(await Find<Button>(page, b => b.Content as string == ChatTexts.Approval_Always));
+        await Until(() => !Vm(page).Chat.Running && Texts(page).Any(t => t.Contains("Ich habe Kalender: kalender_schreiben")));
+        Assert.Equal("allow", state.Connectors.Single().Permissions.GetValueOrDefault("kalender_schreiben"));
+    }
+
+    [AvaloniaFact]
+    public async Task A_send_in_a_chat_whose_connection_was_removed_offers_the_setup_link()
+    {
+        var page = await OpenChat();
+        var state = services!.GetRequiredService<AppState>();
+        // The chat's model is on a second connection: with none left the welcome would come back.
+        var second = await state.Api!.AddConnectionAsync(new Client.Wire.Bodies.NewConnection("Zweite", "openai", "", "sk-zwei"));
+        await Vm(page).Chat.Composer.ChooseModelCommand.ExecuteAsync(second.Id + "/schnell");
+        await state.Api.DeleteConnectionAsync(second.Id);
+        Vm(page).Chat.Composer.Text = "Hallo";
+        Click(page.GetVisualDescendants().OfType<Button>().First(b => b.Name == "SendButton"));
+
+        Click(await Find<Button>(page, b => b.Content as string == ChatTexts.Error_SetUpConnection && b.IsEffectivelyVisible));
+        Assert.Equal(new Route.Settings(SettingsPane.Models), services.GetRequiredService<INavigator>().Current);
+    }
+
+    [AvaloniaFact]
     public async Task A_remembered_note_shows_in_the_chat_and_its_undo_takes_it_back()
     {
         var page = await OpenChat();

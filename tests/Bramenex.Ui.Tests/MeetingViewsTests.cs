@@ -82,6 +82,17 @@ public sealed class MeetingViewsTests() : AppTest("bramenex-meetings-")
     }
 
     [AvaloniaFact]
+    public async Task A_deleted_recording_is_offered_neither_for_deleting_nor_for_processing_again()
+    {
+        await ToReview();
+        var page = (MeetingPageViewModel)((ShellViewModel)window!.DataContext!).Page!;
+        Assert.True(page.CanDeleteAudio && page.CanProcessAgain);
+        // What "Aufnahme löschen" does once confirmed.
+        await services!.GetRequiredService<MeetingsModel>().DeleteAudioAsync(page.Id);
+        await Until(() => !page.CanDeleteAudio && !page.CanProcessAgain);
+    }
+
+    [AvaloniaFact]
     public async Task The_list_narrows_by_search_and_opens_a_meeting()
     {
         await Start();
