@@ -337,11 +337,7 @@ public sealed partial class Core(Store store)
             Step(chatId, turn, call with { Status = ToolCallStatus.Pending }, waiting: true);
             (bool allow, always) = await turn.Approval!.Task.WaitAsync(ct);
             if (always)
-                Do(s =>
-                {
-                    int i = s.Connectors.FindIndex(c => c.Id == connector.Id);
-                    if (i >= 0) s.Connectors[i] = s.Connectors[i] with { Permissions = new Dictionary<string, string>(s.Connectors[i].Permissions) { [tool.Name] = "allow" } };
-                });
+                Routes.Connector(this, connector.Id, c => c with { Permissions = new Dictionary<string, string>(c.Permissions) { [tool.Name] = "allow" } });
             if (!allow)
             {
                 Step(chatId, turn, call with { Status = ToolCallStatus.Denied }, waiting: false);

@@ -604,7 +604,7 @@ public static class Routes
         return s.Memory;
     });
 
-    private static void Connector(Core core, string id, Func<Connector, Connector> change) => core.Do(s =>
+    internal static void Connector(Core core, string id, Func<Connector, Connector> change) => core.Do(s =>
     {
         int i = Core.Find(s.Connectors, c => c.Id == id, "Den Dienst");
         s.Connectors[i] = change(s.Connectors[i]);
