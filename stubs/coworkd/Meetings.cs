@@ -1,8 +1,10 @@
 // A stand-in for the core (coworkd): meeting work. There is no speech recognition here: the transcript is cut
 // from the WAV's length (segments of a few seconds, speakers taking turns), the live preview reads the growing WAV,
-// fields (a template .docx's paragraphs) are filled from the transcript, and the export is a minimal .docx.
+// the glossary's terms are put in place of their heard forms, fields (a template .docx's paragraphs) are filled
+// from the transcript, and the export is a minimal .docx.
 using System.IO.Compression;
 using System.Security;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 using Bramenex.Client.Wire;
@@ -65,6 +67,22 @@ public static class MeetingWork
         }
         return (segments, speakers);
     }
+
+    private static readonly Regex GlossaryLine = new(@"^- (?<term>.+?)(?: \(gehört: (?<heard>.+)\))?$");
+
+    /// <summary>The glossary skill's terms, each with the form it was heard as ("" for none), from its lines "- Term (gehört: heard)".</summary>
+    public static List<(string Term, string Heard)> Glossary(string body) =>
+        [.. body.Split('\n').Select(l => GlossaryLine.Match(l.Trim())).Where(g => g.Success).Select(g => (g.Groups["term"].Value, g.Groups["heard"].Value))];
+
+    /// <summary>The cleanup: each line as heard (its original, when it has one) with the glossary's terms in place of their
+    /// heard forms, whole words; a line this changes keeps what was heard as its original.</summary>
+    public static List<Segment> Cleanup(IEnumerable<Segment> transcript, List<(string Term, string Heard)> glossary) => [.. transcript.Select(t =>
+    {
+        string heard = t.Original.Length > 0 ? t.Original : t.Text;
+        string text = glossary.Where(g => g.Heard.Length > 0)
+            .Aggregate(heard, (line, g) => Regex.Replace(line, $@"(?<!\w){Regex.Escape(g.Heard)}(?!\w)", g.Term.Replace("$", "$$")));
+        return t with { Text = text, Original = text == heard ? "" : heard };
+    })];
 
     /// <summary>A template's id (its path) from a route: Kestrel leaves an encoded "/" encoded.</summary>
     public static string TemplateId(string id) => id.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase);
@@ -157,7 +175,7 @@ public sealed partial class Core
 
     public string MeetingsDir => Path.Combine(store.DataDir, "meetings");
 
-    /// <summary>Transcribes (unless it starts from the transcript) and fills the fields, with progress events.</summary>
+    /// <summary>Transcribes (unless it starts from the transcript), cleans the transcript up with the glossary and fills the fields, with progress events.</summary>
     public void Process(string id, bool again, string? from, string? model)
     {
         bool transcribe = from != "transcript";
@@ -200,6 +218,12 @@ public sealed partial class Core
                 Usage = [.. x.Usage, new UsageEntry { Step = "transcription", Model = "sprache", Ms = (long)(DateTime.UtcNow - started).TotalMilliseconds, At = Now() }],
             });
         }
+        var glossary = MeetingWork.Glossary(Read(s => s.Skills.FirstOrDefault(k => k.Name == "glossar")?.Body ?? ""));
+        m = SetMeeting(id, x => x with
+        {
+            Transcript = MeetingWork.Cleanup(x.Transcript, glossary),
+            Usage = [.. x.Usage, new UsageEntry { Step = "cleanup", Model = model, InputTokens = x.Transcript.Sum(t => t.Text.Length) / 4, OutputTokens = x.Transcript.Sum(t => t.Text.Length) / 4, Ms = 50, At = Now() }],
+        });
         await Task.Delay(100);
         var labels = MeetingWork.FieldsOf(m.Template);
         SetMeeting(id, x => x with

@@ -61,7 +61,12 @@ public sealed class MeetingViewsTests() : AppTest("bramenex-meetings-")
         Assert.Equal(line.Text[..line.Text.IndexOf(' ')], vm.Heard);
         vm.Term = "Sprecherin";
         await vm.AddCommand.ExecuteAsync(null);
-        Assert.NotNull(vm.Outcome);
+        Assert.True(vm.Offers);
+
+        // Evaluated again, the lines carry the term, and what was heard stays to switch to.
+        await vm.ReevaluateCommand.ExecuteAsync(null);
+        var again = await Find<ReviewView>(window!, v => v.DataContext is ReviewViewModel { ShowSwitch: true });
+        Assert.StartsWith("Sprecherin ", Vm(again).Segments[0].Text);
     }
 
     [AvaloniaFact]
