@@ -219,10 +219,14 @@ public sealed partial class Core
             });
         }
         var glossary = MeetingWork.Glossary(Read(s => s.Skills.FirstOrDefault(k => k.Name == "glossar")?.Body ?? ""));
-        m = SetMeeting(id, x => x with
+        m = SetMeeting(id, x =>
         {
-            Transcript = MeetingWork.Cleanup(x.Transcript, glossary),
-            Usage = [.. x.Usage, new UsageEntry { Step = "cleanup", Model = model, InputTokens = x.Transcript.Sum(t => t.Text.Length) / 4, OutputTokens = x.Transcript.Sum(t => t.Text.Length) / 4, Ms = 50, At = Now() }],
+            long tokens = x.Transcript.Sum(t => t.Text.Length) / 4;
+            return x with
+            {
+                Transcript = MeetingWork.Cleanup(x.Transcript, glossary),
+                Usage = [.. x.Usage, new UsageEntry { Step = "cleanup", Model = model, InputTokens = tokens, OutputTokens = tokens, Ms = 50, At = Now() }],
+            };
         });
         await Task.Delay(100);
         var labels = MeetingWork.FieldsOf(m.Template);

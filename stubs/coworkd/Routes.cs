@@ -395,11 +395,11 @@ public static class Routes
                 int i = s.Skills.FindIndex(k => k.Name == "glossar");
                 var skill = i >= 0 ? s.Skills[i] : AddSkill(s, "glossar", "Glossar", "Begriffe für Transkripte", "");
                 bool changed = !skill.Body.Split('\n').Contains(line);
-                // The term held with another heard form is a conflict; the very same line again is no change.
-                if (changed && MeetingWork.Glossary(skill.Body).Any(g => g.Term == b.Term.Trim()))
-                    throw new Fail(409, "conflict", $"Den Begriff {b.Term.Trim()} gibt es im Glossar schon.");
                 if (changed)
                 {
+                    // The term held with another heard form is a conflict; the very same line again is no change.
+                    if (MeetingWork.Glossary(skill.Body).Any(g => g.Term == b.Term.Trim()))
+                        throw new Fail(409, "conflict", $"Den Begriff {b.Term.Trim()} gibt es im Glossar schon.");
                     string body = skill.Body.Length == 0 ? line : skill.Body + "\n" + line;
                     skill = s.Skills[s.Skills.FindIndex(k => k.Id == skill.Id)] = skill with { Body = body, Sha256 = Sha(body), UpdatedAt = Core.Now() };
                 }
