@@ -16,6 +16,8 @@ namespace Bramenex.Ui.Views.Chats;
 
 public sealed partial class ConversationView : UserControl
 {
+    private ConversationViewModel? _observedConversation;
+
     public ConversationView()
     {
         InitializeComponent();
@@ -25,8 +27,11 @@ public sealed partial class ConversationView : UserControl
 
         _chatDataGrid.DataContextChanged += (_, _) =>
         {
-            if (_chatDataGrid.DataContext is ConversationViewModel oldViewModel)
+            if (_observedConversation is ConversationViewModel oldViewModel)
                 oldViewModel.PropertyChanged -= ViewModelPropertyChanged;
+            _observedConversation = _chatDataGrid.DataContext as ConversationViewModel;
+            if (_observedConversation is ConversationViewModel newViewModel)
+                newViewModel.PropertyChanged += ViewModelPropertyChanged;
         };
 
         _chatDataGrid.PointerWheelChanged += (_, e) =>
