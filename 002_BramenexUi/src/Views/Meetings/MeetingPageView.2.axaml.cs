@@ -33,13 +33,17 @@ public sealed partial class MeetingPageView : UserControl
 		{
 			// Tunnel, so the press is seen on its way down from the root, before the
 			// control under the pointer handles it.
+			RemoveHandler(PointerPressedEvent, OnPanePressedTunnel);
 			AddHandler(PointerPressedEvent, OnPanePressedTunnel, Avalonia.Interactivity.RoutingStrategies.Tunnel);
 			// Wheel input over the glossary overlay must not fall through to the list
 			// scrolling underneath; handled here at the shell root, which is an ancestor
 			// of every glossary surface.
-			AddHandler(PointerWheelChangedEvent, (_, e) => this.HandledPointerWheel(e), Avalonia.Interactivity.RoutingStrategies.Tunnel);
+			RemoveHandler(PointerWheelChangedEvent, OnWheelTunnel);
+			AddHandler(PointerWheelChangedEvent, OnWheelTunnel, Avalonia.Interactivity.RoutingStrategies.Tunnel);
 		};
 	}
+
+	private void OnWheelTunnel(object? sender, PointerWheelEventArgs e) => this.HandledPointerWheel(e);
 
 	private void OnPanePressedTunnel(object? sender, PointerPressedEventArgs e)
 	{
