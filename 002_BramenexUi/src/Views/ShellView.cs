@@ -302,7 +302,7 @@ public sealed partial class ShellView : UserControl
 
         private void ShowFolds()
         {
-            if (vm == null)
+            if (vm == null || !nav.IsPaneOpen)
             {
                 return;
             }
