@@ -87,6 +87,9 @@ public class ClientRulesTests
         Assert.Equal(new MdInline("eins", InlineStyle.Bold), Assert.Single(first.Inlines));
         Assert.IsType<MdBlock.ListItem>(blocks[2]);
         Assert.Equal("x = 1", Assert.IsType<MdBlock.Code>(blocks[3]).Text);
+        // An italic run holding a bold one ends at its own star, not at the bold one's second.
+        Assert.Equal([new MdInline("sehr", InlineStyle.Italic), new MdInline("wichtig", InlineStyle.Bold | InlineStyle.Italic),
+            new MdInline(" heute", InlineStyle.Italic)], Markdown.Inlines("*sehr**wichtig** heute*"));
     }
 
     [Fact]

@@ -266,7 +266,7 @@ public static partial class Markdown
                 continue;
             }
             int next = close + run;
-            if (run == 1 && next < s.Length && s[next] == mark)
+            if (run == 1 && ((next < s.Length && s[next] == mark) || s[close - 1] == mark))
             {
                 continue;
             }
