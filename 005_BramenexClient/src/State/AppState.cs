@@ -28,9 +28,9 @@ public sealed partial class AppState : ObservableObject
     /// </summary>
     [ObservableProperty, NotifyPropertyChangedFor(nameof(BuiltinAgent))] private IReadOnlyList<Agent> agents = ValueList<Agent>.Empty;
     /// <summary>
-    /// ListedChats is derived from Chats, so replacing Chats must notify for it too.
+    /// ListedChats and ArchivedChats are derived from Chats, so replacing Chats must notify for them too.
     /// </summary>
-    [ObservableProperty, NotifyPropertyChangedFor(nameof(ListedChats))] private IReadOnlyList<Chat> chats = ValueList<Chat>.Empty;
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(ListedChats), nameof(ArchivedChats))] private IReadOnlyList<Chat> chats = ValueList<Chat>.Empty;
     [ObservableProperty] private IReadOnlyList<Routine> routines = ValueList<Routine>.Empty;
     [ObservableProperty] private IReadOnlyList<Skill> skills = ValueList<Skill>.Empty;
     [ObservableProperty] private SkillSync skillSync = new();
