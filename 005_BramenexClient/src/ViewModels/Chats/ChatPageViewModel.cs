@@ -209,9 +209,11 @@ public sealed partial class ChatPageViewModel : PageViewModel, IChatShortcuts, I
             if (ctx.State.Connectors.FirstOrDefault(c => c.Id == id) is { } connector)
                 signInErrors[id] = (connector.SignIn, SettingsRules.SignInFailure(e));
         }
-        // Reached after success or a non-cancellation failure; the busy flag clears either way.
-        signingIn.Remove(id);
-        RefreshNotices(); // clears busy
+        // Reached after success, failure or cancellation; the busy flag clears either way.
+        finally {
+            signingIn.Remove(id);
+            RefreshNotices(); // clears busy
+        }
     }
 
     /// <summary>What went wrong with this chat: the alert the dialog shows, with its dismiss.</summary>
