@@ -103,8 +103,11 @@ public sealed partial class ConnectorsSettingsViewModel : ObservableObject, IDis
             // Only a CoreException carries a code; any other failure passes null to the wording.
             Fail(id, SettingsRules.ConnectorError((caught as CoreException)?.Code));
         }
-        busy.Remove(id);
-        Rows = RowsNow();
+        finally
+        {
+            busy.Remove(id);
+            Rows = RowsNow();
+        }
     }
 
     void Fail(string id, string text)
