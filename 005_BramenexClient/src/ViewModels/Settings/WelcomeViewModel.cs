@@ -441,6 +441,12 @@ public sealed partial class WelcomeViewModel : PageViewModel, IDisposable
         // leave the step the offer is about to replace.
         Busy = true;
         try { await OfferModels(connection); }
+        catch (Exception caught) when (caught is not OperationCanceledException)
+        {
+            // Shown like a failed Connect, and forgotten so the next announcement can ask again.
+            Error = ErrorTexts.For(caught);
+            offeredFor = null;
+        }
         finally { Busy = false; }
     }
 
