@@ -63,7 +63,7 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
         Chats = ChatEntries();
         Archived = ArchivedEntries();
         Page = PageFor(nav.Current);
-        Selected = EntryFor(nav.Current);
+        Select(EntryFor(nav.Current));
         // The handlers subscribe after the first build, so the initial lists and page come from
         // the constructor. Dispose detaches all three.
         state.PropertyChanged += OnStateChanged;
