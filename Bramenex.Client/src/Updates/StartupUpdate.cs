@@ -1,6 +1,6 @@
 namespace Bramenex.Client.Updates;
 
-/// What a startup application may attempt, and what it cost when it failed (ARCH 2.13.5; the
+/// What a startup application may attempt, and what it cost when it failed (the
 /// 2026-12-06 findings from an airgapped client: a destroyed update on every start).
 public static class StartupUpdate
 {

@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace Bramenex.Client.Wire
 {
-    /// <summary>§3.2.1 Connector.</summary>
+    /// <summary>Connector.</summary>
     public sealed record Connector(
         Guid Id, string Name, string Status,
         string? MailAddress = null, string? ProfileName = null);

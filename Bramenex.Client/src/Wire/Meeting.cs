@@ -30,7 +30,7 @@ public sealed record Meeting
     public string UpdatedAt { get => field; init => field = value ?? ""; } = "";
     /// <summary>
     /// Path of the markdown template, relative to the document root, for THIS
-    /// meeting (#1882). Resolved at create from the body's <c>template_id</c>
+    /// meeting. Resolved at create from the body's <c>template_id</c>
     /// (the chosen catalog meeting doc, else the install default); carried on
     /// every view so a meeting's extraction schema is its OWN — never re-read
     /// from the settings default later. Empty reads "not chosen": render then
@@ -45,7 +45,7 @@ public sealed record Meeting
     /// </summary>
     public string TemplateName { get => field; init => field = value ?? ""; } = "";
     /// <summary>
-    /// The Ollama model that ran this meeting's extraction (#1886) — resolved
+    /// The Ollama model that ran this meeting's extraction — resolved
     /// per REQUEST (this meeting's own model override, else the default) so a
     /// later default change never relabels an old meeting. Empty when nothing
     /// extracted yet (a legacy meeting's earliest pass).
@@ -70,7 +70,7 @@ public sealed record Meeting
     /// <summary>
     /// Instant the FIRST of transcribe/summarize passes failed (ISO-8601, ''
     /// unset) — every later failure passes through, so the dates run earliest
-    /// first (the "Stage failed, Date" error log, #1879). Cleared on
+    /// first (the "Stage failed, Date" error log). Cleared on
     /// consent/restage. Omitted on the wire when empty.
     /// </summary>
     public string FailedAt { get => field; init => field = value ?? ""; } = "";
@@ -102,7 +102,7 @@ public sealed record Meeting
     public string Output { get => field; init => field = value ?? ""; } = "";
     /// <summary>
     /// LLM-stage token accounting lines, one per completed transcribe /
-    /// summarize pass (#RST-231) — the wire SIBLING of the meeting-note
+    /// summarize pass — the wire SIBLING of the meeting-note
     /// file's <c>usage</c> line (which keeps only the LATEST pass per
     /// stage). Machine-dependent, like the paths — may absorb other
     /// clients' entries:
@@ -136,8 +136,8 @@ public sealed record MeetingTemplate
 }
 
 /// <summary>
-/// User-default settings for future meetings (#1873). Template/model are
-/// NOT here anymore (#1882) — since #1870 every meeting carries its own.
+/// User-default settings for future meetings. Template/model are
+/// NOT here anymore — every meeting carries its own.
 /// </summary>
 public sealed record MeetingSettings
 {
@@ -150,17 +150,17 @@ public sealed record MeetingSettings
     public string Folder { get => field; init => field = value ?? ""; } = "";
     /// <summary>What a meeting's .m4a + notes keep before reclaim (0, default = never).</summary>
     public int AudioRetentionDays { get; init; }
-    /// <summary>Skip the meeting's own Speakers step? (#1883) Stored, not yet honored.</summary>
+    /// <summary>Skip the meeting's own Speakers step? Stored, not yet honored.</summary>
     public bool OneSpeaker { get; init; }
     /// <summary>
-    /// TRUE = draft first: confirm the extraction preview before it's written
-    /// (#1884). FALSE = "Just Extract it" — the fields extract and save in one
+    /// TRUE = draft first: confirm the extraction preview before it's written.
+    /// FALSE = "Just Extract it" — the fields extract and save in one
     /// step, no preview. This is the SWITCH's meaning; its toggle label is its
     /// opposite's (the button offers where a tap leads).
     /// </summary>
     public bool Expert { get; init; }
     /// <summary>
-    /// Show the live transcript preview while recording (#1885). Default ON —
+    /// Show the live transcript preview while recording. Default ON —
     /// it's the feature; off is a per-user choice (e.g. their mic misleads the
     /// model). The preview is a floor-scoped STREAM, kept OUTSIDE the MEETING
     /// payload per the streaming-stats decision.

@@ -2,7 +2,7 @@ using System.Text.Json;
 
 namespace Bramenex.Client.Wire
 {
-    /// <summary>§3.2.1 Meeting – preserved raw record.</summary>
+    /// <summary>Meeting – preserved raw record.</summary>
     public sealed record Meeting(JsonElement Raw) {
         /// <summary>
         /// Unlike State and Title, a missing or non-Guid "id" throws rather than defaulting.
@@ -15,19 +15,19 @@ namespace Bramenex.Client.Wire
         public string Title => Raw.TryGetProperty("title", out var t) ? t.GetString()! : "";
     }
 
-    /// <summary>§3.2.1 MeetingTemplate.</summary>
+    /// <summary>MeetingTemplate.</summary>
     public sealed record MeetingTemplate(
         Guid Id, string Name, string Prompt,
         IReadOnlyList<string>? Tags = null, IReadOnlyList<string>? Participants = null,
         string? Notes = null, int? SortOrder = null, int? UsageCount = null, DateTime? LastUsedAt = null);
 
-    /// <summary>§3.2.1 MeetingSettings.</summary>
+    /// <summary>MeetingSettings.</summary>
     public sealed record MeetingSettings(
         bool CorrectionJa = false, bool CorrectionEn = false,
         bool Reformat = true, bool TimestampsEnabled = true,
         string? GlossaryTemplate = null, string CorrectionModel = "");
 
-    /// <summary>§3.2.1 Speech.</summary>
+    /// <summary>Speech.</summary>
     public sealed record Speech(bool Enabled = false, string Language = "ja", string? Connector = null);
 }
 
@@ -69,7 +69,7 @@ namespace Bramenex.Client.Wire.Bodies
         bool? CorrectionJa = null, bool? CorrectionEn = null, bool? Reformat = null,
         bool? TimestampsEnabled = null, string? GlossaryTemplate = null, string? CorrectionModel = null);
 
-    // ---------- §9.6 live ----------
+    // ---------- live ----------
 
     public sealed record LiveStart(int PointerPosition = 0, long ElapsedMs = 0, string State = "ready");
     /// <summary>

@@ -2,10 +2,10 @@ using System.Text.Json;
 
 namespace Bramenex.Client.Wire;
 
-/// <summary><c>{ "error": "&lt;DOMAIN&gt;: …" }</c> · design.md §2.6.</summary>
+/// <summary><c>{ "error": "&lt;DOMAIN&gt;: …" }</c></summary>
 public sealed record ErrorEnvelope(string Error);
 
-/// <summary>§3.2.1 CoreState.</summary>
+/// <summary>CoreState.</summary>
 public sealed record CoreState(
     IReadOnlyList<Connection> Connections,
     IReadOnlyList<Connector> Connectors,

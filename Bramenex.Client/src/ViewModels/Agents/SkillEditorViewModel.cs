@@ -160,7 +160,7 @@ public sealed partial class SkillEditorViewModel : ObservableObject, IDisposable
         {
             Skill fresh = await ctx.Api.GetSkillAsync(skill.Id);
             loaded = (fresh.Title, fresh.Description, fresh.Body);
-            // The token is the version open (ARCH 2.10.3.5, 2026-10-26): the submit names it,
+            // The token is the version open: the submit names it,
             // not the listed one, which can be a second ago on a team that shares its folder.
             loadedSha256 = fresh.Sha256;
             (Title, Description, Body) = loaded;

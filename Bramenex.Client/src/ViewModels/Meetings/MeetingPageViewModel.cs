@@ -18,7 +18,7 @@ public sealed partial class MeetingPageViewModel : PageViewModel, IDisposable
     private readonly Watches watches = new();
     private StepKind kind;
 
-    // Speaking with the meeting (RFC.022). Cited answers select their segments
+    // Speaking with the meeting. Cited answers select their segments
     // in the review.
     [ObservableProperty]
     public partial MeetingChatViewModel? MeetingChat { get; private set; }
@@ -194,7 +194,7 @@ public sealed partial class MeetingPageViewModel : PageViewModel, IDisposable
     [RelayCommand]
     private Task ToggleChecked() => Meeting is { } m ? ctx.Model.SetCheckedAsync(Id, !m.Checked) : Task.CompletedTask;
 
-    // --- speaking with the meeting (RFC.022) ---
+    // --- speaking with the meeting ---
     public bool ChatAvailable => ctx.Model.Full(Id) is { } m && MeetingRules.HasChat(m);
     public string ChatText => ChatTexts.MeetingChat_Title;
     public string ChatHelp => ChatTexts.MeetingChat_Help;

@@ -11,7 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Bramenex.Ui.Views.Meetings;
 
 /// <summary>
-/// The in-shell surface for a live meeting flow (design [UI]). The step
+/// The in-shell surface for a live meeting flow. The step
 /// templates live in the XAML, keyed on each step view-model type; the code-behind
 /// wires the pane's lifetime and its pointer handling.
 /// </summary>
@@ -20,10 +20,10 @@ public sealed partial class MeetingPageView : UserControl
 	public MeetingPageView()
 	{
 		InitializeComponent();
-		// Transform hook (B5): tears down the step's lifetime BEFORE the swap. Unhook on unload.
+		// Transform hook: tears down the step's lifetime BEFORE the swap. Unhook on unload.
 		DetachedFromVisualTree += OnDetached;
 		// An End click that detaches this pane while a meeting is still live must cancel
-		// the meeting's whole lifetime chain, not just this object's own CTS (I3).
+		// the meeting's whole lifetime chain, not just this object's own CTS.
 		DetachedFromVisualTree += (_, _) =>
 		{
 			if (DataContext is MeetingPageViewModel m) m.OnPaneDetached();
