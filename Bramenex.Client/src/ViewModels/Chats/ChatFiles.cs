@@ -144,9 +144,8 @@ public sealed class SentAttachmentViewModel : ObservableObject, IDisposable
     {
         lock (drawing)
         {
-            // 52428800 is 50 × 1024 × 1024 bytes. A larger file, or one not known to be there,
-            // gets no thumbnail and shows as a chip.
-            string? image = ChatFileAccess.Facts(ctx, chatId, file) is { There: true, Size: <= 52428800 } ? file.Path : null;
+            // A larger file, or one not known to be there, gets no thumbnail and shows as a chip.
+            string? image = ChatFileAccess.Facts(ctx, chatId, file) is { There: true, Size: <= FileRules.MaxMediaBytes } ? file.Path : null;
             // Nothing is announced when the thumbnail is unchanged, since Changed can fire for
             // files other than this one.
             if (image == ThumbnailPath) return;

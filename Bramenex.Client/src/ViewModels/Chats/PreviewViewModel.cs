@@ -10,7 +10,7 @@ using Bramenex.Client.Platform;
 namespace Bramenex.Client.ViewModels.Chats;
 
 // Die geöffnete Datei im Chatbereich: Markdown wird gerendert, Bilder gezeichnet,
-// PDF ins Bild gerastert (DR-056), der Rest als Text.
+// PDF ins Bild gerastert, der Rest als Text.
 public sealed partial class PreviewViewModel : ObservableObject, IDisposable
 {
     private readonly ChatContext ctx;
@@ -20,7 +20,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
     private readonly Action onChanged;
     private int loadId;
     private bool pageFailed;
-    // Pfad, Größe und Datum zum Zeitpunkt des letzten Anzeigens (DR-078) — so lädt derselbe
+    // Pfad, Größe und Datum zum Zeitpunkt des letzten Anzeigens — so lädt derselbe
     // Pfad neu, wenn das Schreibwerkzeug zwischendurch die Datei geändert hat.
     private (string Path, long Size, DateTime Modified)? loaded;
     private CancellationTokenSource? pdfLoad;
@@ -32,13 +32,13 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
 
     public string Name { get; private set; } = "";
     public string Symbol { get; private set; } = "text";
-    // Die Auswahl (DR-070): die Dateien dieses Chats.
+    // Die Auswahl: die Dateien dieses Chats.
     public IReadOnlyList<FileChoice> Files { get; private set; } = Array.Empty<FileChoice>();
     public string Line { get; private set; } = "";
     public string OpenText { get; private set; } = FileTexts.Open;
     public IReadOnlyList<MdBlock> Blocks { get; private set; } = Array.Empty<MdBlock>();
     public IReadOnlyList<PdfPagePicture> PdfPages { get; private set; } = Array.Empty<PdfPagePicture>();
-    // Der letzte Ladevorgang — für Tests, die den fertigen Stand abwarten (loadId, DR-037).
+    // Der letzte Ladevorgang — für Tests, die den fertigen Stand abwarten (loadId).
     public Task Loading { get; private set; } = Task.CompletedTask;
 
     public PreviewViewModel(ChatContext ctx, string chatId)
@@ -56,9 +56,9 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
                     if (IsOpen) Reload(); break;
                 case nameof(ChatTranscript.Preview):
                     // A new path gets its own page attempt again.
-                    pageFailed = false; // neuer Pfad (DR-030)
+                    pageFailed = false; // neuer Pfad
                     Reload(); break;
-                // Derselbe Pfad, anderer Stand: das Schreibwerkzeug hat die Datei geändert (DR-078).
+                // Derselbe Pfad, anderer Stand: das Schreibwerkzeug hat die Datei geändert.
                 case nameof(ChatTranscript.PreviewStamp):
                     pageFailed = false;
                     Reload(true); break;
@@ -73,7 +73,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
     }
 
     // Ein Schließen muss auch einen Ladevorgang abbrechen, der schon läuft: der erhöhte
-    // Zähler lässt ihn im Abgleich enden (DR-037).
+    // Zähler lässt ihn im Abgleich enden.
     public void Dispose()
     {
         transcript.PropertyChanged -= onTranscript; transcript.Changed -= onChanged;
@@ -174,7 +174,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
         }
     }
 
-    // Einmal als Seite, dann ohne — nie im Kreis (DR-056).
+    // Einmal als Seite, dann ohne — nie im Kreis.
     public void PageFailed()
     {
         // The flag is only cleared when the path or its stamp changes. A second failure for the
@@ -186,14 +186,14 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
         Reload(true);
     }
 
-    // Die Datei und Fassung, die das Vorschaufenster zeigt — ohne Ziel keine (DR-071).
+    // Die Datei und Fassung, die das Vorschaufenster zeigt — ohne Ziel keine.
     private (ChatFile File, string? Fassung)? Shown()
     {
         if (transcript.Preview is not { } target) return null;
         return FileRules.Resolve(target, transcript.Files);
     }
 
-    // again (DR-078): derselbe Pfad, aber der Stand hat gewechselt — dann von vorn laden.
+    // again: derselbe Pfad, aber der Stand hat gewechselt — dann von vorn laden.
     public void Reload(bool again = false)
     {
         // Each call takes a new id. Async loads compare it after every await and drop their result
@@ -202,14 +202,14 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
         var target = transcript.Preview;
         var shown = Shown();
         string path = shown?.File.Path ?? target?.Path ?? "";
-        // Wo die Bytes liegen (DR-077); ohne angezeigte Datei gibt es keine.
+        // Wo die Bytes liegen; ohne angezeigte Datei gibt es keine.
         IReadOnlyList<string>? roots = shown is not null ? ChatFileAccess.Roots(ctx, chatId, shown.Value.File) : null;
         Header(path, shown, roots is null ? FileFacts.Gone : ctx.Checks.Known(path, roots));
         Loading = Task.CompletedTask;
         if (target is null) Show(PreviewContent.Empty);
         else if (shown is ({ } file, { } write) && file.Writes[^1] != write)
         {
-            // Eine ältere Fassung: der Text kommt aus dem Werkzeugaufruf, der sie geschrieben hat (DR-076).
+            // Eine ältere Fassung: der Text kommt aus dem Werkzeugaufruf, der sie geschrieben hat.
             Clear();
             OlderNote = string.Format(FileTexts.Preview_Older, file.Fassung(write) ?? "");
             // Text comes from the tool call whose id matches the version. If none is found, an
@@ -252,7 +252,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
 
     private void Clear()
     {
-        pdfLoad?.Cancel(); // ein angefangenes Rastern lohnt nach dem Fassungswechsel nicht (DR-078)
+        pdfLoad?.Cancel(); // ein angefangenes Rastern lohnt nach dem Fassungswechsel nicht
         loaded = null;
         Blocks = Array.Empty<MdBlock>(); PlainText = null; OlderNote = null; CutNote = null;
         ImagePath = null; PdfPages = Array.Empty<PdfPagePicture>(); PdfNote = null; PageHtml = null;
@@ -260,8 +260,8 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
 
     private void Show(PreviewContent content) { Clear(); Content = content; }
 
-    // Größe und Datum ein einziges Mal (DR-041).
-    // roots: die Stellen, an denen die Bytes gefunden werden (DR-077).
+    // Größe und Datum ein einziges Mal.
+    // roots: die Stellen, an denen die Bytes gefunden werden.
     private async Task Load(int id, string path, (ChatFile File, string? Fassung)? shown, IReadOnlyList<string> roots)
     {
         var facts = await ctx.Checks.Now(path, roots);
@@ -274,28 +274,27 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
         else if (loaded is not ({ } angezeigt, { } groesse, { } geaendert)
             || angezeigt != now.path || groesse != now.Size || geaendert != now.Written)
         {
-            // Neuer Pfad oder anderer Stand (DR-078): neu laden.
+            // Neuer Pfad oder anderer Stand: neu laden.
             Show(PreviewContent.Loading);
             switch (FileRules.Kind(path))
             {
-                // 1 << 20 is 1,048,576 bytes (1 MiB). Larger text or page files fall through to
-                // None.
-                case PreviewKind.Text when facts.Size <= 1 << 20: await LoadText(id, path, false); break;
+                // Larger text or page files fall through to None.
+                case PreviewKind.Text when facts.Size <= FileRules.MaxTextBytes: await LoadText(id, path, false); break;
                 // After a page has failed once this case no longer matches, and the same file
                 // falls to None instead of retrying as a page.
-                case PreviewKind.Page when facts.Size <= 1 << 20 && ctx.Files.Pages is not null && !pageFailed: await LoadText(id, path, true); break;
-                // 50 << 20 is 52,428,800 bytes (50 MiB), the limit for images and PDFs.
-                case PreviewKind.Image when facts.Size <= 50 << 20:
+                case PreviewKind.Page when facts.Size <= FileRules.MaxTextBytes && ctx.Files.Pages is not null && !pageFailed: await LoadText(id, path, true); break;
+                // The limit for images and PDFs.
+                case PreviewKind.Image when facts.Size <= FileRules.MaxMediaBytes:
                     ImagePath = path;
-                    // Der Stempel lässt dieselbe Datei nach einer Änderung neu zeichnen (DR-078).
+                    // Der Stempel lässt dieselbe Datei nach einer Änderung neu zeichnen.
                     ImageStamp = facts.Written.Ticks ^ facts.Size;
                     Content = PreviewContent.Image; break;
-                case PreviewKind.Pdf when facts.Size <= 50 << 20 && ctx.Files.Pdf != null: await LoadPdf(id, path, ctx.Files.Pdf); break;
+                case PreviewKind.Pdf when facts.Size <= FileRules.MaxMediaBytes && ctx.Files.Pdf != null: await LoadPdf(id, path, ctx.Files.Pdf); break;
                 default: Content = PreviewContent.None; break;
             }
             // Every await can let a newer Reload or Dispose raise loadId. Recording the loaded
             // state for a stale load would stop the current file from loading later.
-            if (id != loadId) return; // der Stand gilt nur für die angezeigte Datei (DR-041)
+            if (id != loadId) return; // der Stand gilt nur für die angezeigte Datei
             loaded = now;
         }
         OnPropertyChanged(string.Empty);
@@ -309,9 +308,9 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
             var bytes = await Task.Run(() => File.ReadAllBytes(path));
             // The file may have grown since its size was checked, so the 1 MiB limit is checked
             // again on the bytes actually read.
-            if (bytes.Length <= 1 << 20) text = FileText.Decode(bytes); // eine zwischendurch gewachsene Datei ist zu groß
+            if (bytes.Length <= FileRules.MaxTextBytes) text = FileText.Decode(bytes); // eine zwischendurch gewachsene Datei ist zu groß
         }
-        catch (Exception feld) when (feld is IOException or UnauthorizedAccessException) { }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException) { }
         if (id != loadId) return;
         if (text is null) Content = PreviewContent.None;
         else if (page)
@@ -326,7 +325,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
     {
         // Text is cut at 200,000 chars. A trailing high surrogate is dropped so the cut never
         // splits a surrogate pair.
-        if (text.Length > 200_000) { text = text[..200_000]; if (char.IsHighSurrogate(text[^1])) text = text[..^1]; CutNote = FileTexts.Preview_Cut; }
+        if (text.Length > FileRules.MaxShownChars) { text = text[..FileRules.MaxShownChars]; if (char.IsHighSurrogate(text[^1])) text = text[..^1]; CutNote = FileTexts.Preview_Cut; }
         if (FileRules.ReadsAsMarkdown(path)) Blocks = Markdown.Blocks(text, false);
         else PlainText = text;
         Content = PreviewContent.Text;
@@ -340,7 +339,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
         // it when the shown file changes.
         var cancel = pdfLoad = new(PdfTimeout);
         try { pictures = await pdf.RenderAsync(path, MaxPdfPages, PdfWidth, cancel.Token); }
-        catch (Exception feld) when (feld is IOException or UnauthorizedAccessException or OperationCanceledException) { }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException or OperationCanceledException) { }
         finally
         {
             // Only clear the field if no newer PDF load has replaced it meanwhile.
@@ -348,7 +347,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
             cancel.Dispose();
         }
         if (id != loadId) return;
-        // Die Seiten sind Bytes im Speicher (DR-110).
+        // Die Seiten sind Bytes im Speicher.
         if (pictures is { Pages.Count: > 0 })
         {
             PdfPages = pictures.Pages!.Select(p => new PdfPagePicture(p)).ToList();

@@ -22,7 +22,7 @@ public sealed record RunRow(string ChatId, string When, string Status)
 }
 
 /// <summary>
-/// One routine as a form (<c>client-ui/DESIGN.md</c> §6.6). Saving writes the
+/// One routine as a form. Saving writes the
 /// routine back through the API at once.
 /// </summary>
 public sealed partial class RoutineEditorViewModel : ObservableObject
@@ -76,13 +76,13 @@ public sealed partial class RoutineEditorViewModel : ObservableObject
         Weekdays = Enumerable.Range(1, 7)
             .Select(d => new Choice(d.ToString(CultureInfo.InvariantCulture), RoutineTexts.Weekday(d)))
             .ToList();
-        Minutes = Enumerable.Range(0, 12).Select(i => i * 5)
+        Minutes = Enumerable.Range(0, 12).Select(i => i * RoutineRules.MinuteStep)
             .Select(m => new Choice(m.ToString(CultureInfo.InvariantCulture), $":{m:00}"))
             .ToList();
 
         (hour, minute) = RoutineRules.HourMinute(routine.Schedule.Time);
 
-        // Kinds this form doesn't offer fall back to daily (§6.6).
+        // Kinds this form doesn't offer fall back to daily.
         var offered = routine.Schedule.Kind is "weekly" or "hourly";
         Kind = offered ? routine.Schedule.Kind : "daily";
         // An out-of-range weekday lands on the nearest end: 0 becomes the first entry and 9 the
@@ -103,7 +103,7 @@ public sealed partial class RoutineEditorViewModel : ObservableObject
         opened = Edited;
     }
 
-    /// <summary>True while the form still differs from how it was opened (§6.6).</summary>
+    /// <summary>True while the form still differs from how it was opened.</summary>
     public bool HasChanges => Edited != opened;
 
     // ─── host contract ───────────────────────────────────────────
@@ -170,7 +170,7 @@ public sealed partial class RoutineEditorViewModel : ObservableObject
         set { if (value) Kind = "hourly"; }
     }
 
-    /// <summary>The time of day shows for every kind but hourly (§6.6).</summary>
+    /// <summary>The time of day shows for every kind but hourly.</summary>
     public bool ShowsTime => !IsHourly;
 
     public IReadOnlyList<Choice> Weekdays { get; }
@@ -196,7 +196,7 @@ public sealed partial class RoutineEditorViewModel : ObservableObject
         // Picks the slot at or below the stored minute, so 37 shows as ":35" until another slot is
         // picked. Minutes must stay twelve five-minute steps in order, and minute must be 0..59 or
         // this index is out of range.
-        get => Minutes[minute / 5];
+        get => Minutes[minute / RoutineRules.MinuteStep];
         set => SetTime(hour, int.Parse(value.Value, CultureInfo.InvariantCulture));
     }
 
@@ -221,7 +221,7 @@ public sealed partial class RoutineEditorViewModel : ObservableObject
 
     // ─── sheet ───────────────────────────────────────────────────
 
-    /// <summary>The routine as it stands now — what Save would write (§6.6).</summary>
+    /// <summary>The routine as it stands now — what Save would write.</summary>
     public Routine Edited => original with
     {
         Name = Name.Trim(),
@@ -270,7 +270,7 @@ public sealed partial class RoutineEditorViewModel : ObservableObject
     private async Task Cancel()
     {
         // Leaving a form with unsaved edits asks first; leaving one that was only
-        // opened goes straight through (§6.6).
+        // opened goes straight through.
         if (await mayDiscard(HasChanges)) close();
     }
 
@@ -288,7 +288,7 @@ public sealed partial class RoutineEditorViewModel : ObservableObject
     private async Task OpenRun(RunRow run)
     {
         // Opening a past run leaves the form, so unsaved edits get the same question
-        // Cancel asks (§6.6).
+        // Cancel asks.
         if (!await mayDiscard(HasChanges)) return;
         close();
         ctx.Nav.Navigate(new Route.Chat(run.ChatId));
@@ -308,7 +308,7 @@ public sealed partial class RoutineEditorViewModel : ObservableObject
 
 /// <summary>
 /// Routines' slice of the shell-level objects a page needs, handed down whole
-/// rather than one field at a time (<c>client-ui/DESIGN.md</c> §4.6).
+/// rather than one field at a time.
 /// </summary>
 public sealed class RoutinesContext
 {
