@@ -27,8 +27,8 @@ public static class Wav
 		BinaryPrimitives.WriteUInt16LittleEndian(span[20..], 1);
 		BinaryPrimitives.WriteUInt16LittleEndian(span[22..], 1);
 		// Must match SampleRate; the byte rate is 16,000 × 2 = 32,000 and a block is two bytes.
-		BinaryPrimitives.WriteUInt32LittleEndian(span[24..], 16_000);
-		BinaryPrimitives.WriteUInt32LittleEndian(span[28..], 16_000 * 2);
+		BinaryPrimitives.WriteUInt32LittleEndian(span[24..], SampleRate);
+		BinaryPrimitives.WriteUInt32LittleEndian(span[28..], SampleRate * 2);
 		BinaryPrimitives.WriteUInt16LittleEndian(span[32..], 2);
 		BinaryPrimitives.WriteUInt16LittleEndian(span[34..], 16);
 		"data"u8.CopyTo(span[36..]);

@@ -50,7 +50,6 @@ public sealed class FileChecks
     public void Look(IEnumerable<(string Path, IReadOnlyList<string> Roots)> files, bool again = false)
     {
         List<(string Path, IReadOnlyList<string> Roots)> todo = [];
-        Task before;
         lock (gate)
         {
             foreach ((string path, IReadOnlyList<string> roots) in files)
@@ -62,10 +61,9 @@ public sealed class FileChecks
             }
         }
         if (todo.Count == 0) return;
-        before = Pending;
         // Chaining on the previous Pending means that awaiting Pending waits for every look queued
         // so far.
-        Pending = Run(todo, before);
+        Pending = Run(todo, Pending);
     }
 
     async Task Run(List<(string Path, IReadOnlyList<string> Roots)> todo, Task before)
@@ -133,7 +131,7 @@ public sealed class FileChecks
             // No reading below unless `Opens` allows it: it is the one rule for what is read at all.
             // And the bytes: the kind decides where Explorer sends it (docx is not pdf), and `Opens`
             // needs those bytes first. The file is read once per path; this is only the head.
-            byte[] head = new byte[(int)Math.Min(4096L, info.Length)];
+            byte[] head = new byte[(int)Math.Min(Head, info.Length)];
             int read = 0;
             // An empty file is never opened, and FitsKind gets an empty span.
             if (head.Length > 0 && FileRules.Opens(path))

@@ -29,7 +29,7 @@ public sealed class FakeAudioPlayer : IAudioPlayer
         long pcm = new FileInfo(path).Length - 44;
         // Two bytes per sample at 16,000 samples a second. For example, a 32,044-byte file leaves
         // 32,000 PCM bytes, which is 1.0 s.
-        length = Math.Max(0, pcm / 2.0 / 16_000);
+        length = Math.Max(0, pcm / 2.0 / Wav.SampleRate);
         offset = 0;
         // Reset rather than Stop, so reopening while playing starts again from time zero.
         clock.Reset();

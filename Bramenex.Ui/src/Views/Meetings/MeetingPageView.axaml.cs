@@ -5,6 +5,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Bramenex.Client.Meetings;
 using Bramenex.Client.ViewModels.Meetings;
 using FluentAvalonia.UI.Controls;
 
@@ -107,7 +108,7 @@ public sealed partial class MeetingPageView : UserControl
         // Asks only when the chat turns open; asked stays true while it is open, so bounds changes
         // don't ask again.
         if (open && !asked)
-            shared?.Room.Make(width, 680d);
+            shared?.Room.Make(width, MeetingLayout.RoomForChat);
         else if (!open)
             shared?.Room.GiveBack();
 
