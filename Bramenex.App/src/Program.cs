@@ -156,12 +156,12 @@ public static class Program
 
         // The autostart entry points at the installed executable when there is one,
         // else at this process.
-        var installedDir = installed?.ExecutablePath ?? System.Environment.ProcessPath ?? Path.Combine(baseDir, "Bramenex.exe");
+        var launcher = installed?.ExecutablePath ?? System.Environment.ProcessPath ?? Path.Combine(baseDir, "Bramenex.exe");
 
         // The fallback chain: installed executable, then this process's path (which may be null),
         // then Bramenex.exe in the base directory.
         var provider = services
-            .AddSingleton<IStartAtLogin>(new WindowsStartAtLogin(installedDir, "Bramenex"))
+            .AddSingleton<IStartAtLogin>(new WindowsStartAtLogin(launcher, "Bramenex"))
 
             // The AUMID is the installed one's when there is one, so a toast is
             // attributed to one identity; a development start passes null.

@@ -41,8 +41,8 @@ public static class PdfHelper
     internal static int Run(Stream input, Stream output, IPageOcr ocr, int maxInput)
     {
         // A null result means the input ran past maxInput; that reports as Unreadable.
-        var owner = ReadAll(input, maxInput);
-        if (owner is null)
+        var data = ReadAll(input, maxInput);
+        if (data is null)
         {
             return Unreadable;
         }
@@ -53,7 +53,7 @@ public static class PdfHelper
         {
             // Lenient parsing and skipped fonts let damaged files open, and the silent logger
             // keeps parse warnings out of the output.
-            doc = PdfDocument.Open(owner.Value, new ParsingOptions
+            doc = PdfDocument.Open(data.Value, new ParsingOptions
             {
                 UseLenientParsing = true,
                 SkipMissingFonts = true,
@@ -103,7 +103,7 @@ public static class PdfHelper
                         if (!opened)
                         {
                             opened = true;
-                            session = OpenOcr(ocr, owner.Value);
+                            session = OpenOcr(ocr, data.Value);
                         }
 
                         // Recognition takes the zero-based index, while PageText takes the

@@ -25,9 +25,9 @@ public sealed class WindowsDataDirGuard : IDataDirGuard
 
         var acl = dir.GetAccessControl(AccessControlSections.Access);
         // Explicit and inherited rules, as SID strings; only Allow rules count.
-        var wrong = acl.GetAccessRules(true, true, typeof(SecurityIdentifier)).OfType<FileSystemAccessRule>()
+        var allowedSids = acl.GetAccessRules(true, true, typeof(SecurityIdentifier)).OfType<FileSystemAccessRule>()
             .Where(r => r.AccessControlType == AccessControlType.Allow).Select(r => r.IdentityReference.Value);
-        if (DataDirAcl.NeedsReset(wrong, user.Value))
+        if (DataDirAcl.NeedsReset(allowedSids, user.Value))
         {
             // The whole list is replaced, and only when needed, so a folder that is already
             // correct isn't rewritten on every start.

@@ -179,8 +179,7 @@ public sealed class CoreSupervisor : ICoreSupervisor
         // A caller's cancellation surfaces as cancellation, not as a missing handshake.
         ct.ThrowIfCancellationRequested();
 
-        int? port = ReadPort(line);
-        if (port is not int p_)
+        if (ReadPort(line) is not int port)
         {
             p.Kill();
             try
@@ -210,10 +209,10 @@ public sealed class CoreSupervisor : ICoreSupervisor
             p.Kill();
             throw new OperationCanceledException("the app is quitting");
         }
-        this.log.LogInformation("coworkd: started on port {Port}", p_);
+        this.log.LogInformation("coworkd: started on port {Port}", port);
 
         // Loopback only, on the port the handshake reported.
-        this.api = new CoreApi(new Uri($"http://127.0.0.1:{p_}/"), token, log: this.log);
+        this.api = new CoreApi(new Uri($"http://127.0.0.1:{port}/"), token, log: this.log);
         return this.api;
     }
 

@@ -60,12 +60,12 @@ public sealed partial class SetupModel : ObservableObject, IDisposable
         var asked = ++modelsAsked;
         try
         {
-            var version = await api.ModelsAsync();
+            var list = await api.ModelsAsync();
             if (asked < modelsTaken) return; // a newer answer already came in
             modelsTaken = asked;
             // Replaces the list only when it differs, so an unchanged answer raises no
             // PropertyChanged.
-            if (!version.SequenceEqual(Models)) Models = version;
+            if (!list.SequenceEqual(Models)) Models = list;
         }
         catch (CoreException) { }
     }

@@ -39,17 +39,17 @@ public sealed partial class ComposerViewModel : ObservableObject, IDisposable
         // The text and the attachments are the chat service's record of the composition in this chat: pasted or dragged in, sent, cleared
         // or picked up from a meeting, they change somewhere other than the control and have to reach either side, and they are also what
         // tells Send whether it may run, which is why both are reported whenever either changes.
-        watches.On(draft, _ =>
+        watches.On(draft, p =>
         {
-            if (_ == nameof(ChatDraft.Text)) OnPropertyChanged(nameof(Text));
-            if (_ == nameof(ChatDraft.Attachments))
+            if (p == nameof(ChatDraft.Text)) OnPropertyChanged(nameof(Text));
+            if (p == nameof(ChatDraft.Attachments))
             {
                 OnPropertyChanged(nameof(Attachments));
                 OnPropertyChanged(nameof(HasAttachments));
             }
-            if (_ == nameof(ChatDraft.Reading)) OnPropertyChanged(nameof(Disclaimer));
+            if (p == nameof(ChatDraft.Reading)) OnPropertyChanged(nameof(Disclaimer));
             // Starting or finishing a send decides whether the model may be changed, so the menus and what they say follow it.
-            if (_ == nameof(ChatDraft.Sending))
+            if (p == nameof(ChatDraft.Sending))
             {
                 Menus.Refresh();
                 OnPropertyChanged(nameof(CanChangeModel));

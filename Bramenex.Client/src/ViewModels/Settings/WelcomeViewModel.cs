@@ -28,18 +28,18 @@ public sealed partial class WelcomeViewModel : PageViewModel, IDisposable
 
         // The team side answers to two things: the signed-in state, and answering "sign in" before
         // the state says anything. Until one of them moves the screen misses what the socket says.
-        watches.On(setup.State, Field =>
+        watches.On(setup.State, property =>
         {
-            // Field is compared by name, so these strings must match the property names the state
+            // property is compared by name, so these strings must match the property names the state
             // raises.
-            if (Field == "Team")
+            if (property == "Team")
                 TeamChanged();
-            if (Field == "Connections")
+            if (property == "Connections")
                 ConnectionsChanged();
         });
-        watches.On(setup, Field =>
+        watches.On(setup, property =>
         {
-            if (Field is "SigningIn" or "TeamServerField")
+            if (property is "SigningIn" or "TeamServerField")
                 TeamChanged();
         });
 
