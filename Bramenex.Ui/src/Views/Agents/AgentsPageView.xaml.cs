@@ -25,12 +25,12 @@ public sealed partial class AgentsPageView : UserControl
         var menu = new MenuFlyout();
         card.ContextFlyout = menu;
 
-        var createItem = new MenuItem();
-        createItem.Bind(MenuItem.HeaderProperty, PageBinding("EditMoreText"));
-        createItem.Bind(MenuItem.CommandProperty, PageBinding("EditAgentCommand"));
+        var editItem = new MenuItem();
+        editItem.Bind(MenuItem.HeaderProperty, PageBinding("EditMoreText"));
+        editItem.Bind(MenuItem.CommandProperty, PageBinding("EditAgentCommand"));
         // Passes the agent item itself as the parameter, as on the buttons.
-        createItem.Bind(MenuItem.CommandParameterProperty, new Binding());
-        menu.Items.Add(createItem);
+        editItem.Bind(MenuItem.CommandParameterProperty, new Binding());
+        menu.Items.Add(editItem);
 
         var separator = new Separator();
         // Uses the same flag as the delete item so the separator never shows with nothing below
@@ -38,12 +38,12 @@ public sealed partial class AgentsPageView : UserControl
         separator.Bind(Visual.IsVisibleProperty, ItemBinding("CanDelete"));
         menu.Items.Add(separator);
 
-        var folderItem = new MenuItem();
-        folderItem.Bind(MenuItem.HeaderProperty, PageBinding("DeleteMoreText"));
-        folderItem.Bind(Visual.IsVisibleProperty, ItemBinding("CanDelete"));
-        folderItem.Bind(MenuItem.CommandProperty, PageBinding("DeleteAgentCommand"));
-        folderItem.Bind(MenuItem.CommandParameterProperty, new Binding());
-        menu.Items.Add(folderItem);
+        var deleteItem = new MenuItem();
+        deleteItem.Bind(MenuItem.HeaderProperty, PageBinding("DeleteMoreText"));
+        deleteItem.Bind(Visual.IsVisibleProperty, ItemBinding("CanDelete"));
+        deleteItem.Bind(MenuItem.CommandProperty, PageBinding("DeleteAgentCommand"));
+        deleteItem.Bind(MenuItem.CommandParameterProperty, new Binding());
+        menu.Items.Add(deleteItem);
 
         var dock = new DockPanel();
         card.Child = dock;
@@ -58,22 +58,22 @@ public sealed partial class AgentsPageView : UserControl
         // the body must come last and the footer stays docked at the bottom.
         dock.Children.Add(footer);
 
-        var createButton = new Button();
-        createButton.Classes.Add("accent");
-        createButton.Bind(ContentControl.ContentProperty, PageBinding("StartChatText"));
-        createButton.Bind(Button.CommandProperty, PageBinding("StartChatCommand"));
+        var startChatButton = new Button();
+        startChatButton.Classes.Add("accent");
+        startChatButton.Bind(ContentControl.ContentProperty, PageBinding("StartChatText"));
+        startChatButton.Bind(Button.CommandProperty, PageBinding("StartChatCommand"));
         // An empty binding passes the card's own DataContext, the agent item, so the command acts
         // on this agent.
-        createButton.Bind(Button.CommandParameterProperty, new Binding());
-        footer.Children.Add(createButton);
+        startChatButton.Bind(Button.CommandParameterProperty, new Binding());
+        footer.Children.Add(startChatButton);
 
-        var reloadButton = new Button();
+        var editButton = new Button();
         // Column 2 sits after the star column, which pushes this button to the right edge.
-        Grid.SetColumn(reloadButton, 2);
-        reloadButton.Bind(ContentControl.ContentProperty, PageBinding("EditText"));
-        reloadButton.Bind(Button.CommandProperty, PageBinding("EditAgentCommand"));
-        reloadButton.Bind(Button.CommandParameterProperty, new Binding());
-        footer.Children.Add(reloadButton);
+        Grid.SetColumn(editButton, 2);
+        editButton.Bind(ContentControl.ContentProperty, PageBinding("EditText"));
+        editButton.Bind(Button.CommandProperty, PageBinding("EditAgentCommand"));
+        editButton.Bind(Button.CommandParameterProperty, new Binding());
+        footer.Children.Add(editButton);
 
         var body = new StackPanel { Spacing = 10d };
         dock.Children.Add(body);
@@ -121,10 +121,10 @@ public sealed partial class AgentsPageView : UserControl
 
         // Only the folder row gets the out TextBlock, so only its text is capped at 120 and
         // trimmed.
-        details.Children.Add(BuildDetailRow(FASymbol.Folder, "HasFolder", ItemBinding("FolderName"), out var modelText));
-        modelText.MaxWidth = 120d;
-        modelText.TextTrimming = TextTrimming.CharacterEllipsis;
-        modelText.TextWrapping = TextWrapping.NoWrap;
+        details.Children.Add(BuildDetailRow(FASymbol.Folder, "HasFolder", ItemBinding("FolderName"), out var folderText));
+        folderText.MaxWidth = 120d;
+        folderText.TextTrimming = TextTrimming.CharacterEllipsis;
+        folderText.TextWrapping = TextWrapping.NoWrap;
 
         // The text comes from the page, but visibility still follows the item's Auto flag.
         details.Children.Add(BuildDetailRow(FASymbol.Permissions, "Auto", PageBinding("AutoText"), out _));

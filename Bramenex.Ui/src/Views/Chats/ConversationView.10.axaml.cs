@@ -102,20 +102,20 @@ public sealed partial class ConversationView : UserControl
         // Hiding this row hides both buttons, whatever their own visibility bindings say.
         actionRow.Bind(IsVisibleProperty, new Binding("There"));
 
-        var toggleButton = new Button();
-        toggleButton.Classes.Add("quiet");
-        toggleButton.Bind(ContentControl.ContentProperty, new Binding("OpenText"));
-        toggleButton.Bind(Button.CommandProperty, new Binding("OpenCommand"));
-        toggleButton.Bind(IsVisibleProperty, new Binding("CanOpen"));
+        var openButton = new Button();
+        openButton.Classes.Add("quiet");
+        openButton.Bind(ContentControl.ContentProperty, new Binding("OpenText"));
+        openButton.Bind(Button.CommandProperty, new Binding("OpenCommand"));
+        openButton.Bind(IsVisibleProperty, new Binding("CanOpen"));
 
-        var reportButton = new Button();
-        reportButton.Classes.Add("quiet");
-        reportButton.Bind(ContentControl.ContentProperty, new Binding("ShowInFolderText"));
-        reportButton.Bind(Button.CommandProperty, new Binding("ShowInFolderCommand"));
-        reportButton.Bind(IsVisibleProperty, new Binding("CanShowInFolder"));
+        var showInFolderButton = new Button();
+        showInFolderButton.Classes.Add("quiet");
+        showInFolderButton.Bind(ContentControl.ContentProperty, new Binding("ShowInFolderText"));
+        showInFolderButton.Bind(Button.CommandProperty, new Binding("ShowInFolderCommand"));
+        showInFolderButton.Bind(IsVisibleProperty, new Binding("CanShowInFolder"));
 
-        actionRow.Children.Add(toggleButton);
-        actionRow.Children.Add(reportButton);
+        actionRow.Children.Add(openButton);
+        actionRow.Children.Add(showInFolderButton);
 
         wrap.Children.Add(button);
         wrap.Children.Add(actionRow);

@@ -110,41 +110,41 @@ public sealed partial class ConversationView : UserControl
         detailLines.ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildDetailLine());
         details.Children.Add(detailLines);
 
-        var outputPanel = new StackPanel { Spacing = 4 };
-        outputPanel[!Visual.IsVisibleProperty] = new Binding("Arguments") { Converter = ObjectConverters.IsNotNull };
-        details.Children.Add(outputPanel);
+        var argumentsPanel = new StackPanel { Spacing = 4 };
+        argumentsPanel[!Visual.IsVisibleProperty] = new Binding("Arguments") { Converter = ObjectConverters.IsNotNull };
+        details.Children.Add(argumentsPanel);
 
-        var outputLabel = new TextBlock();
-        outputLabel.Classes.Add("explaining");
-        outputLabel[!TextBlock.TextProperty] = new Binding("ArgumentsHeading");
-        outputPanel.Children.Add(outputLabel);
+        var argumentsHeading = new TextBlock();
+        argumentsHeading.Classes.Add("explaining");
+        argumentsHeading[!TextBlock.TextProperty] = new Binding("ArgumentsHeading");
+        argumentsPanel.Children.Add(argumentsHeading);
 
-        var outputBorder = new Border();
-        outputBorder.Classes.Add("code");
-        var outputText = new SelectableTextBlock();
-        outputBorder.Child = outputText;
-        outputText.Classes.Add("code");
-        outputText[!TextBlock.TextProperty] = new Binding("Arguments");
-        outputPanel.Children.Add(outputBorder);
+        var argumentsBorder = new Border();
+        argumentsBorder.Classes.Add("code");
+        var argumentsText = new SelectableTextBlock();
+        argumentsBorder.Child = argumentsText;
+        argumentsText.Classes.Add("code");
+        argumentsText[!TextBlock.TextProperty] = new Binding("Arguments");
+        argumentsPanel.Children.Add(argumentsBorder);
 
-        var errorPanel = new StackPanel { Spacing = 4 };
+        var resultPanel = new StackPanel { Spacing = 4 };
         // Hidden while Result is null, so the Result.Heading and Result.Text bindings only show
         // when the call gave a result to show.
-        errorPanel[!Visual.IsVisibleProperty] = new Binding("Result") { Converter = ObjectConverters.IsNotNull };
-        details.Children.Add(errorPanel);
+        resultPanel[!Visual.IsVisibleProperty] = new Binding("Result") { Converter = ObjectConverters.IsNotNull };
+        details.Children.Add(resultPanel);
 
-        var errorMessage = new TextBlock();
-        errorMessage.Classes.Add("explaining");
-        errorMessage[!TextBlock.TextProperty] = new Binding("Result.Heading");
-        errorPanel.Children.Add(errorMessage);
+        var resultHeading = new TextBlock();
+        resultHeading.Classes.Add("explaining");
+        resultHeading[!TextBlock.TextProperty] = new Binding("Result.Heading");
+        resultPanel.Children.Add(resultHeading);
 
-        var errorBorder = new Border();
-        errorBorder.Classes.Add("code");
-        var errorText = new SelectableTextBlock();
-        errorBorder.Child = errorText;
-        errorText.Classes.Add("code");
-        errorText[!TextBlock.TextProperty] = new Binding("Result.Text");
-        errorPanel.Children.Add(errorBorder);
+        var resultBorder = new Border();
+        resultBorder.Classes.Add("code");
+        var resultText = new SelectableTextBlock();
+        resultBorder.Child = resultText;
+        resultText.Classes.Add("code");
+        resultText[!TextBlock.TextProperty] = new Binding("Result.Text");
+        resultPanel.Children.Add(resultBorder);
 
         return root;
     }

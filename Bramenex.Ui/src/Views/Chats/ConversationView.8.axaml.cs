@@ -29,7 +29,7 @@ namespace Bramenex.Ui.Views.Chats
                 // model member or that part shows nothing. The code block and the concern hide
                 // through HasCode and HasConcern, not through empty text, so each flag must change
                 // with its text. Line rows ignore the template arguments and get their ApprovalLine
-                // as DataContext, so Build_14 binds ApprovalLine members.
+                // as DataContext, so BuildApprovalLine binds ApprovalLine members.
                 // Output never wraps and stops growing at 260 units, so long or wide output
                 // scrolls inside the card.
                 return new Border
@@ -49,7 +49,7 @@ namespace Bramenex.Ui.Views.Chats
                             {
                                 [!ItemsControl.ItemsSourceProperty] = new Binding("Lines"),
                                 ItemTemplate = new FuncDataTemplate<ApprovalLine>(
-                                    (line, scope) => Build_14())
+                                    (line, scope) => BuildApprovalLine())
                             },
                             new Border
                             {
@@ -110,7 +110,7 @@ namespace Bramenex.Ui.Views.Chats
             }
 
             // One line of an approval card; its kind picks the approval style's class.
-            private static Control Build_14()
+            private static Control BuildApprovalLine()
             {
                 var line = new SelectableTextBlock
                 {

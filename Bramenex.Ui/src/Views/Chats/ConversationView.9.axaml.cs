@@ -10,7 +10,6 @@ using Bramenex.Client;
 using Bramenex.Client.Authoring;
 using Bramenex.Client.ViewModels.Chats;
 using FluentAvalonia.UI.Controls;
-using MarkdownTextBlock = Avalonia.Controls.TextBlock;
 
 namespace Bramenex.Ui.Views.Chats;
 

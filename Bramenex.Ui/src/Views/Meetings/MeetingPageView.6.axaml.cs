@@ -47,13 +47,13 @@ public sealed partial class MeetingPageView
             // speech-setup view gets only the Speech object as its own context.
             speechSetup.Bind(StyledElement.DataContextProperty, new Binding("Speech"));
 
-            var startButton = new Button();
-            panel.Children.Add(startButton);
-            startButton.Classes.Add("accent");
-            startButton.Bind(ContentControl.ContentProperty, new Binding("RetryText"));
-            startButton.Bind(Button.CommandProperty, new Binding("RetryCommand"));
+            var retryButton = new Button();
+            panel.Children.Add(retryButton);
+            retryButton.Classes.Add("accent");
+            retryButton.Bind(ContentControl.ContentProperty, new Binding("RetryText"));
+            retryButton.Bind(Button.CommandProperty, new Binding("RetryCommand"));
             // When ShowRetry is false, the button is hidden rather than disabled.
-            startButton.Bind(Visual.IsVisibleProperty, new Binding("ShowRetry"));
+            retryButton.Bind(Visual.IsVisibleProperty, new Binding("ShowRetry"));
 
             return panel;
         }

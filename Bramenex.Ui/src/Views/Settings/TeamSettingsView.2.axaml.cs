@@ -9,7 +9,6 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Bramenex.Client.ViewModels.Settings;
-using AvaloniaIgnoresAndroidResourcePickerWarning = Avalonia.Controls.UserControl;
 using InfoBar = FluentAvalonia.UI.Controls.FAInfoBar;
 using InfoBarSeverity = FluentAvalonia.UI.Controls.FAInfoBarSeverity;
 using ProgressRing = FluentAvalonia.UI.Controls.FAProgressRing;
@@ -23,7 +22,7 @@ namespace Bramenex.Ui.Views.Settings;
 /// signed out. Drives through the shared
 /// <see cref="Bramenex.Client.ViewModels.Settings.TeamSettingsViewModel"/>.
 /// </summary>
-public sealed partial class TeamSettingsView : AvaloniaIgnoresAndroidResourcePickerWarning
+public sealed partial class TeamSettingsView : UserControl
 {
     public TeamSettingsView() => BuildLayout();
 
