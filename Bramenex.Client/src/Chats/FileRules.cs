@@ -326,8 +326,7 @@ public static class FileRules
 
     public static bool ReadsAsMarkdown(string path)
     {
-        var ext = Extension(path);
-        return ext is "md" or "docx" or "xlsx" or "pptx";
+        return Extension(path) is "md" or "docx" or "xlsx" or "pptx";
     }
 
     // Puts a content security policy without network access in front of the page.

@@ -106,17 +106,15 @@ public sealed class FakeRecorder : IRecorder
     {
         for (var i = 0; i < packets; i++)
         {
-            byte[] bytes;
             lock (sync)
             {
                 // A running take gets the packets before a preview. With neither, the rest of the
                 // requested packets are skipped.
                 var target = take ?? preview;
                 if (target == null) break;
-                bytes = Packet();
                 // Process runs under the lock, so Stop cannot take the Take away halfway through a
                 // packet.
-                target.Process(bytes);
+                target.Process(Packet());
             }
         }
     }

@@ -90,7 +90,7 @@ public sealed class FileLoggerProvider : ILoggerProvider
         /// </summary>
         public IDisposable BeginScope<TState>(TState state) where TState : notnull => null;
         // Information up: no debug volume in the user's own log.
-        public bool IsEnabled(LogLevel logLevel) => (int)logLevel >= (int)LogLevel.Information;
+        public bool IsEnabled(LogLevel logLevel) => logLevel >= LogLevel.Information;
         public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
         {
             if (!IsEnabled(logLevel)) return;

@@ -33,8 +33,7 @@ public sealed class PanelRoom
 	/// <param name="needed">the width below which it has to close</param>
 	public void Make(double width, double needed)
 	{
-		var current = pane;
-		if (current is not { IsOpen: true } || width >= needed)
+		if (pane is not { IsOpen: true } || width >= needed)
 		{
 			return;
 		}

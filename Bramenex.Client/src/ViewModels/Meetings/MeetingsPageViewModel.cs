@@ -151,14 +151,12 @@ public sealed partial class MeetingsPageViewModel : PageViewModel, IDisposable
   void Refresh()
   {
     // Only the date is kept from each bound; the time of day is dropped.
-    DateTime? from = From;
-    DateTime? to = To;
     Groups = MeetingRules
       .Weeks(
         ctx.State.Meetings,
         Search,
-        from is { } f ? DateOnly.FromDateTime(f) : null,
-        to is { } t ? DateOnly.FromDateTime(t) : null,
+        From is { } f ? DateOnly.FromDateTime(f) : null,
+        To is { } t ? DateOnly.FromDateTime(t) : null,
         ctx.Zone,
         OpenOnly
       )

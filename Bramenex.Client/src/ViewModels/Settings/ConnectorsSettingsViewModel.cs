@@ -536,10 +536,8 @@ public sealed partial class ConnectorsSettingsViewModel : ObservableObject, IDis
         // ab " counts as two.
         if (q.Length < 3)
         {
-            IReadOnlyList<DirectoryService> none = [];
-            IReadOnlyList<ServiceRow> noRows = [];
-            found = none;
-            Found = noRows;
+            found = [];
+            Found = [];
             Searching = false;
             return;
         }
