@@ -18,7 +18,7 @@ public sealed partial class Core(Store store)
 {
     /// <summary>One lock for every record and every event, so events reach each stream in the order of the changes.</summary>
     public readonly object Gate = new();
-    public Store S => store;
+    public Store Store => store;
     private readonly List<Channel<string>> streams = [];
     private readonly Dictionary<string, Turn> turns = [];
 

@@ -14,7 +14,7 @@ namespace Coworkd;
 public static class Routes
 {
     /// <summary>The directory of services the stand-in holds, searched by query.</summary>
-    private static readonly DirectoryService[] Directory_ =
+    private static readonly DirectoryService[] DirectoryServices =
     [
         new() { Name = "Kalender", Description = "Termine lesen und anlegen", Url = "https://kalender.example.org/mcp" },
         new() { Name = "Aufgaben", Description = "Aufgabenlisten des Teams", Url = "https://aufgaben.example.org/mcp" },
@@ -228,7 +228,7 @@ public static class Routes
             Connector(core, id, c => c.SignIn == "waiting" ? c with { SignIn = "needed", Error = SignedOutError } : c);
             return Results.NoContent();
         });
-        app.MapGet("/directory", (string? q) => Json(new DirectoryList([.. Directory_.Where(d => (q ?? "").Trim().Length == 0
+        app.MapGet("/directory", (string? q) => Json(new DirectoryList([.. DirectoryServices.Where(d => (q ?? "").Trim().Length == 0
             || d.Name.Contains(q!.Trim(), StringComparison.OrdinalIgnoreCase) || d.Description.Contains(q.Trim(), StringComparison.OrdinalIgnoreCase))])));
 
         // ---- team ----

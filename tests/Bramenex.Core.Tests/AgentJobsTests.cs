@@ -35,8 +35,7 @@ public sealed class AgentJobsTests : IAsyncLifetime
         await ui.Until(() => state.Phase == CorePhase.Ready && state.Skills.Count == 3);
         chats = new ChatsModel(state, nav);
         // Joined as the program joins it: the shell asks the context for the page of Route.Agents.
-        var ctx = new AgentContext(state, nav, dialogs, new ChatViewStarter(chats), picker);
-        page = (AgentsPageViewModel)ctx.Page(new Route.Agents())!;
+        page = (AgentsPageViewModel)new AgentContext(state, nav, dialogs, new ChatViewStarter(chats), picker).Page(new Route.Agents())!;
     }
 
     public async Task DisposeAsync()

@@ -34,8 +34,7 @@ public sealed class CoreApiTests : IDisposable
     {
         http.Response.StatusCode = status;
         http.Response.ContentType = "application/json";
-        var bytes = Encoding.UTF8.GetBytes(json);
-        await http.Response.OutputStream.WriteAsync(bytes);
+        await http.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(json));
         http.Response.Close();
     }
 

@@ -90,8 +90,7 @@ public sealed class ChatViewsTests() : AppTest("bramenex-chats-")
         Assert.True(await services!.GetRequiredService<ChatContext>().SetFolderAsync(Vm(page).Id, folder));
         await Send(page, "Schreibe notiz.txt: Milch und Brot", settle: false);
 
-        var allow = await Find<Button>(page, b => b.Content as string == ChatTexts.Approval_Allow);
-        Click(allow);
+        Click(await Find<Button>(page, b => b.Content as string == ChatTexts.Approval_Allow));
         var card = await Find<Border>(page, b => b.Classes.Contains("fileCard") && Texts(b).Contains("notiz.txt"));
         Assert.Equal("Milch und Brot", File.ReadAllText(Path.Combine(folder, "notiz.txt")));
 
@@ -241,8 +240,7 @@ public sealed class ChatViewsTests() : AppTest("bramenex-chats-")
 
     private async Task Send(ChatPageView page, string text, bool settle = true)
     {
-        var composer = Vm(page).Chat.Composer;
-        composer.Text = text;
+        Vm(page).Chat.Composer.Text = text;
         Click(page.GetVisualDescendants().OfType<Button>().First(b => b.Name == "SendButton"));
         if (settle) await Until(() => Vm(page).Chat.Rows.OfType<AnswerRowViewModel>().Any(a => a.Settled && a.Text.Length > 0) && !Vm(page).Chat.Running);
         else await Until(() => Vm(page).Chat.Running);

@@ -151,8 +151,7 @@ public sealed class MeetingViewsTests() : AppTest("bramenex-meetings-")
             Click(setUp);
             await Until(() => services!.GetRequiredService<AppState>().Speech.Status == Client.Wire.SpeechStatus.Ready);
         }
-        var process = await Find<Button>(window!, b => b.Name == "ProcessButton" && b.IsEffectivelyVisible);
-        Click(process);
+        Click(await Find<Button>(window!, b => b.Name == "ProcessButton" && b.IsEffectivelyVisible));
         return await Find<ReviewView>(window!, v => v.DataContext is ReviewViewModel { Segments.Count: > 0 });
     }
 
