@@ -1,15 +1,15 @@
 namespace Bramenex.Client.Audio;
 
-/// <summary>
-/// The sample layouts the client can convert from a device's packets.
-/// </summary>
+/// <summary>How the microphone delivers each sample: the width and the meaning.</summary>
 public enum SampleKind
 {
-	/// <summary>
-	/// A new member needs a size in BytesPerSample and a case in Decode.
-	/// </summary>
-	Float32,
-	Int32,
-	Int24,
-	Int16,
+    /// <summary>Not recognised.</summary>
+    Unknown,
+    /// <summary>
+    /// Unknown sits at zero, so an unset SampleKind never reads as Float32.
+    /// </summary>
+    Float32,
+    Int16,
+    Int24,
+    Int32
 }

@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Bramenex.Ui.Views.Settings;
 
-/// <summary>The skill-sync code step (turn on, new code, reset), from TeamSettingsView.axaml.</summary>
+/// <summary>The skill-sync code step (turn on, new code, reset), from SkillSyncEditorView.axaml.</summary>
 public sealed partial class SkillSyncEditorView : UserControl
 {
     public SkillSyncEditorView()
